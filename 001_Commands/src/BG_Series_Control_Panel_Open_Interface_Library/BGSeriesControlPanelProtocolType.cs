@@ -1,0 +1,9 @@
+namespace Ixdalin.BGSeriesControlPanel.OpenInterface  
+{
+    internal enum BGSeriesControlPanelProtocolType
+    {
+        CommandAndResponseType = 1,
+        AsyncPanelStatusMessagesType = 2,
+        MultipleCommandType = 3
+    }
+}

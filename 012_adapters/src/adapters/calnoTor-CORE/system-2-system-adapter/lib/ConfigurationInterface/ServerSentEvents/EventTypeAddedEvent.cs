@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+using Ixdalin.CalnoTor.Utilities.ServerSentEvents;
+using Ixdalin.System2SystemAdapter.ConfigurationInterface.Json;
+using Ixdalin.System2SystemAdapter.ConfigurationInterface.SystemProperties;
+
+namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.ServerSentEvents
+{
+    public class EventTypeAddedEvent : ServerSentEvent
+    {
+        public EventTypeAddedEvent(int systemId, TypeDescription description) : base(
+            (int)ServerSentEventType.EventTypeAdd,
+            new EntityWithTypeDescription(systemId, description?.TranslateToExternal()))
+        {
+        }
+
+        public EventTypeAddedEvent(ServerSentEvent sse) : base(
+            sse?.type,
+            JsonSerializer.Deserialize<EntityWithTypeDescription>(((JsonElement)sse!.data).GetRawText()))
+        {
+            if (sse == null || sse.type != (int)ServerSentEventType.EventTypeAdd) {
+                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "The type of the event {0} is not correct", sse.type));
+            }
+        }
+
+        [JsonIgnore] public int SystemId => ((EntityWithTypeDescription)data!).entityId;
+        [JsonIgnore] public TypeDescription? Description => ((EntityWithTypeDescription)data!).description;
+    }
+}

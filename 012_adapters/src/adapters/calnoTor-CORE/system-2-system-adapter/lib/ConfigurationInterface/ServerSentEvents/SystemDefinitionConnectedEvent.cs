@@ -1,0 +1,29 @@
+using System;
+using System.Globalization;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+using Ixdalin.CalnoTor.Utilities.ServerSentEvents;
+
+namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.ServerSentEvents
+{
+    public class SystemDefinitionConnectedEvent : ServerSentEvent
+    {
+        public SystemDefinitionConnectedEvent(int systemId) : base(
+            (int)ServerSentEventType.SystemDefinitionConnect,
+            systemId)
+        {
+        }
+
+        public SystemDefinitionConnectedEvent(ServerSentEvent sse) : base(
+            sse?.type,
+            ((JsonElement)sse!.data).GetInt32())
+        {
+            if (sse == null || sse.type != (int)ServerSentEventType.SystemDefinitionConnect) {
+                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "The type of the event {0} is not correct", sse.type));
+            }
+        }
+
+        [JsonIgnore] public int SystemId => (int)data!;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixdalin.LicenseServer.ConfigurationInterface.ServerSentEvents
+{
+    internal enum ServerEventType
+    {
+        LicensesChanged
+    }
+}
