@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Primitives;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 
 namespace Ixdalin.CalnoTor.Utilities;
 

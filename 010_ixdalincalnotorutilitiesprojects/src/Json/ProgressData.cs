@@ -8,7 +8,7 @@ namespace Ixdalin.CalnoTor.Utilities.Json
         public ProgressData()
         { }
 
-        public ProgressData(int nrRequested, int nrProcessed, int nrLockFailed, int nrFailed, bool done)
+        public ProgressData(int nrRequested, int nrProcessed, int nrLockFailed, int nrFailed, bool done = false)
         {
             NrRequested = nrRequested;
             NrProcessed = nrProcessed;

@@ -69,15 +69,15 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             }
             foreach (var id in systemsToUnlock)
             {
-                Program.EventServer?.SendMessage(new SystemDefinitionUnlockedEvent(id), EventClientDestinations.AllClients);
+                Program.EventServer?.SendMessage(new SystemDefinitionUnlockedEvent(id), EventClientDestinations.All);
             }
             foreach (var id in eventsToUnlock)
             {
-                Program.EventServer?.SendMessage(new EventDefinitionUnlockedEvent(id), EventClientDestinations.AllClients);
+                Program.EventServer?.SendMessage(new EventDefinitionUnlockedEvent(id), EventClientDestinations.All);
             }
             foreach (var id in actionsToUnlock)
             {
-                Program.EventServer?.SendMessage(new ActionDefinitionUnlockedEvent(id), EventClientDestinations.AllClients);
+                Program.EventServer?.SendMessage(new ActionDefinitionUnlockedEvent(id), EventClientDestinations.All);
             }
         }
 
@@ -184,7 +184,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                             s_lockedSystemDefinitions.Add(systemId, connectionId);
                             Logger?.LogDebug("System Definition {0} was locked", systemId);
 
-                            Program.EventServer?.SendMessage(new SystemDefinitionLockedEvent(systemId, connectionId), EventClientDestinations.AllClients);
+                            Program.EventServer?.SendMessage(new SystemDefinitionLockedEvent(systemId, connectionId), EventClientDestinations.All);
                         }
                         else if (!string.Equals(s_lockedSystemDefinitions[systemId], connectionId, StringComparison.Ordinal))
                         {
@@ -220,7 +220,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                             s_lockedSystemDefinitions.Remove(systemId);
                             Logger?.LogDebug("System Definition {0} was unlocked", systemId);
 
-                            Program.EventServer?.SendMessage(new SystemDefinitionUnlockedEvent(systemId), EventClientDestinations.AllClients);
+                            Program.EventServer?.SendMessage(new SystemDefinitionUnlockedEvent(systemId), EventClientDestinations.All);
                         }
                         else
                         {
@@ -364,7 +364,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                             s_lockedEventDefinitions.Add(eventId, connectionId);
                             Logger?.LogDebug("Event Definition {0} was locked", eventId);
 
-                            Program.EventServer?.SendMessage(new EventDefinitionLockedEvent(eventId, connectionId), EventClientDestinations.AllClients);
+                            Program.EventServer?.SendMessage(new EventDefinitionLockedEvent(eventId, connectionId), EventClientDestinations.All);
                         }
                         else if (!string.Equals(s_lockedEventDefinitions[eventId], connectionId, StringComparison.Ordinal))
                         {
@@ -402,7 +402,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                                 s_lockedEventDefinitions.Remove(eventId);
                                 Logger?.LogDebug("Event Definition {0} was unlocked", eventId);
 
-                                Program.EventServer?.SendMessage(new EventDefinitionUnlockedEvent(eventId), EventClientDestinations.AllClients);
+                                Program.EventServer?.SendMessage(new EventDefinitionUnlockedEvent(eventId), EventClientDestinations.All);
                             }
                             else
                             {
@@ -526,7 +526,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                             s_lockedActionDefinitions.Add(actionId, connectionId);
                             Logger?.LogDebug("Action Definition {0} was locked", actionId);
 
-                            Program.EventServer?.SendMessage(new ActionDefinitionLockedEvent(actionId, connectionId), EventClientDestinations.AllClients);
+                            Program.EventServer?.SendMessage(new ActionDefinitionLockedEvent(actionId, connectionId), EventClientDestinations.All);
                         }
                         else if (!string.Equals(s_lockedActionDefinitions[actionId], connectionId, StringComparison.Ordinal))
                         {
@@ -562,7 +562,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                             s_lockedActionDefinitions.Remove(actionId);
                             Logger?.LogDebug("Action Definition {0} was unlocked", actionId);
 
-                            Program.EventServer?.SendMessage(new ActionDefinitionUnlockedEvent(actionId), EventClientDestinations.AllClients);
+                            Program.EventServer?.SendMessage(new ActionDefinitionUnlockedEvent(actionId), EventClientDestinations.All);
                         }
                         else
                         {

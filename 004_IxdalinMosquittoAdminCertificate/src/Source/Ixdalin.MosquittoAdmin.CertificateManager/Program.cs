@@ -315,7 +315,7 @@ namespace Ixdalin.MosquittoAdmin.CertificateManager
         {
             bool result = false;
             CertificateTaskResult taskResult = proxy.CreateTask(new CertificateTask<CertificateKeyGenParameters>(
-                CertificateTaskType.KEY_GENERATION, parameters));
+                CertificateTaskType.KeyGen, parameters));
             logger.LogDebug(@"Created key generation task {0}", taskResult != null ? taskResult.id : @"<nil>");
             while (taskResult != null && (taskResult.state == CertificateTaskState.TASK_CREATED || taskResult.state == CertificateTaskState.TASK_EXECUTING))
             {

@@ -314,7 +314,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         {
             m_logger?.LogWarning("S2SAdapterServer.OnLicensesChanged ICL={0}, INTR={1}, ONV={2} and PRA={3}", 
                 m_licenseHelper.IntelligentControlLicensed, m_licenseHelper.BGSeriesPanelLicenses, m_licenseHelper.OnvifLicenses, m_licenseHelper.PraesensaLicenses); 
-            m_eventServer?.SendMessage(new LicensesChangedEvent(), EventClientDestinations.AllEvents);
+            m_eventServer?.SendMessage(new LicensesChangedEvent(), EventClientDestinations.All);
             MethodsDispatcher.ExecuteMethod(ExeOnLicensesChanged, null);
         }
 
@@ -431,12 +431,12 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     if (!previousTypes.Contains(td.Name))
                     {
                         m_eventServer?.SendMessage(new EventTypeAddedEvent(systemId, td),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                     else
                     {
                         m_eventServer?.SendMessage(new EventTypeChangedEvent(systemId, td),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                 }
 
@@ -447,7 +447,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     if (!newTypes.Contains(name))
                     {
                         m_eventServer?.SendMessage(new EventTypeDeletedEvent(systemId, name),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                 }
             }
@@ -478,12 +478,12 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     if (!previousTypes.Contains(td.Name))
                     {
                         m_eventServer?.SendMessage(new ActionTypeAddedEvent(systemId, td),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                     else
                     {
                         m_eventServer?.SendMessage(new ActionTypeChangedEvent(systemId, td),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                 }
 
@@ -494,7 +494,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     if (!newTypes.Contains(name))
                     {
                         m_eventServer?.SendMessage(new ActionTypeDeletedEvent(systemId, name),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                 }
             }
@@ -515,7 +515,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             TypeDescription systemType = m_dataCollection.GetSystemTypes().Where(td => string.Equals(td.Name, e.SystemType, StringComparison.Ordinal)).FirstOrDefault();
             if (systemType != null)
             {
-                m_eventServer?.SendMessage(new SystemTypeAddedEvent(systemType), EventClientDestinations.AllEvents);
+                m_eventServer?.SendMessage(new SystemTypeAddedEvent(systemType), EventClientDestinations.All);
             }
         }
 
@@ -547,11 +547,11 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     m_dataCollection.SetConnectionState(systemId, connected);
                     if (connected)
                     {
-                        m_eventServer?.SendMessage(new SystemDefinitionConnectedEvent(systemId), EventClientDestinations.AllEvents);
+                        m_eventServer?.SendMessage(new SystemDefinitionConnectedEvent(systemId), EventClientDestinations.All);
                     }
                     else
                     {
-                        m_eventServer?.SendMessage(new SystemDefinitionDisconnectedEvent(systemId), EventClientDestinations.AllEvents);
+                        m_eventServer?.SendMessage(new SystemDefinitionDisconnectedEvent(systemId), EventClientDestinations.All);
                     }
                 }
             }
@@ -563,7 +563,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                 SystemProperty.TranslateToExternal(e.TriggerType), SystemProperty.TranslateToExternal(e.TriggerName),
                 SystemProperty.TranslateToExternal(e.EventValue));
             m_dataCollection.AddActivityLogEntry(logEntry);
-            m_eventServer?.SendMessage(new ActivityLogEntryAddedEvent(logEntry), EventClientDestinations.AllEvents);
+            m_eventServer?.SendMessage(new ActivityLogEntryAddedEvent(logEntry), EventClientDestinations.All);
         }
 
         /// <summary>
@@ -580,7 +580,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             SystemLogEntry logEntry = new SystemLogEntry(DateTime.Now, e.ActionProperties == null ? LogEntryType.StopAction : LogEntryType.Action,
                 e.DeviceName, e.DeviceType, e.ActionType, e.ActionName, string.Empty);
             m_dataCollection.AddActivityLogEntry(logEntry);
-            m_eventServer?.SendMessage(new ActivityLogEntryAddedEvent(logEntry), EventClientDestinations.AllEvents);
+            m_eventServer?.SendMessage(new ActivityLogEntryAddedEvent(logEntry), EventClientDestinations.All);
         }
 
         /// <summary>
@@ -657,7 +657,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                             discoveredSystemDefinition.Connect, discoveredSystemDefinition.IsConnected, values);
                         m_dataCollection.SetSystemDefinition(discoveredSystemDefinition.id.Value, changedDefinition);
                         m_eventServer?.SendMessage(new SystemDefinitionChangedEvent(changedDefinition),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                     return;
                 }
@@ -672,7 +672,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                 {
                     MethodsDispatcher.ExecuteMethod(ExeOnLicensesChanged, new object[] { new List<string>() { e.SystemType } });
                 }
-                m_eventServer?.SendMessage(new SystemDefinitionAddedEvent(GetSystemDefinition(systemId)), EventClientDestinations.AllEvents);
+                m_eventServer?.SendMessage(new SystemDefinitionAddedEvent(GetSystemDefinition(systemId)), EventClientDestinations.All);
             }
         }
 
@@ -695,7 +695,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     m_dataCollection.SetDiscoveredState(discoveredSystemDefinition.id.Value, false);
                     discoveredSystemDefinition.IsStillDiscovered = false;
                     m_eventServer?.SendMessage(new SystemDefinitionChangedEvent(discoveredSystemDefinition),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                 }
             }
         }
@@ -739,12 +739,12 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                 if (!e.TestSuccess)
                 {
                     m_eventServer?.SendMessage(new SystemDefinitionConnectionFailedEvent(systemdefinitionId),
-                        EventClientDestinations.AllEvents);
+                        EventClientDestinations.All);
                 }
                 else
                 {
                     m_eventServer?.SendMessage(new SystemDefinitionConnectedEvent(systemdefinitionId),
-                        EventClientDestinations.AllEvents);
+                        EventClientDestinations.All);
                 }
             }
         }
@@ -919,7 +919,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     }
 
                     m_eventServer?.SendMessage(new SystemDefinitionChangedEvent(GetSystemDefinition(systemId)),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                 }
             }
             else
@@ -1018,7 +1018,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                         MethodsDispatcher.ExecuteMethod(ExeOnLicensesChanged, new object[] { new List<string>() { definition.SystemTypeName } });
                     }
                     m_eventServer?.SendMessage(new SystemDefinitionAddedEvent(GetSystemDefinition(id)),
-                        EventClientDestinations.AllEvents);
+                        EventClientDestinations.All);
                 }
             }
             return result;
@@ -1061,7 +1061,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
 
                             MethodsDispatcher.ExecuteMethod(ExeOnLicensesChanged, new object[] { new List<string>() { definition.SystemTypeName } });
                             m_eventServer?.SendMessage(new SystemDefinitionDeletedEvent(systemId),
-                                EventClientDestinations.AllEvents);
+                                EventClientDestinations.All);
                         }
                     }
                 }
@@ -1116,7 +1116,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             if (result == ConfigurationResult.SuccessUpdate)
             {
                 m_eventServer?.SendMessage(new EventDefinitionChangedEvent(GetEventDefinition(eventId)),
-                    EventClientDestinations.AllEvents);
+                    EventClientDestinations.All);
             }
             return result;
         }
@@ -1133,7 +1133,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             if (result == ConfigurationResult.SuccessUpdate)
             {
                 m_eventServer?.SendMessage(new EventDefinitionAddedEvent(GetEventDefinition(id)),
-                    EventClientDestinations.AllEvents);
+                    EventClientDestinations.All);
             }
             return result;
         }
@@ -1149,7 +1149,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             if (result == ConfigurationResult.SuccessUpdate)
             {
                 m_eventServer?.SendMessage(new EventDefinitionDeletedEvent(eventId),
-                    EventClientDestinations.AllEvents);
+                    EventClientDestinations.All);
             }
             return result;
         }
@@ -1211,7 +1211,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                         m_client.PublishActionRequest(systemType, systemName, actionType, actionName, null);
                     }
                     m_eventServer?.SendMessage(new ActionDefinitionChangedEvent(GetActionDefinition(actionId)),
-                        EventClientDestinations.AllEvents);
+                        EventClientDestinations.All);
                 }
             }
             else
@@ -1268,7 +1268,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             if (result == ConfigurationResult.SuccessUpdate)
             {
                 m_eventServer?.SendMessage(new ActionDefinitionAddedEvent(GetActionDefinition(id)),
-                    EventClientDestinations.AllEvents);
+                    EventClientDestinations.All);
             }
             return result;
         }
@@ -1296,7 +1296,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                         m_client.PublishActionRequest(systemType, systemName, actionType, actionName, null);
                     }
                     m_eventServer?.SendMessage(new ActionDefinitionDeletedEvent(actionId),
-                        EventClientDestinations.AllEvents);
+                        EventClientDestinations.All);
                 }
             }
             else
@@ -1400,7 +1400,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                         // Connect all the systems.
                         ConnectAllSystems();
                         m_eventServer?.SendMessage(new ConfigurationFileChangedEvent(),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                 }
 
@@ -1508,7 +1508,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     {
                         m_dataCollection.SetConnectionState(systemId, false);
                         m_eventServer?.SendMessage(new SystemDefinitionDisconnectedEvent(systemId),
-                            EventClientDestinations.AllEvents);
+                            EventClientDestinations.All);
                     }
                 }
             }
@@ -1534,7 +1534,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                 }
             }
             m_eventServer?.SendMessage(new SystemDefinitionConnectionFailedEvent(systemdefinitionId),
-                EventClientDestinations.AllEvents);
+                EventClientDestinations.All);
         }
 
         /// <summary>

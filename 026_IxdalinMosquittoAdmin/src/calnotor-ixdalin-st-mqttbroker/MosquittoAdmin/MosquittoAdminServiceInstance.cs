@@ -113,7 +113,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
 
             foreach (var lockedUserId in lockedUserIds)
             {
-                Program.EventServer?.SendMessage(new UserUnlockedEvent(lockedUserId), EventClientDestinations.Localhost | EventClientDestinations.ExternalClients);
+                Program.EventServer?.SendMessage(new UserUnlockedEvent(lockedUserId), EventClientDestinations.LocalHost | EventClientDestinations.RemoteHosts);
             }
         }
 
@@ -163,7 +163,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                             s_nextUserId++;
                         }
                         userConfiguration.id = userId;
-                        Program.EventServer?.SendMessage(new UserAddedEvent(userConfiguration), userConfiguration.IsLocalHostUser ? EventClientDestinations.Localhost : EventClientDestinations.Localhost | EventClientDestinations.ExternalClients);
+                        Program.EventServer?.SendMessage(new UserAddedEvent(userConfiguration), userConfiguration.IsLocalHostUser ? EventClientDestinations.LocalHost : EventClientDestinations.LocalHost | EventClientDestinations.RemoteHosts);
                     }
                 }
 
@@ -179,7 +179,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                     }
                     foreach (var userMappingToDelete in userMappingsToDelete)
                     {
-                        Program.EventServer?.SendMessage(new UserDeletedEvent(userMappingToDelete), EventClientDestinations.Localhost | EventClientDestinations.ExternalClients);
+                        Program.EventServer?.SendMessage(new UserDeletedEvent(userMappingToDelete), EventClientDestinations.LocalHost | EventClientDestinations.RemoteHosts);
                     }
                 }
             }
@@ -291,7 +291,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
             if (userRemoved)
             {
                 Program.Logger?.LogDebug("User {0} was removed", userId);
-                Program.EventServer?.SendMessage(new UserDeletedEvent(userId), existingConfiguration.IsLocalHostUser ? EventClientDestinations.Localhost : EventClientDestinations.Localhost | EventClientDestinations.ExternalClients);
+                Program.EventServer?.SendMessage(new UserDeletedEvent(userId), existingConfiguration.IsLocalHostUser ? EventClientDestinations.LocalHost : EventClientDestinations.LocalHost | EventClientDestinations.RemoteHosts);
             }
 
             foreach (var possibleRoleName in possibleRoleNames)
@@ -366,7 +366,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                 }
                 Program.Logger?.LogDebug("User {0} was added", userId);
                 config.id = userId;
-                Program.EventServer?.SendMessage(new UserAddedEvent(config), config.IsLocalHostUser ? EventClientDestinations.Localhost : EventClientDestinations.Localhost | EventClientDestinations.ExternalClients);
+                Program.EventServer?.SendMessage(new UserAddedEvent(config), config.IsLocalHostUser ? EventClientDestinations.LocalHost : EventClientDestinations.LocalHost | EventClientDestinations.RemoteHosts);
             }
         }
 
@@ -471,17 +471,17 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         {
             if (oldConfiguration.IsLocalHostUser == newConfiguration.IsLocalHostUser)
             {
-                Program.EventServer?.SendMessage(new UserChangedEvent(newConfiguration), newConfiguration.IsLocalHostUser ? EventClientDestinations.Localhost : EventClientDestinations.Localhost | EventClientDestinations.ExternalClients);
+                Program.EventServer?.SendMessage(new UserChangedEvent(newConfiguration), newConfiguration.IsLocalHostUser ? EventClientDestinations.LocalHost : EventClientDestinations.LocalHost | EventClientDestinations.RemoteHosts);
             }
             else if (newConfiguration.IsLocalHostUser)
             {
-                Program.EventServer?.SendMessage(new UserAddedEvent(newConfiguration), EventClientDestinations.ExternalClients);
+                Program.EventServer?.SendMessage(new UserAddedEvent(newConfiguration), EventClientDestinations.RemoteHosts);
             }
             else
             {
-                Program.EventServer?.SendMessage(new UserDeletedEvent((int)newConfiguration.id), EventClientDestinations.ExternalClients);
+                Program.EventServer?.SendMessage(new UserDeletedEvent((int)newConfiguration.id), EventClientDestinations.RemoteHosts);
             }
-            Program.EventServer?.SendMessage(new UserChangedEvent(newConfiguration), EventClientDestinations.Localhost);
+            Program.EventServer?.SendMessage(new UserChangedEvent(newConfiguration), EventClientDestinations.LocalHost);
         }
 
         private UserConfiguration AuthorizedGetUserConfiguration(int userId)
@@ -575,7 +575,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                         {
                             s_lockedUsers.Add(userId, connectionId);
                             Logger?.LogDebug("User {0} was locked", userId);
-                            Program.EventServer?.SendMessage(new UserLockedEvent(userId, connectionId), userConfiguration.IsLocalHostUser ? EventClientDestinations.Localhost : EventClientDestinations.Localhost | EventClientDestinations.ExternalClients);
+                            Program.EventServer?.SendMessage(new UserLockedEvent(userId, connectionId), userConfiguration.IsLocalHostUser ? EventClientDestinations.LocalHost : EventClientDestinations.LocalHost | EventClientDestinations.RemoteHosts);
                         }
                         else if (!string.Equals(s_lockedUsers[userId], connectionId, StringComparison.Ordinal))
                         {
@@ -611,7 +611,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                         {
                             s_lockedUsers.Remove(userId);
                             Logger?.LogDebug("User {0} was unlocked", userId);
-                            Program.EventServer?.SendMessage(new UserUnlockedEvent(userId), userConfiguration.IsLocalHostUser ? EventClientDestinations.Localhost : EventClientDestinations.Localhost | EventClientDestinations.ExternalClients);
+                            Program.EventServer?.SendMessage(new UserUnlockedEvent(userId), userConfiguration.IsLocalHostUser ? EventClientDestinations.LocalHost : EventClientDestinations.LocalHost | EventClientDestinations.RemoteHosts);
                         }
                         else
                         {

@@ -329,7 +329,7 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                                         }
                                         catch (SocketException sex)
                                         {
-                                            if (sex.ErrorCode == SOCKETEXCEPTIONTIMEOUTERRORCODE)
+                                            if ((int)sex.SocketErrorCode == SOCKETEXCEPTIONTIMEOUTERRORCODE)
                                             {
                                                 OmneoHelpersLogger.LogInfo(string.Format(CultureInfo.InvariantCulture, "Ack receive timeout; retries left={0} (Endpoint {1}, file {2})", retries, requestEndpoint, request.FileName));
                                                 if (retries <= 0)

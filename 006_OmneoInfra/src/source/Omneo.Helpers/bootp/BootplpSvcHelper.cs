@@ -19,5 +19,15 @@ namespace Ixdalin.Omneo.Helpers.Bootp
         /// to the bootp request.
         /// </summary>
         Discarded = 0x01,
+
+        /// <summary>
+        /// An address has been assigned to the client and a reply has been sent.
+        /// </summary>
+        Successful = 0x02,
+
+        /// <summary>
+        /// No free address was left to assign to the client; no reply has been sent.
+        /// </summary>
+        NoMoreAddressesAvailable = 0x03,
     }
 }

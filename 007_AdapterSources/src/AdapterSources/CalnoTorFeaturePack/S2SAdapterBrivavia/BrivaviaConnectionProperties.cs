@@ -1,6 +1,5 @@
 using Ixdalin.CalnoTor.Utilities;
 using Ixdalin.Omneo.Helpers;
-using Ixdalin.Omneo.Helpers.Extensions;
 using Ixdalin.Brivavia.OpenInterface;
 using Ixdalin.System2SystemAdapter.ConfigurationInterface.SystemProperties;
 using System;

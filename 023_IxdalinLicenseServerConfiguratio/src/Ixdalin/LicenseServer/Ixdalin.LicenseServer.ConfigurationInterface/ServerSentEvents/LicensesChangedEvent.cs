@@ -7,7 +7,7 @@ namespace Ixdalin.LicenseServer.ConfigurationInterface.ServerSentEvents
     public class LicensesChangedEvent : ServerSentEvent
     {
         public LicensesChangedEvent()
-            : base((int)ServerEventType.LicensesChanged)
+            : base((int)ServerEventType.LicensesChanged, null)
         { }
 
         public LicensesChangedEvent(ServerSentEvent sse)
