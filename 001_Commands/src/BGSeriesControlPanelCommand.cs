@@ -240,6 +240,15 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
                     case BGSeriesControlPanelCommandType.Mode2SetPointTextType:
                         retVal = new Mode2SetPointText();
                         break;
+                    case BGSeriesControlPanelCommandType.Mode2SetPanelDateTimeType:
+                        retVal = new Mode2SetPanelDateTime(data[3], data[4], data[5], data[6], data[7]);
+                        break;
+                    case BGSeriesControlPanelCommandType.Mode2SetAreaTextType:
+                        retVal = new Mode2SetAreaText();
+                        break;
+                    case BGSeriesControlPanelCommandType.Mode2ReqRawHistoryEventsType:
+                        retVal = new Mode2ReqRawHistoryEvents(data[3], (uint)((data[4] << 24) | (data[5] << 16) | (data[6] << 8) | data[7]));
+                        break;
                     default:
                         throw new NotImplementedException(String.Format(CultureInfo.CurrentCulture, "Not implemented command response for {0}", (BGSeriesControlPanelCommandType)data[2]));
                 }

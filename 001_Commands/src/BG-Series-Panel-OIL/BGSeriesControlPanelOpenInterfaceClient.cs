@@ -824,16 +824,16 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
                             GetAllConfigurationItems();
                             if (SupportedPanels.Contains(m_connectedPanelType))
                             {
-                                SendCommandAndReceive(new Mode2SetSubscriptions(subscriptionState: SubscriptionStateType.Unsubscribe,
-                                                                                pointTextSubscriptionState: SubscriptionStateType.Unsubscribe,
-                                                                                doorStateSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                                eventsSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                                areaStateSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                                outputTextSubscriptionState: SubscriptionStateType.Unsubscribe,
-                                                                                outputStateSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                                pointStateSubscriptionstate: SubscriptionStateType.Subscribe,
-                                                                                areaTextSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                                walkTestSubscriptionState: WalkTestSubscriptionStateType.Unsubscribe));
+                                SendCommandAndReceive(new Mode2SetSubscriptions(confidenceMessages: SubscriptionStateType.Unsubscribe,
+                                                                                eventMem: SubscriptionStateType.Unsubscribe,
+                                                                                doorState: SubscriptionStateType.Subscribe,
+                                                                                eventLog: SubscriptionStateType.Subscribe,
+                                                                                areaOnOff: SubscriptionStateType.Subscribe,
+                                                                                areaReady: SubscriptionStateType.Unsubscribe,
+                                                                                outputState: SubscriptionStateType.Subscribe,
+                                                                                pointState: SubscriptionStateType.Subscribe,
+                                                                                configChange: SubscriptionStateType.Subscribe,
+                                                                                walkTest: WalkTestSubscriptionStateType.Unsubscribe));
                             }
                             else if (m_connectedPanelType == PanelId.D9412GV4)
                             {
@@ -900,16 +900,16 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
                         GetAllConfigurationItems();
                         if (SupportedPanels.Contains(m_connectedPanelType))
                         {
-                            SendCommandAndReceive(new Mode2SetSubscriptions(subscriptionState: SubscriptionStateType.Unsubscribe,
-                                                                            pointTextSubscriptionState: SubscriptionStateType.Unsubscribe,
-                                                                            doorStateSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                            eventsSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                            areaStateSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                            outputTextSubscriptionState: SubscriptionStateType.Unsubscribe,
-                                                                            outputStateSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                            pointStateSubscriptionstate: SubscriptionStateType.Subscribe,
-                                                                            areaTextSubscriptionState: SubscriptionStateType.Subscribe,
-                                                                            walkTestSubscriptionState: WalkTestSubscriptionStateType.Unsubscribe));
+                            SendCommandAndReceive(new Mode2SetSubscriptions(confidenceMessages: SubscriptionStateType.Unsubscribe,
+                                                                            eventMem: SubscriptionStateType.Unsubscribe,
+                                                                            doorState: SubscriptionStateType.Subscribe,
+                                                                            eventLog: SubscriptionStateType.Subscribe,
+                                                                            areaOnOff: SubscriptionStateType.Subscribe,
+                                                                            areaReady: SubscriptionStateType.Unsubscribe,
+                                                                            outputState: SubscriptionStateType.Subscribe,
+                                                                            pointState: SubscriptionStateType.Subscribe,
+                                                                            configChange: SubscriptionStateType.Subscribe,
+                                                                            walkTest: WalkTestSubscriptionStateType.Unsubscribe));
                         }
                         m_bConfigurationChanged = false;
                         bSendConfigurationChanged = true;
@@ -1311,7 +1311,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
                 bool bFinishedOutputTexts = false;
                 while (!bFinishedOutputTexts)
                 {
-                    Mode2ReqOutputTextv2Response res = SendCommandAndReceive(new Mode2ReqOutputText(retrieveOutputStart, supplementalFlags: 1), false) as Mode2ReqOutputTextv2Response;
+                    Mode2ReqOutputTextv2Response res = SendCommandAndReceive(new Mode2ReqOutputText(retrieveOutputStart, option: 1), false) as Mode2ReqOutputTextv2Response;
                     if (res != null)
                     {
                         if (res.Outputs.Count > 0)
@@ -1355,7 +1355,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
             byte events = 10;
             do
             {
-                Mode2ReqRawHistoryEventsResponse historyRes = SendCommandAndReceive(new Mode2ReqRawHistoryEvents(events, startEvent: res), false) as Mode2ReqRawHistoryEventsResponse;
+                Mode2ReqRawHistoryEventsResponse historyRes = SendCommandAndReceive(new Mode2ReqRawHistoryEvents(events, startingEvent: res), false) as Mode2ReqRawHistoryEventsResponse;
                 if (historyRes != null)
                 {
                     res += historyRes.NumberOfEvents;
@@ -1460,7 +1460,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
                                         m_responseReceived.Set();
                                     }
                                     break;
-                                case BGSeriesControlPanelProtocolType.PanelUpdateMessageType:
+                                case BGSeriesControlPanelProtocolType.AsyncPanelStatusMessagesType:
                                 case BGSeriesControlPanelProtocolType.HistoryRecordMessageType:
                                 case BGSeriesControlPanelProtocolType.EventLogMessageType:
                                     {
@@ -1495,7 +1495,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
 
 
                                         // handle update messages                                            
-                                        if (msgComplete[0] == (byte)BGSeriesControlPanelProtocolType.PanelUpdateMessageType)
+                                        if (msgComplete[0] == (byte)BGSeriesControlPanelProtocolType.AsyncPanelStatusMessagesType)
                                         {
                                             // handle the panel update in another thread
                                             Task.Run(() =>

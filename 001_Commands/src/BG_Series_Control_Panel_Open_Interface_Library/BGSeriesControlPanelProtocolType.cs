@@ -4,6 +4,8 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
     {
         CommandAndResponseType = 1,
         AsyncPanelStatusMessagesType = 2,
-        MultipleCommandType = 3
+        MultipleCommandType = 3,
+        HistoryRecordMessageType = 4,
+        EventLogMessageType = 5
     }
 }

@@ -2,6 +2,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
 {
     public enum NakErrorType : int
     {
+      Undefined = -1,
       NonspecificError = 0,
       ChecksumFailure = 1,
       InvalidSizeLength = 2,

@@ -1,4 +1,3 @@
-using Ixdalin.BGSeriesControlPanel.OpenInterface.Logging;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -32,7 +31,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqConfiguredDoorsResponse(List<byte> configuredDoors) :
-          base(BGSeriesControlPanelCommandType.Mode2ReqConfiguredDoorsType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+          base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqConfiguredDoorsType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_configuredDoors = configuredDoors;
             m_doorsMask = BGSeriesControlPanelHelpers.ListToMask(m_configuredDoors);

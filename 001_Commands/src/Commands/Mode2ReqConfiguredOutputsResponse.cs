@@ -31,7 +31,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqConfiguredOutputsResponse(List<UInt16> configuredOutputs) :
-          base(BGSeriesControlPanelCommandType.Mode2ReqConfiguredOutputsType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+          base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqConfiguredOutputsType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_configuredOutputs = configuredOutputs;
             m_outputsMask = BGSeriesControlPanelHelpers.ListToMask(m_configuredOutputs);

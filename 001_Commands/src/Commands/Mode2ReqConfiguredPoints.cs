@@ -49,7 +49,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqConfiguredPointsResponse(List<UInt16> configuredPoints)
-          : base(BGSeriesControlPanelCommandType.Mode2ReqConfiguredPointsType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+          : base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqConfiguredPointsType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_configuredPoints = configuredPoints;
             m_pointsMask = BGSeriesControlPanelHelpers.ListToMask(m_configuredPoints);

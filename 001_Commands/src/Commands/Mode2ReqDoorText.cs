@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text;
 
-using Ixdalin.BGSeriesControlPanel.OpenInterface.Logging;
 
 namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
 {
@@ -66,7 +65,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqDoorTextResponse(string doorText) :
-         base(BGSeriesControlPanelCommandType.Mode2ReqDoorTextType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+         base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqDoorTextType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_doorText = doorText;
         }

@@ -78,7 +78,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqOutputTextResponse(string outputText) :
-          base(BGSeriesControlPanelCommandType.Mode2ReqOutputTextType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+          base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqOutputTextType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_outputText = outputText;
         }
@@ -150,7 +150,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqOutputTextv2Response(Dictionary<UInt16, string> points) :
-          base(BGSeriesControlPanelCommandType.Mode2ReqOutputTextType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+          base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqOutputTextType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_outputs = points;
         }

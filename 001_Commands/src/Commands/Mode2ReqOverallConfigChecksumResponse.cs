@@ -24,7 +24,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqOverallConfigChecksumResponse(uint crc) :
-          base(BGSeriesControlPanelCommandType.Mode2ReqOverallConfigChecksum, ResponseType.Ack, NakErrorType.NoError)
+          base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqOverallConfigChecksum, ResponseType.Ack, NakErrorType.NoError)
         {
             m_crc = crc;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Ixdalin.BGSeriesControlPanel.OpenInterface.Logging;
 
 namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
 {
@@ -90,7 +89,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqPanelCapacitiesResponse(PanelId panelId, UInt16 areas, UInt16 points, UInt16 outputs, UInt16 users, byte keypads, byte doors, byte eventRecSize)
-          : base(BGSeriesControlPanelCommandType.Mode2ReqPanelCapacitiesType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+          : base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqPanelCapacitiesType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_panelId = panelId;
             m_nrAreas = areas;

@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Linq;
 
-using Ixdalin.BGSeriesControlPanel.OpenInterface.Logging;
 
 namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
 {
@@ -60,7 +59,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqPanelDateTimeResponse(byte month, byte day, byte year, byte hour, byte minute) :
-          base(BGSeriesControlPanelCommandType.Mode2ReqPanelDateTimeType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+          base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqPanelDateTimeType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_Month = month;
             m_Day = day;

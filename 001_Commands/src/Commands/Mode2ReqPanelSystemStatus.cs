@@ -53,7 +53,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
 
         public Mode2ReqPanelSystemStatusResponse(byte fwVersion, UInt16 fwRevision,
           PanelId panelId, byte option, UInt16 status, UInt16 checksum, UInt16 crc, UInt16 events) :
-          base(BGSeriesControlPanelCommandType.Mode2ReqPanelSystemStatusType, ResponseType.MoreDataFollows, NakErrorType.NonspecificError)
+          base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqPanelSystemStatusType, ResponseType.MoreDataFollows, NakErrorType.NonspecificError)
         {
             m_firmwareVersion = fwVersion;
             m_firmwareRevision = fwRevision;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Ixdalin.BGSeriesControlPanel.OpenInterface.Logging;
 
 namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
 {
@@ -84,7 +83,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2ReqPermissionForPanelActionResponse(Dictionary<PermissionActionType, bool> typesAllowed) :
-          base(BGSeriesControlPanelCommandType.Mode2ReqPermissionForPanelActionType, ResponseType.MoreDataFollows, NakErrorType.NoError)
+          base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2ReqPermissionForPanelActionType, ResponseType.MoreDataFollows, NakErrorType.NoError)
         {
             m_typesAllowed = typesAllowed;
         }

@@ -1,4 +1,3 @@
-using Ixdalin.BGSeriesControlPanel.OpenInterface.Logging;
 using System;
 using System.Globalization;
 using System.Linq;

@@ -225,7 +225,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
                         response = new Mode2ReqPermissionForPanelActionResponse(cmd, rawAnswer);
                         break;
                     case BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2SetAreaTextType:
-                        response = new Mode2ReqAreaTextResponse(cmd, rawAnswer);
+                        response = new Mode2SetAreaTextResponse(cmd, rawAnswer);
                         break;
                     case BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2SetDoorTextType:
                         response = new Mode2SetDoorTextResponse(cmd, rawAnswer);

@@ -352,7 +352,7 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_sCallStationGroupName = ReadString(r);
+            m_sCallStationGroupName = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -442,8 +442,8 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_sRemovedResources = ReadString(r);
-            m_sAddedResources = ReadString(r);
+            m_sRemovedResources = OpenInterfaceMessage.ReadString(r);
+            m_sAddedResources = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -624,15 +624,15 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_sAudioInput = ReadString(r);
-            m_sEndChime = ReadString(r);
+            m_sAudioInput = OpenInterfaceMessage.ReadString(r);
+            m_sEndChime = OpenInterfaceMessage.ReadString(r);
             m_bLiveSpeech = r.ReadBoolean();
-            m_sMessageNames = ReadString(r);
-            m_sOutputNames = ReadString(r);
+            m_sMessageNames = OpenInterfaceMessage.ReadString(r);
+            m_sOutputNames = OpenInterfaceMessage.ReadString(r);
             m_uPriority = r.ReadUInt32();
-            m_sStartChime = ReadString(r);
+            m_sStartChime = OpenInterfaceMessage.ReadString(r);
             m_uMessageRepeat = r.ReadUInt32();
-            m_sMacroName = ReadString(r);
+            m_sMacroName = OpenInterfaceMessage.ReadString(r);
             m_uOriginalCallId = r.ReadUInt32();
             m_uOutputHandling = (TOICallOutputHandling)r.ReadUInt32();
             m_uTiming = (TOICallTiming)r.ReadUInt32();
@@ -673,7 +673,7 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_sUnreachedResources = ReadString(r);
+            m_sUnreachedResources = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -941,8 +941,8 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_sExpected = ReadString(r);
-            m_sLoaded = ReadString(r);
+            m_sExpected = OpenInterfaceMessage.ReadString(r);
+            m_sLoaded = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -1014,7 +1014,7 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_sMissingNames = ReadString(r);
+            m_sMissingNames = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -1060,7 +1060,7 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_sErrorDescription = ReadString(r);
+            m_sErrorDescription = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -1127,8 +1127,8 @@ namespace Ixdalin.PRAESENSA.OpenInterface
             base.Unmarshal(r);
             m_zoneResourceIds.Clear(); var n=r.ReadUInt32(); for(Int64 i=0; i<n;i++) m_zoneResourceIds.Add(r.ReadUInt32());
             m_keySpecResourceId = r.ReadUInt32();
-            m_sZoneNames = ReadString(r);
-            m_sControlInputName = ReadString(r);
+            m_sZoneNames = OpenInterfaceMessage.ReadString(r);
+            m_sControlInputName = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -1164,7 +1164,7 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_sCorruptNames = ReadString(r);
+            m_sCorruptNames = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -1221,10 +1221,10 @@ namespace Ixdalin.PRAESENSA.OpenInterface
             var networkChanges = new List<TNetworkChangeData>();
             for (var i = 0u; i < m_uNrOfNetworkChanges; i++) {
                 var change = new TNetworkChangeData();
-                change.LocalPortId = ReadString(r);
-                change.LocalSystemName = ReadString(r);
-                change.RemotePortId = ReadString(r);
-                change.RemoteSystemName = ReadString(r);
+                change.LocalPortId = OpenInterfaceMessage.ReadString(r);
+                change.LocalSystemName = OpenInterfaceMessage.ReadString(r);
+                change.RemotePortId = OpenInterfaceMessage.ReadString(r);
+                change.RemoteSystemName = OpenInterfaceMessage.ReadString(r);
                 networkChanges.Add(change);
             }
             m_networkChangeArray = networkChanges.ToArray();
@@ -1374,7 +1374,7 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_chipType = ReadString(r);
+            m_chipType = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }
@@ -1418,8 +1418,8 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <param name="r">Source for binary data.</param>
         public override void Unmarshal(BinaryReader r) {
             base.Unmarshal(r);
-            m_current = ReadString(r);
-            m_expected = ReadString(r);
+            m_current = OpenInterfaceMessage.ReadString(r);
+            m_expected = OpenInterfaceMessage.ReadString(r);
         }
         #endregion interface
     }

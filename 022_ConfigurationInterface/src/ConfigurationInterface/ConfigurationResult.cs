@@ -15,6 +15,7 @@ public enum ConfigurationResult
     [EnumMember] AlreadyLocked,
     [EnumMember] NotLocked,
     [EnumMember] UnknownProcessingError,
+    [EnumMember] UserHasActiveConnections,
     RequestFailed,
     TimeOut,
     UnableToParseResponse

@@ -8,7 +8,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2SilenceBellsResponse()
-            : base(BGSeriesControlPanelCommandType.Mode2SilenceBellsType, ResponseType.Ack, NakErrorType.NoError)
+            : base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2SilenceBellsType, ResponseType.Ack, NakErrorType.NoError)
         {
         }
     }

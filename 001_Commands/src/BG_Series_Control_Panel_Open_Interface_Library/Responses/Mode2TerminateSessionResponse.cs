@@ -8,7 +8,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         }
 
         public Mode2TerminateSessionResponse()
-          : base(BGSeriesControlPanelCommandType.Mode2TerminateSessionType, 
+          : base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2TerminateSessionType, 
           ResponseType.Ack, NakErrorType.NoError)
         {
         }

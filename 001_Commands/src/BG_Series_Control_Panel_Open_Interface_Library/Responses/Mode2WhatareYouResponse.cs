@@ -8,7 +8,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
     public class Mode2WhatAreYouResponse : BGSeriesControlPanelResponse
     {
         public Mode2WhatAreYouResponse(byte maj, byte min, byte msb, byte lsb)
-            : base(BGSeriesControlPanelCommandType.Mode2WhatAreYouType, ResponseType.MoreDataFollows, NakErrorType.NonspecificError)
+            : base(BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2WhatAreYouType, ResponseType.MoreDataFollows, NakErrorType.NonspecificError)
         {
             m_rpsMajor = maj;
             m_rpsMinor = min;

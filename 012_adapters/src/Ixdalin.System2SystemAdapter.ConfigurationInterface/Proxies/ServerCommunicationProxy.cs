@@ -215,7 +215,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString("GetRequiredApplications", out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<RequiredApplicationInformation>>(response, ref result, ref requiredApplications);
+                DeserializeResponse<IList<RequiredApplicationInformation>>(response, out result, out requiredApplications);
                 if (result != ConfigurationResult.Ok)
                 {
                     requiredApplications = new List<RequiredApplicationInformation>();
@@ -235,7 +235,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString("GetSystemTypes", out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<TypeDescription>>(response, ref result, ref systemTypes);
+                DeserializeResponse<IList<TypeDescription>>(response, out result, out systemTypes);
                 if (result != ConfigurationResult.Ok)
                 {
                     systemTypes = new List<TypeDescription>();
@@ -254,7 +254,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString("GetSystemDefinitions", out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<Int32>>(response, ref result, ref systemIds);
+                DeserializeResponse<IList<Int32>>(response, out result, out systemIds);
                 if (result != ConfigurationResult.Ok)
                 {
                     systemIds = new List<Int32>();
@@ -271,7 +271,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString(path, out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<SystemDefinition>(response, ref result, ref systemDefinition);
+                DeserializeResponse<SystemDefinition>(response, out result, out systemDefinition);
                 if (result != ConfigurationResult.Ok)
                 {
                     systemDefinition = null;
@@ -289,7 +289,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -310,7 +310,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString("TestSystemDefinition", HttpMethod.Post, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<Int32>(response, ref error, ref systemId);
+                DeserializeResponse<Int32>(response, out error, out systemId);
                 if (error != ConfigurationResult.Ok)
                 {
                     systemId = -1;
@@ -331,7 +331,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString("AddSystemDefinition", HttpMethod.Post, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -352,7 +352,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Delete, String.Empty, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -383,7 +383,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -405,7 +405,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -449,7 +449,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString(path, out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<TypeDescription>>(response, ref result, ref eventTypes);
+                DeserializeResponse<IList<TypeDescription>>(response, out result, out eventTypes);
                 if (result != ConfigurationResult.Ok)
                 {
                     eventTypes = new List<TypeDescription>();
@@ -468,7 +468,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString("GetEventDefinitions", out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<Int32>>(response, ref result, ref eventIds);
+                DeserializeResponse<IList<Int32>>(response, out result, out eventIds);
                 if (result != ConfigurationResult.Ok)
                 {
                     eventIds = new List<Int32>();
@@ -485,7 +485,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString(path, out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<EventDefinition>(response, ref result, ref eventDefinition);
+                DeserializeResponse<EventDefinition>(response, out result, out eventDefinition);
                 if (result != ConfigurationResult.Ok)
                 {
                     eventDefinition = null;
@@ -503,7 +503,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -524,7 +524,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString("AddEventDefinition", HttpMethod.Post, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -545,7 +545,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Delete, String.Empty, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -576,7 +576,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -598,7 +598,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -624,7 +624,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString(path, out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<TypeDescription>>(response, ref result, ref actionTypes);
+                DeserializeResponse<IList<TypeDescription>>(response, out result, out actionTypes);
                 if (result != ConfigurationResult.Ok)
                 {
                     actionTypes = new List<TypeDescription>();
@@ -643,7 +643,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString("GetActionDefinitions", out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<Int32>>(response, ref result, ref actionIds);
+                DeserializeResponse<IList<Int32>>(response, out result, out actionIds);
                 if (result != ConfigurationResult.Ok)
                 {
                     actionIds = new List<Int32>();
@@ -660,7 +660,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString(path, out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ActionDefinition>(response, ref result, ref actionDefinition);
+                DeserializeResponse<ActionDefinition>(response, out result, out actionDefinition);
                 if (result != ConfigurationResult.Ok)
                 {
                     actionDefinition = null;
@@ -678,7 +678,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -706,7 +706,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString("AddActionDefinition", HttpMethod.Post, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -727,7 +727,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Delete, String.Empty, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -758,7 +758,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -780,7 +780,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;
@@ -823,7 +823,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString("GetActivityLog", out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<SystemLogEntry>>(response, ref result, ref logEntries);
+                DeserializeResponse<IList<SystemLogEntry>>(response, out result, out logEntries);
                 if (result != ConfigurationResult.Ok)
                 {
                     logEntries = new List<SystemLogEntry>();
@@ -840,7 +840,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString("GetActivityLog", HttpMethod.Post, requestParameter, out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<SystemLogEntry>>(response, ref result, ref logEntries);
+                DeserializeResponse<IList<SystemLogEntry>>(response, out result, out logEntries);
                 if (result != ConfigurationResult.Ok)
                 {
                     logEntries = new List<SystemLogEntry>();
@@ -857,7 +857,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String encodedContent = null;
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<String>(response, ref result, ref encodedContent);
+                DeserializeResponse<String>(response, out result, out encodedContent);
                 if (result == ConfigurationResult.Ok)
                 {
                     content = Convert.FromBase64String(encodedContent);
@@ -880,7 +880,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString("GetActivityLogActionTypes", out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<SystemTypeProperty>>(response, ref result, ref logActionTypes);
+                DeserializeResponse<IList<SystemTypeProperty>>(response, out result, out logActionTypes);
                 if (result != ConfigurationResult.Ok)
                 {
                     logActionTypes = new List<SystemTypeProperty>();
@@ -896,7 +896,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = DownloadString("GetActivityLogEventTypes", out result);
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<IList<SystemTypeProperty>>(response, ref result, ref logEventTypes);
+                DeserializeResponse<IList<SystemTypeProperty>>(response, out result, out logEventTypes);
                 if (result != ConfigurationResult.Ok)
                 {
                     logEventTypes = new List<SystemTypeProperty>();
@@ -917,7 +917,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String encodedContent = null;
             if (result == ConfigurationResult.Ok)
             {
-                DeserializeResponse<String>(response, ref result, ref encodedContent);
+                DeserializeResponse<String>(response, out result, out encodedContent);
                 if (result == ConfigurationResult.Ok)
                 {
                     content = Convert.FromBase64String(encodedContent);
@@ -939,7 +939,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.Proxies
             String response = UploadString(path, HttpMethod.Put, requestParameter, out error);
             if (error == ConfigurationResult.Ok)
             {
-                DeserializeResponse<ConfigurationResult>(response, ref error, ref result);
+                DeserializeResponse<ConfigurationResult>(response, out error, out result);
                 if (error != ConfigurationResult.Ok)
                 {
                     result = error;

@@ -29,6 +29,7 @@ public class EntityWithName
     /// A serializable property of type <see cref="entityId"/>.
     /// This property is json serializable.
     /// </summary>
+    [System.Text.Json.Serialization.JsonInclude]
     public int entityId
     {
         get; private set;
@@ -38,6 +39,7 @@ public class EntityWithName
     /// A serializable property of type <see cref="name"/>.
     /// This property is json serializable.
     /// </summary>
+    [System.Text.Json.Serialization.JsonInclude]
     public string name
     {
         get; private set;

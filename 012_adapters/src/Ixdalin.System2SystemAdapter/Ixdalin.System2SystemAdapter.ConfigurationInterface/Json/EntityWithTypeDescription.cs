@@ -28,6 +28,7 @@ public class EntityWithTypeDescription
     /// A serializable property of type <see cref="entityId"/>.
     /// This property is json serializable.
     /// </summary>
+    [System.Text.Json.Serialization.JsonInclude]
     public int entityId
     {
         get; private set;
@@ -37,6 +38,7 @@ public class EntityWithTypeDescription
     /// A serializable property of <see cref="entityId"/> and a description of type <see cref="TypeDescription"/>.
     /// This property is json serializable.
     /// </summary>
+    [System.Text.Json.Serialization.JsonInclude]
     public TypeDescription description
     {
         get; private set;

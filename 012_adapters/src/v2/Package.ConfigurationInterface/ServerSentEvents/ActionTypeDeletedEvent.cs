@@ -44,7 +44,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.ServerSentEvents
         {
             get
             {
-                return ((EntityWithTypeDescription)data).entityId;
+                return ((EntityWithName)data).entityId;
             }
         }
 

@@ -626,7 +626,9 @@ public enum TOICallTiming
 	/// <summary>Start in time shifted mode (call ON only)</summary>
 	OICTM_TIME_SHIFTED	= 0x01,
 	/// <summary>Start in monitored mode (call ON AND call OFF)</summary>
-	OICTM_MONITORED		= 0x02
+	OICTM_MONITORED		= 0x02,
+	/// <summary>Start now and end as planned (the only timing CreateCallEx2/CreateCallEx3 accept)</summary>
+	OI_CALL_TIMING_NOW_END_OF_PLANNED	= 0x03
 }
 
 // OI CALLOUTPUTHANDLING
@@ -640,7 +642,9 @@ public enum TOICallOutputHandling
 	/// <summary>Audio output is unreserved. Call has to enter on AudioRouting</summary>
 	OICOH_NON_PARTIAL	= 0x01,
 	/// <summary>Audio is mixed with BGM music for this call</summary>
-	OICOH_STACKED		= 0x02
+	OICOH_STACKED		= 0x02,
+	/// <summary>Audio output is handled synchronously (the only handling CreateCallEx2/CreateCallEx3 accept)</summary>
+	OI_OUTPUT_HANDLING_SYNCHRONOUS	= 0x03
 }
 
 // OI CALLSTACKINGMODE

@@ -55,7 +55,7 @@ namespace Ixdalin.LicenseServer.ConfigurationInterface.Proxies
             var result = DownloadString(nameof(GetFeatures), out var res);
             if (res == ConfigurationResult.Ok)
             {
-                DeserializeResponse(result, ref res, ref licensinfo);
+                DeserializeResponse(result, out res, out licensinfo);
                 if (res != ConfigurationResult.Ok)
                 {
                     licensinfo = null;
@@ -76,7 +76,7 @@ namespace Ixdalin.LicenseServer.ConfigurationInterface.Proxies
             var result = DownloadString(url, out var res);
             if (res == ConfigurationResult.Ok)
             {
-                DeserializeResponse(result, ref res, ref isFeatureAvailable);
+                DeserializeResponse(result, out res, out isFeatureAvailable);
                 if (res != ConfigurationResult.Ok)
                 {
                     isFeatureAvailable = -1;
@@ -91,7 +91,7 @@ namespace Ixdalin.LicenseServer.ConfigurationInterface.Proxies
             var result = DownloadString(nameof(GetEmptyCapability), out var res);
             if (res == ConfigurationResult.Ok)
             {
-                DeserializeResponse(result, ref res, ref emptyCapability);
+                DeserializeResponse(result, out res, out emptyCapability);
                 if (res != ConfigurationResult.Ok)
                 {
                     emptyCapability = null;
@@ -111,7 +111,7 @@ namespace Ixdalin.LicenseServer.ConfigurationInterface.Proxies
             var result = UploadString(nameof(GenerateCapability), HttpMethod.Put, SerializeRequest(generateData), out var res);
             if (res == ConfigurationResult.Ok)
             {
-                DeserializeResponse(result, ref res, ref capabilityResponse);
+                DeserializeResponse(result, out res, out capabilityResponse);
                 if (res != ConfigurationResult.Ok)
                 {
                     capabilityResponse = null;
@@ -131,7 +131,7 @@ namespace Ixdalin.LicenseServer.ConfigurationInterface.Proxies
             var result = UploadString(nameof(ProcessCapability), HttpMethod.Post, SerializeRequest(capabilityResponse), out var res);
             if (res == ConfigurationResult.Ok)
             {
-                DeserializeResponse(result, ref res, ref capabilityResult);
+                DeserializeResponse(result, out res, out capabilityResult);
                 if (res != ConfigurationResult.Ok)
                 {
                     capabilityResult = -1;

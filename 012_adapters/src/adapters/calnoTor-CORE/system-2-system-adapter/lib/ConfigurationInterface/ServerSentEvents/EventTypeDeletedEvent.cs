@@ -26,7 +26,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.ServerSentEvents
             }
         }
 
-        [JsonIgnore] public int SystemId => ((EntityWithTypeDescription)data!).entityId;
+        [JsonIgnore] public int SystemId => ((EntityWithName)data!).entityId;
         [JsonIgnore] public string? Name => ((EntityWithName)data!).name;
     }
 }
