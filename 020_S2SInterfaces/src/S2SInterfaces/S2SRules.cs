@@ -90,6 +90,7 @@ namespace Ixdalin.System2SystemAdapter.S2SInterfaces
             private static Dictionary<RelationalOperator, string> m_operators = new()
             {
                 [RelationalOperator.None]                = "==",
+                [RelationalOperator.Trigger]             = "==",
                 [RelationalOperator.Equal]               = "==",
                 [RelationalOperator.NotEqual]            = "!=",
                 [RelationalOperator.GreaterThan]         = ">",

@@ -59,7 +59,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 			//MQTT connection setup with client certificates fails with a "request to upgrade was denied"
 			//in the broker log for unknown reason, so we just do not check this at the moment. Otherwise
 			//we will add the same user to a new broker again and again...
-			MqttCommunicationResult connectResult = MqttCommunicationResult.CommunicationError;
+			MqttCommunicationResult connectResult = MqttCommunicationResult.AuthorizationFailure;
 
 			if (File.Exists(passwordFile))
 			{
@@ -71,7 +71,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 				do
 				{
 					connectResult = mqttCommunication.CheckMosquittoConnection(mqttServer, mqttPort, bUseTls, userName, result);
-					if (MqttCommunicationResult.AuthenticationOrAuthorisationError == connectResult)
+					if (MqttCommunicationResult.Failure == connectResult)
 					{
 						if (logger != null)
 						{
@@ -79,10 +79,10 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 						}
 						Thread.Sleep(5000);
 					}
-				} while ((MqttCommunicationResult.AuthenticationOrAuthorisationError == connectResult));
+				} while ((MqttCommunicationResult.Failure == connectResult));
 			}
 
-			if (MqttCommunicationResult.CommunicationError == connectResult)
+			if (MqttCommunicationResult.AuthorizationFailure == connectResult)
 			{
 				result = CreatePassword(logger, passwordFile);
 				CreateMqttUser(logger, userName, result, mqttTopic, includeSubTopics, readAccess, writeAccess);

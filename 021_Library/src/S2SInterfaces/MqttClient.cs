@@ -268,7 +268,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 
               m_connectTime = DateTime.UtcNow;
               MqttCommunicationResult rc = m_mqttCommunication.Initialize(m_mqttBroker, m_mqttBrokerPort, m_mqttUseTls, m_mqttUsername, m_mqttPassword, m_mqttClientId, m_subscriptionTopics, string.Format(CultureInfo.InvariantCulture, "{0}/{1}", S2SSettings.MqttClientsTopic, m_clientName), SerializeObject(new JsonEventValue(S2STOPIC_CLIENTS_OFFLINE)));
-              if (MqttCommunicationResult.Successful == rc)
+              if (MqttCommunicationResult.ConnectOk == rc)
               {
                 m_logger.LogDebug("MqttClient \"{0}\" connected", m_clientName);
                 m_bConnected = true;
@@ -280,7 +280,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
                 m_connectTime = DateTime.MaxValue;
                 m_logger.LogWarning("MqttClient \"{0}\" reconnect failed, rc = \"{1}\"", m_clientName, rc);
 
-                if (MqttCommunicationResult.NotAuthorised == rc)
+                if (MqttCommunicationResult.AuthorizationFailure == rc)
                 {
                   // Stop reconnecting 
                   m_reconnectTimer.Change(-1, -1);

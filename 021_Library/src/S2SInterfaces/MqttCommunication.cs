@@ -2,7 +2,6 @@ using Ixdalin.CalnoTor.Utilities;
 using Ixdalin.System2SystemAdapter.ConfigurationInterface.Json;
 using Ixdalin.System2SystemAdapter.S2SInterfaces;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Protocol;
 using System;
 using System.Collections.Generic;
@@ -43,8 +42,8 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 
     public MqttCommunicationResult CheckMosquittoConnection(string broker, int port, bool useTls, string userName, string password)
     {
-      MqttCommunicationResult rc = MqttCommunicationResult.ConnectionFailed;
-      using (IMqttClient mqtt_client = new MqttFactory().CreateMqttClient())
+      MqttCommunicationResult rc = MqttCommunicationResult.Failure;
+      using (IMqttClient mqtt_client = new MqttClientFactory().CreateMqttClient())
       {
         MqttClientOptionsBuilder builder = new MqttClientOptionsBuilder()
           .WithTcpServer(broker, port)
@@ -53,28 +52,29 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 
         if (useTls)
         {
-          builder.WithTls(new MqttClientOptionsBuilderTlsParameters
-          {
-            UseTls = true,
-            CertificateValidationHandler = cnt => cnt.SslPolicyErrors == SslPolicyErrors.None
-          });
+          builder.WithTlsOptions(tls => tls
+            .UseTls(true)
+            .WithCertificateValidationHandler(cnt => cnt.SslPolicyErrors == SslPolicyErrors.None));
         }
 
         MqttClientOptions options = builder.Build();
 
         try
         {
-          mqtt_client.ConnectAsync(options).Wait(MQTTBROKER_TIMEOUT);
+          if (IsRefusedLogin(mqtt_client.ConnectAsync(options), userName))
+          {
+            rc = MqttCommunicationResult.AuthorizationFailure;
+          }
           if (mqtt_client.IsConnected)
           {
-            rc = MqttCommunicationResult.Successful;
+            rc = MqttCommunicationResult.ConnectOk;
             mqtt_client.DisconnectAsync().Wait(MQTTBROKER_TIMEOUT);
           }
         }
         catch (AggregateException ex)
         {
           // unknown fail
-          rc = MqttCommunicationResult.ConnectionFailed;
+          rc = MqttCommunicationResult.Failure;
 
           // User auth fail (our solely aggregate exception we handle)
           if (null != ex && null != ex.InnerException)
@@ -83,7 +83,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
             {
               if (ex.InnerException.Message.Contains("NotAuthorized", StringComparison.OrdinalIgnoreCase))
               {
-                rc = MqttCommunicationResult.NotAuthorised;
+                rc = MqttCommunicationResult.AuthorizationFailure;
               }
             }
           }
@@ -96,14 +96,14 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 
     public MqttCommunicationResult Initialize(string host, int port, bool useTls, string userName, string password, string clientId, List<string> subscriptionTopics, string willTopic, string willPayload)
     {
-      MqttCommunicationResult rc = MqttCommunicationResult.ConnectionFailed;
+      MqttCommunicationResult rc = MqttCommunicationResult.Failure;
 
       m_willTopic = willTopic;
       m_willPayload = willPayload;
 
       lock (m_locker)
       {
-        MqttFactory mqtt_factory = new MqttFactory();
+        MqttClientFactory mqtt_factory = new MqttClientFactory();
         m_client = mqtt_factory.CreateMqttClient();
 
         MqttClientOptionsBuilder builder = new MqttClientOptionsBuilder()
@@ -121,17 +121,18 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 
         if (useTls)
         {
-          builder.WithTls(new MqttClientOptionsBuilderTlsParameters
-          {
-            UseTls = true,
-            CertificateValidationHandler = cnt => cnt.SslPolicyErrors == SslPolicyErrors.None
-          });
+          builder.WithTlsOptions(tls => tls
+            .UseTls(true)
+            .WithCertificateValidationHandler(cnt => cnt.SslPolicyErrors == SslPolicyErrors.None));
         }
         MqttClientOptions options = builder.Build();
 
         try
         {
-          m_client.ConnectAsync(options).Wait(MQTTBROKER_TIMEOUT);
+          if (IsRefusedLogin(m_client.ConnectAsync(options), userName))
+          {
+            rc = MqttCommunicationResult.AuthorizationFailure;
+          }
         }
         catch (AggregateException ex)
         {
@@ -142,7 +143,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
               if (ex.InnerException.Message.Contains("NotAuthorized", StringComparison.OrdinalIgnoreCase))
               {
                 m_logger?.LogWarning("MqttCommunication.Initialize authentication error for user \"{0}\"", userName);
-                rc = MqttCommunicationResult.NotAuthorised;
+                rc = MqttCommunicationResult.AuthorizationFailure;
               }
               else
               {
@@ -163,7 +164,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
                 if (null != e.ApplicationMessage && null != e.ApplicationMessage.Topic)
                 {
                   string[] sToken = e.ApplicationMessage.Topic.Split('/');
-                  string sPayload = (null != e.ApplicationMessage.Payload) ? Encoding.UTF8.GetString(e.ApplicationMessage.Payload) : string.Empty;
+                  string sPayload = e.ApplicationMessage.ConvertPayloadToString() ?? string.Empty;
 
                   // Ignore topics with a leading slash (/admin, /events etc)
                   if (null != sToken && sToken.Length > 0 && !string.IsNullOrEmpty(sToken[0]))
@@ -219,7 +220,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
             }
             return Task.CompletedTask;
           };
-          rc = MqttCommunicationResult.Successful;
+          rc = MqttCommunicationResult.ConnectOk;
         }
         else
         {
@@ -228,6 +229,20 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
         }
       }
       return rc;
+    }
+
+    /// <summary>
+    /// Waits for the connect result: MQTTnet 5 reports a refused login in the result code instead of throwing.
+    /// </summary>
+    private bool IsRefusedLogin(Task<MqttClientConnectResult> connecting, string userName)
+    {
+      bool refused = connecting.Wait(MQTTBROKER_TIMEOUT) &&
+        (connecting.Result.ResultCode == MqttClientConnectResultCode.NotAuthorized || connecting.Result.ResultCode == MqttClientConnectResultCode.BadUserNameOrPassword);
+      if (refused)
+      {
+        m_logger?.LogWarning("MqttCommunication authentication error for user \"{0}\": {1}", userName, connecting.Result.ResultCode);
+      }
+      return refused;
     }
 
     public bool Publish(string topic, string payload, bool retain)

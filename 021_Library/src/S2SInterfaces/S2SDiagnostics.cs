@@ -2,6 +2,7 @@ using Ixdalin.CalnoTor.Utilities;
 using System;
 using System.Diagnostics;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
 {

@@ -468,12 +468,12 @@ namespace Ixdalin.System2SystemAdapter.S2SRuleCreator.NodeRed
                 }
                 else
                 {
-                    var result = MqttCommunicationResult.Success;
+                    var result = MqttCommunicationResult.ConnectOk;
                     if(!m_mqttCommunication.IsConnected)
                     {
                         result = m_mqttCommunication.Initialize(m_mqttServer, m_mqttPort, m_mqqtUseTls, m_mqttUser, m_mqttPassword, $"{m_mqttUser}_TestClient", null, null, null);
                     }
-                    if(result == MqttCommunicationResult.Success)
+                    if(result == MqttCommunicationResult.ConnectOk)
                     {
                         string result2 = GetData(Node_Red_Method_Login, Node_Red_Version2);
                         if (!string.IsNullOrEmpty(result2))
@@ -502,7 +502,7 @@ namespace Ixdalin.System2SystemAdapter.S2SRuleCreator.NodeRed
                             }
                         }
                     }
-                    else if(MqttCommunicationResult.NotAuthorized == result)
+                    else if(MqttCommunicationResult.AuthorizationFailure == result)
                     {
                         m_logger?.LogWarning("NodeRedRuleCreator mqtt authorization failure for user \"{0}\". Recreate password", m_mqttUser);
                         m_mqttPassword = MqttBrokerUsers.AddUser(m_logger, m_mqttCommunication, m_mqttServer, m_mqttPort, m_mqqtUseTls, m_mqttUser, string.Empty, true, true, true);

@@ -105,7 +105,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
 
         private static ConfigurationResult AuthorizedSetSystemDefinition(string connectionId, int systemId, SystemDefinition? definition)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (!s_lockedConfigFile)
             {
                 bool lockedByMe = false;
@@ -127,14 +127,14 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
 
         private static ConfigurationResult AuthorizedDeleteSystemDefinition(string connectionId, int systemId)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (!s_lockedConfigFile)
             {
                 bool lockedByMe = false;
@@ -147,7 +147,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                     if (Program.AdapterServer != null)
                     {
                         result = Program.AdapterServer.DeleteSystemDefinition(systemId);
-                        if (result == ConfigurationResult.Okay)
+                        if (result == ConfigurationResult.Ok)
                         {
                             lock(s_locker)
                             {
@@ -163,7 +163,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
@@ -171,7 +171,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         private ConfigurationResult AuthorizedLockSystemDefinition(string connectionId, int systemId)
         {
             Logger?.LogDebug("Lock system definition {0} without authorization check", systemId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (!s_lockedConfigFile)
             {
                 var systemDefinition = AuthorizedGetSystemDefinition(systemId);
@@ -194,12 +194,12 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.NotFound;
+                    result = ConfigurationResult.UnknownEntity;
                 }
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
@@ -207,7 +207,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         private ConfigurationResult AuthorizedUnlockSystemDefinition(string connectionId, int systemId)
         {
             Logger?.LogDebug("Unlock system definition {0} without authorization check", systemId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (!s_lockedConfigFile)
             {
                 var systemDefinition = AuthorizedGetSystemDefinition(systemId);
@@ -230,19 +230,19 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.NotFound;
+                    result = ConfigurationResult.UnknownEntity;
                 }
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
 
         private ConfigurationResult EnableDisableSystemDefinitions(string connectionId, IList<int>? systemIds, bool enable)
         {
-            var result = ConfigurationResult.Okay;
+            var result = ConfigurationResult.Ok;
             if (systemIds!=null)
             {
                 Logger?.LogDebug("{0}able {1} systems", enable?"En":"Dis", systemIds.Count);
@@ -259,12 +259,12 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                                                                     if (definition != null)
                                                                     {
                                                                         var lockResult = AuthorizedLockSystemDefinition(connectionId, systemId);
-                                                                        if (lockResult == ConfigurationResult.Okay)
+                                                                        if (lockResult == ConfigurationResult.Ok)
                                                                         {
                                                                             definition.Connect = enable;
                                                                             
                                                                             lockResult = AuthorizedSetSystemDefinition(connectionId, systemId, definition);
-                                                                            if (lockResult != ConfigurationResult.Okay)
+                                                                            if (lockResult != ConfigurationResult.Ok)
                                                                             {
                                                                                 numFailures++;
                                                                             }
@@ -314,7 +314,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
 
         private static ConfigurationResult AuthorizedDeleteEventDefinition(string connectionId, int eventId)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (!s_lockedConfigFile)
             {
                 bool lockedByMe = false;
@@ -327,7 +327,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                     if (Program.AdapterServer != null)
                     {
                         result = Program.AdapterServer.DeleteEventDefinition(eventId);
-                        if (result == ConfigurationResult.Okay)
+                        if (result == ConfigurationResult.Ok)
                         {
                             lock(s_locker)
                             {
@@ -343,7 +343,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
@@ -351,7 +351,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         private ConfigurationResult AuthorizedLockEventDefinition(string connectionId, int eventId)
         {
             Logger?.LogDebug("Lock event definition {0} without authorization check", eventId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (!s_lockedConfigFile)
             {
                 var eventDefinition = AuthorizedGetEventDefinition(eventId);
@@ -374,12 +374,12 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.NotFound;
+                    result = ConfigurationResult.UnknownEntity;
                 }
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
@@ -387,7 +387,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         private ConfigurationResult AuthorizedUnlockEventDefinition(string connectionId, int eventId)
         {
             Logger?.LogDebug("Unlock event definition {0} without authorization check", eventId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (IsAuthorized(WebAuthorizations.WriteEvents))
             {
                 if (!s_lockedConfigFile)
@@ -412,12 +412,12 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                     }
                     else
                     {
-                        result = ConfigurationResult.NotFound;
+                        result = ConfigurationResult.UnknownEntity;
                     }
                 }
                 else
                 {
-                    result = ConfigurationResult.GlobalLock;
+                    result = ConfigurationResult.ConfigurationFileLocked;
                 }
             }
             return result;
@@ -447,7 +447,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
 
         private static ConfigurationResult AuthorizedSetActionDefinition(string connectionId, int actionId, ActionDefinition? definition)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (!s_lockedConfigFile)
             {
                 bool lockedByMe = false;
@@ -469,14 +469,14 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
 
         private static ConfigurationResult AuthorizedDeleteActionDefinition(string connectionId, int actionId)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (!s_lockedConfigFile)
             {
                 bool lockedByMe = false;
@@ -489,7 +489,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                     if (Program.AdapterServer != null)
                     {
                         result = Program.AdapterServer.DeleteActionDefinition(actionId);
-                        if (result == ConfigurationResult.Okay)
+                        if (result == ConfigurationResult.Ok)
                         {
                             lock(s_locker)
                             {
@@ -505,7 +505,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
@@ -513,7 +513,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         private ConfigurationResult AuthorizedLockActionDefinition(string connectionId, int actionId)
         {
             Logger?.LogDebug("Lock action definition {0} without authorization check", actionId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (!s_lockedConfigFile)
             {
                 var actionDefinition = AuthorizedGetActionDefinition(actionId);
@@ -536,12 +536,12 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.NotFound;
+                    result = ConfigurationResult.UnknownEntity;
                 }
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
@@ -549,7 +549,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         private ConfigurationResult AuthorizedUnlockActionDefinition(string connectionId, int actionId)
         {
             Logger?.LogDebug("Unlock action definition {0} without authorization check", actionId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (!s_lockedConfigFile)
             {
                 var actionDefinition = AuthorizedGetActionDefinition(actionId);
@@ -572,19 +572,19 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.NotFound;
+                    result = ConfigurationResult.UnknownEntity;
                 }
             }
             else
             {
-                result = ConfigurationResult.GlobalLock;
+                result = ConfigurationResult.ConfigurationFileLocked;
             }
             return result;
         }
 
         private ConfigurationResult EnableDisableActionDefinitions(string connectionId, IList<int>? actionIds, bool enable)
         {
-            var result = ConfigurationResult.Okay;
+            var result = ConfigurationResult.Ok;
             if (actionIds!=null)
             {
                 Logger?.LogDebug("{0}able {1} actions", enable?"En":"Dis", actionIds.Count);
@@ -601,12 +601,12 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                                                                     if (definition != null)
                                                                     {
                                                                         var lockResult = AuthorizedLockActionDefinition(connectionId, actionId);
-                                                                        if (lockResult == ConfigurationResult.Okay)
+                                                                        if (lockResult == ConfigurationResult.Ok)
                                                                         {
                                                                             definition.IsEnabled = enable;
                                                                             
                                                                             lockResult = AuthorizedSetActionDefinition(connectionId, actionId, definition);
-                                                                            if (lockResult != ConfigurationResult.Okay)
+                                                                            if (lockResult != ConfigurationResult.Ok)
                                                                             {
                                                                                 numFailures++;
                                                                             }
@@ -753,7 +753,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("SetSystemDefinition")]
         public ConfigurationResult SetSystemDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "si")] int systemId, [FromBody] SystemDefinition? definition)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.Configuration))
             {
                 result = AuthorizedSetSystemDefinition(connectionId, systemId, definition);
@@ -782,7 +782,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("AddSystemDefinition")]
         public ConfigurationResult AddSystemDefinition([FromBody] SystemDefinition? definition)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.Configuration))
             {
                 if (!s_lockedConfigFile)
@@ -794,7 +794,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.GlobalLock;
+                    result = ConfigurationResult.ConfigurationFileLocked;
                 }
             }
             return result;
@@ -805,7 +805,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("DeleteSystemDefinition")]
         public ConfigurationResult DeleteSystemDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "si")] int systemId)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.Configuration))
             {
                 result = AuthorizedDeleteSystemDefinition(connectionId, systemId);
@@ -818,7 +818,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("DeleteSystemDefinitions")]
         public ConfigurationResult DeleteSystemDefinitions([FromQuery(Name = "ci")] string connectionId, [FromBody] IList<int>? systemIds)
         {
-            var result = ConfigurationResult.Okay;
+            var result = ConfigurationResult.Ok;
             if (systemIds!=null)
             {
                 Logger?.LogDebug("Delete configuration of {0} systems", systemIds.Count);
@@ -832,10 +832,10 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                                                                 foreach (var systemId in systemIds)
                                                                 {
                                                                     var lockResult = AuthorizedLockSystemDefinition(connectionId, systemId);
-                                                                    if (lockResult == ConfigurationResult.Okay)
+                                                                    if (lockResult == ConfigurationResult.Ok)
                                                                     {
                                                                         lockResult = AuthorizedDeleteSystemDefinition(connectionId, systemId);
-                                                                        if (lockResult != ConfigurationResult.Okay)
+                                                                        if (lockResult != ConfigurationResult.Ok)
                                                                         {
                                                                             AuthorizedUnlockSystemDefinition(connectionId, systemId);
                                                                             numFailures++;
@@ -866,7 +866,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult LockSystemDefinition([FromQuery(Name = "ci")] string connectionId, [FromBody] int systemId)
         {
             Logger?.LogDebug("Lock system definition {0}", systemId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (IsAuthorized(WebAuthorizations.Configuration))
             {
                 result = AuthorizedLockSystemDefinition(connectionId, systemId);
@@ -880,7 +880,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult UnlockSystemDefinition([FromQuery(Name = "ci")] string connectionId, [FromBody] int systemId)
         {
             Logger?.LogDebug("Unlock system definition {0}", systemId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (IsAuthorized(WebAuthorizations.Configuration))
             {
                 result = AuthorizedUnlockSystemDefinition(connectionId, systemId);
@@ -964,7 +964,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("SetEventDefinition")]
         public ConfigurationResult SetEventDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ei")] int eventId, [FromBody] EventDefinition? definition)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.WriteEvents))
             {
                 if (!s_lockedConfigFile)
@@ -988,7 +988,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.GlobalLock;
+                    result = ConfigurationResult.ConfigurationFileLocked;
                 }
             }
             return result;
@@ -999,7 +999,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("AddEventDefinition")]
         public ConfigurationResult AddEventDefinition([FromBody] EventDefinition? definition)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.WriteEvents))
             {
                 if (!s_lockedConfigFile)
@@ -1011,7 +1011,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.GlobalLock;
+                    result = ConfigurationResult.ConfigurationFileLocked;
                 }
             }
             return result;
@@ -1022,7 +1022,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("DeleteEventDefinition")]
         public ConfigurationResult DeleteEventDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ei")] int eventId)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.WriteEvents))
             {
                 result = AuthorizedDeleteEventDefinition(connectionId, eventId);
@@ -1035,7 +1035,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("DeleteEventDefinitions")]
         public ConfigurationResult DeleteEventDefinitions([FromQuery(Name = "ci")] string connectionId, [FromBody] IList<int>? eventIds)
         {
-            var result = ConfigurationResult.Okay;
+            var result = ConfigurationResult.Ok;
             if (eventIds!=null)
             {
                 Logger?.LogDebug("Delete configuration of {0} events", eventIds.Count);
@@ -1049,10 +1049,10 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                                                                 foreach (var eventId in eventIds)
                                                                 {
                                                                     var lockResult = AuthorizedLockEventDefinition(connectionId, eventId);
-                                                                    if (lockResult == ConfigurationResult.Okay)
+                                                                    if (lockResult == ConfigurationResult.Ok)
                                                                     {
                                                                         lockResult = AuthorizedDeleteEventDefinition(connectionId, eventId);
-                                                                        if (lockResult != ConfigurationResult.Okay)
+                                                                        if (lockResult != ConfigurationResult.Ok)
                                                                         {
                                                                             AuthorizedUnlockEventDefinition(connectionId, eventId);
                                                                             numFailures++;
@@ -1083,7 +1083,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult LockEventDefinition([FromQuery(Name = "ci")] string connectionId, [FromBody] int eventId)
         {
             Logger?.LogDebug("Lock event definition {0}", eventId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (IsAuthorized(WebAuthorizations.WriteEvents))
             {
                 result = AuthorizedLockEventDefinition(connectionId, eventId);
@@ -1097,7 +1097,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult UnlockEventDefinition([FromQuery(Name = "ci")] string connectionId, [FromBody] int eventId)
         {
             Logger?.LogDebug("Unlock event definition {0}", eventId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (IsAuthorized(WebAuthorizations.WriteEvents))
             {
                 result = AuthorizedUnlockEventDefinition(connectionId, eventId);
@@ -1149,7 +1149,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("SetActionDefinition")]
         public ConfigurationResult SetActionDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ai")] int actionId, [FromBody] ActionDefinition? definition)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.WriteActions))
             {
                 result = AuthorizedSetActionDefinition(connectionId, actionId, definition);
@@ -1178,7 +1178,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("AddActionDefinition")]
         public ConfigurationResult AddActionDefinition([FromBody] ActionDefinition? definition)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.WriteActions))
             {
                 if (!s_lockedConfigFile)
@@ -1190,7 +1190,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 else
                 {
-                    result = ConfigurationResult.GlobalLock;
+                    result = ConfigurationResult.ConfigurationFileLocked;
                 }
             }
             return result;
@@ -1201,7 +1201,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("DeleteActionDefinition")]
         public ConfigurationResult DeleteActionDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ai")] int actionId)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.WriteActions))
             {
                 result = AuthorizedDeleteActionDefinition(connectionId, actionId);
@@ -1214,7 +1214,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("DeleteActionDefinitions")]
         public ConfigurationResult DeleteActionDefinitions([FromQuery(Name = "ci")] string connectionId, [FromBody] IList<int>? actionIds)
         {
-            var result = ConfigurationResult.Okay;
+            var result = ConfigurationResult.Ok;
             if (actionIds!=null)
             {
                 Logger?.LogDebug("Delete configuration of {0} actions", actionIds.Count);
@@ -1228,10 +1228,10 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                                                                 foreach (var actionId in actionIds)
                                                                 {
                                                                     var lockResult = AuthorizedLockActionDefinition(connectionId, actionId);
-                                                                    if (lockResult == ConfigurationResult.Okay)
+                                                                    if (lockResult == ConfigurationResult.Ok)
                                                                     {
                                                                         lockResult = AuthorizedDeleteActionDefinition(connectionId, actionId);
-                                                                        if (lockResult != ConfigurationResult.Okay)
+                                                                        if (lockResult != ConfigurationResult.Ok)
                                                                         {
                                                                             AuthorizedUnlockActionDefinition(connectionId, actionId);
                                                                             numFailures++;
@@ -1262,7 +1262,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult LockActionDefinition([FromQuery(Name = "ci")] string connectionId, [FromBody] int actionId)
         {
             Logger?.LogDebug("Lock action definition {0}", actionId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (IsAuthorized(WebAuthorizations.WriteActions))
             {
                 result = AuthorizedLockActionDefinition(connectionId, actionId);
@@ -1276,7 +1276,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult UnlockActionDefinition([FromQuery(Name = "ci")] string connectionId, [FromBody] int actionId)
         {
             Logger?.LogDebug("Unlock action definition {0}", actionId);
-            ConfigurationResult result = ConfigurationResult.Okay;
+            ConfigurationResult result = ConfigurationResult.Ok;
             if (IsAuthorized(WebAuthorizations.WriteActions))
             {
                 result = AuthorizedUnlockActionDefinition(connectionId, actionId);
@@ -1397,7 +1397,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("SetConfigurationFile")]
         public ConfigurationResult SetConfigurationFile([FromBody] byte[]? configFile)
         {
-            ConfigurationResult result = ConfigurationResult.Failed;
+            ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
             if (IsAuthorized(WebAuthorizations.DiagnosticsUpload))
             {
                 bool locked = false;

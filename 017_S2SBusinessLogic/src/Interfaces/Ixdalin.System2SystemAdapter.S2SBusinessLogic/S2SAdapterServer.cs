@@ -559,7 +559,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             m_logger.LogDebug("{0} / {1} / {2} / {3} / {4} / {5}", "Event", DateTime.Now, e.SystemName,
                 e.TriggerType, e.TriggerName, e.EventValue);
 
-            SystemLogEntry logEntry = new SystemLogEntry(DateTime.Now, LogEntryType.Event, e.SystemName, e.SystemType,
+            SystemLogEntry logEntry = new SystemLogEntry(DateTime.Now, LogEntryType.Trigger, e.SystemName, e.SystemType,
                 SystemProperty.TranslateToExternal(e.TriggerType), SystemProperty.TranslateToExternal(e.TriggerName),
                 SystemProperty.TranslateToExternal(e.EventValue));
             m_dataCollection.AddActivityLogEntry(logEntry);
@@ -577,7 +577,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                 DateTime.Now, e.DeviceName, e.ActionType,
                 e.ActionName, e.ActionProperties);
 
-            SystemLogEntry logEntry = new SystemLogEntry(DateTime.Now, e.ActionProperties == null ? LogEntryType.StopAction : LogEntryType.Action,
+            SystemLogEntry logEntry = new SystemLogEntry(DateTime.Now, e.ActionProperties == null ? LogEntryType.ActionStop : LogEntryType.ActionStart,
                 e.DeviceName, e.DeviceType, e.ActionType, e.ActionName, string.Empty);
             m_dataCollection.AddActivityLogEntry(logEntry);
             m_eventServer?.SendMessage(new ActivityLogEntryAddedEvent(logEntry), EventClientDestinations.All);
@@ -828,7 +828,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                 throw new ArgumentNullException(nameof(definition));
             }
 
-            ConfigurationResult result = ConfigurationResult.ErrorNotFound;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
             if (m_client != null)
             {
                 List<SystemProperty> values = new List<SystemProperty>();
@@ -838,7 +838,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     previousDefinition = m_dataCollection.GetSystemDefinition(systemId);
                     if (previousDefinition != null)
                     {
-                        result = ConfigurationResult.ErrorInvalidArguments;
+                        result = ConfigurationResult.IncompletePropertyValueList;
 
                         // Copy only the system definition properties that are defined in the database.
                         SystemDefinition newDefinition = new SystemDefinition(definition.id, definition.entityName,
@@ -891,13 +891,13 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                             }
                             else
                             {
-                                result = ConfigurationResult.ErrorUnexpected;
+                                result = ConfigurationResult.UnknownProcessingError;
                             }
                         }
                     }
                 }
 
-                if (result == ConfigurationResult.SuccessUpdate)
+                if (result == ConfigurationResult.Ok)
                 {
                     if (previousDefinition.entityName != definition.entityName)
                     {
@@ -925,7 +925,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             else
             {
                 m_logger?.LogError("MqttClient not available");
-                result = ConfigurationResult.ErrorUnexpected;
+                result = ConfigurationResult.UnknownProcessingError;
             }
             return result;
         }
@@ -983,7 +983,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         /// <returns>The result.</returns>
         public ConfigurationResult AddSystemDefinition(SystemDefinition definition)
         {
-            ConfigurationResult result = ConfigurationResult.ErrorInvalidArguments;
+            ConfigurationResult result = ConfigurationResult.IncompletePropertyValueList;
             if (definition != null)
             {
                 List<SystemProperty> values = new List<SystemProperty>();
@@ -1011,7 +1011,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     }
                 }
 
-                if (result == ConfigurationResult.SuccessUpdate)
+                if (result == ConfigurationResult.Ok)
                 {
                     if(definition.Connect)
                     {
@@ -1031,7 +1031,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         /// <returns>The result.</returns>
         public ConfigurationResult DeleteSystemDefinition(int systemId)
         {
-            ConfigurationResult result = ConfigurationResult.ErrorNotFound;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
             if (m_client != null)
             {
                 lock (m_locker)
@@ -1041,16 +1041,16 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     {
                         if (!string.IsNullOrEmpty(definition.SystemTypeName) && !string.IsNullOrEmpty(definition.entityName))
                         {
-                            result = ConfigurationResult.SuccessUpdate;
+                            result = ConfigurationResult.Ok;
                             m_client.PublishConnectionRequest(definition.SystemTypeName, definition.entityName, null);
                         }
 
-                        if (result == ConfigurationResult.SuccessUpdate)
+                        if (result == ConfigurationResult.Ok)
                         {
                             result = m_dataCollection.DeleteSystemDefinition(systemId);
                         }
 
-                        if (result == ConfigurationResult.SuccessUpdate)
+                        if (result == ConfigurationResult.Ok)
                         {
                             m_dataCollection.RemoveSystemData(definition.SystemTypeName, definition.entityName);
 
@@ -1069,7 +1069,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             else
             {
                 m_logger?.LogError("MqttClient not available");
-                result = ConfigurationResult.ErrorUnexpected;
+                result = ConfigurationResult.UnknownProcessingError;
             }
 
             return result;
@@ -1113,7 +1113,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         public ConfigurationResult SetEventDefinition(int eventId, EventDefinition definition)
         {
             ConfigurationResult result = m_dataCollection.SetEventDefinition(eventId, definition);
-            if (result == ConfigurationResult.SuccessUpdate)
+            if (result == ConfigurationResult.Ok)
             {
                 m_eventServer?.SendMessage(new EventDefinitionChangedEvent(GetEventDefinition(eventId)),
                     EventClientDestinations.All);
@@ -1130,7 +1130,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         {
             int id = 0;
             ConfigurationResult result = m_dataCollection.AddEventDefinition(definition, out id);
-            if (result == ConfigurationResult.SuccessUpdate)
+            if (result == ConfigurationResult.Ok)
             {
                 m_eventServer?.SendMessage(new EventDefinitionAddedEvent(GetEventDefinition(id)),
                     EventClientDestinations.All);
@@ -1146,7 +1146,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         public ConfigurationResult DeleteEventDefinition(int eventId)
         {
             ConfigurationResult result = m_dataCollection.DeleteEventDefinition(eventId);
-            if (result == ConfigurationResult.SuccessUpdate)
+            if (result == ConfigurationResult.Ok)
             {
                 m_eventServer?.SendMessage(new EventDefinitionDeletedEvent(eventId),
                     EventClientDestinations.All);
@@ -1196,14 +1196,14 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                 throw new ArgumentNullException(nameof(definition));
             }
 
-            ConfigurationResult result = ConfigurationResult.ErrorNotFound;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
             if (m_client != null)
             {
                 string systemType, systemName, actionType, actionName, eventId;
                 GetActionProperties(definition, out systemType, out systemName, out actionType, out actionName, out eventId);
 
                 result = m_dataCollection.SetActionDefinition(actionId, definition);
-                if (result == ConfigurationResult.SuccessUpdate)
+                if (result == ConfigurationResult.Ok)
                 {
                     if (!string.IsNullOrEmpty(systemType) && !string.IsNullOrEmpty(systemName) &&
                         !string.IsNullOrEmpty(actionType) && !string.IsNullOrEmpty(actionName))
@@ -1217,7 +1217,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             else
             {
                 m_logger?.LogError("MqttClient not available");
-                result = ConfigurationResult.ErrorUnexpected;
+                result = ConfigurationResult.UnknownProcessingError;
             }
             return result;
         }
@@ -1265,7 +1265,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         {
             int id = 0;
             ConfigurationResult result = m_dataCollection.AddActionDefinition(definition, out id);
-            if (result == ConfigurationResult.SuccessUpdate)
+            if (result == ConfigurationResult.Ok)
             {
                 m_eventServer?.SendMessage(new ActionDefinitionAddedEvent(GetActionDefinition(id)),
                     EventClientDestinations.All);
@@ -1280,12 +1280,12 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         /// <returns>The result.</returns>
         public ConfigurationResult DeleteActionDefinition(int actionId)
         {
-            ConfigurationResult result = ConfigurationResult.ErrorNotFound;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
             if (m_client != null)
             {
                 ActionDefinition actionDefinition = m_dataCollection.GetActionDefinition(actionId);
                 result = m_dataCollection.DeleteActionDefinition(actionId);
-                if (result == ConfigurationResult.SuccessUpdate)
+                if (result == ConfigurationResult.Ok)
                 {
                     string systemType, systemName, actionType, actionName, eventId;
                     GetActionProperties(actionDefinition, out systemType, out systemName, out actionType, out actionName, out eventId);
@@ -1302,7 +1302,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             else
             {
                 m_logger?.LogError("MqttClient not available");
-                result = ConfigurationResult.ErrorUnexpected;
+                result = ConfigurationResult.UnknownProcessingError;
             }
 
             return result;
@@ -1360,7 +1360,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
         /// <returns>The result.</returns>
         public ConfigurationResult SetConfigurationFile(byte[] configFile)
         {
-            ConfigurationResult result = ConfigurationResult.ErrorFormatIssue;
+            ConfigurationResult result = ConfigurationResult.CorruptConfigurationFile;
             if (m_client != null)
             {
                 lock (m_locker)
@@ -1386,7 +1386,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                     // Load the new configuration
                     result = m_dataCollection.SetConfigurationFile(configFile);
 
-                    if (result == ConfigurationResult.SuccessUpdate)
+                    if (result == ConfigurationResult.Ok)
                     {
                         // Delete the previous systems that are connected.
                         if (m_bDriverHandlerAvailable)
@@ -1408,7 +1408,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
             else
             {
                 m_logger?.LogError("MqttClient not available");
-                result = ConfigurationResult.ErrorUnexpected;
+                result = ConfigurationResult.UnknownProcessingError;
             }
             return result;
         }

@@ -9,6 +9,8 @@ namespace Ixdalin.System2SystemAdapter.S2SInterfaces
         GreaterThan,
         GreaterThanOrEqual,
         LessThan,
-        LessThanOrEqual
+        LessThanOrEqual,
+        Trigger,
+        Undefined
     }
 }

@@ -473,7 +473,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt
                                             {
                                                 new SystemPropertyDescription(nameof(GenericMqttConnectionPropertyTypes.RootTopic),
                                                                                 false,
-                                                                                SystemPropertyDescription.ValueTypeEnum.MqttTopic,
+                                                                                SystemPropertyDescription.ValueTypeEnum.ValueAbsoluteMqttTopic,
                                                                                 SystemPropertyDescription.SystemPropertyList.None),
                                             },
                                             new PropertyValueDictionary());
@@ -503,15 +503,15 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt
                                                                         {
                                                                             new SystemPropertyDescription(nameof(ActionPublishMessagePropertyTypes.Topic),
                                                                                                             false,
-                                                                                                            SystemPropertyDescription.ValueTypeEnum.MqttTopic,
+                                                                                                            SystemPropertyDescription.ValueTypeEnum.ValueAbsoluteMqttTopic,
                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                             new SystemPropertyDescription(nameof(ActionPublishMessagePropertyTypes.Message),
                                                                                                             false,
-                                                                                                            SystemPropertyDescription.ValueTypeEnum.String,
+                                                                                                            SystemPropertyDescription.ValueTypeEnum.ValueString,
                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                             new SystemPropertyDescription(nameof(ActionPublishMessagePropertyTypes.Retained),
                                                                                                             false,
-                                                                                                            SystemPropertyDescription.ValueTypeEnum.Boolean,
+                                                                                                            SystemPropertyDescription.ValueTypeEnum.ValueBoolean,
                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                         },
                                                                         new PropertyValueDictionary()));
@@ -543,21 +543,21 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt
                                                                             new SystemPropertyDescription("EventName",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.MqttBooleanList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                             new SystemPropertyDescription("EventValue",
                                                                                                             false,
                                                                                                             "BooleanList",
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                             new SystemPropertyDescription("RelationalOperator",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.RelationalOperatorList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                         },
                                                                         new PropertyValueDictionary()
                                                                         {
                                                                                 { nameof(GenericMqttValueTypes.MqttBooleanList), new List<string>(m_devices[systemName].TopicEvents.Keys) },
                                                                                 { "BooleanList", ISystemDevice.EVENT_VALUE_BOOLEAN_VALUES_LIST },
-                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList),  new List<string>() { nameof(EventChangedEventArgs.RelationalOperatorType.Equal) }},
+                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList),  new List<string>() { nameof(RelationalOperator.Equal) }},
                                                                         }
                                                                         ));
                     //--
@@ -571,22 +571,22 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt
                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                             new SystemPropertyDescription("EventValue",
                                                                                                             false,
-                                                                                                            SystemPropertyDescription.ValueTypeEnum.Float,
+                                                                                                            SystemPropertyDescription.ValueTypeEnum.ValueFloat,
                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                             new SystemPropertyDescription("RelationalOperator",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.RelationalOperatorList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                         },
                                                                         new PropertyValueDictionary()
                                                                         {
                                                                                 { nameof(GenericMqttValueTypes.MqttFloatList), new List<string>(m_devices[systemName].TopicEvents.Keys) },
-                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList), new List<string>() { nameof(EventChangedEventArgs.RelationalOperatorType.Equal),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.NotEqual),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.GreaterThan),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.GreaterThanOrEqual),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.LessThan),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.LessThanOrEqual) }
+                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList), new List<string>() { nameof(RelationalOperator.Equal),
+                                                                                                                                                             nameof(RelationalOperator.NotEqual),
+                                                                                                                                                             nameof(RelationalOperator.GreaterThan),
+                                                                                                                                                             nameof(RelationalOperator.GreaterThanOrEqual),
+                                                                                                                                                             nameof(RelationalOperator.LessThan),
+                                                                                                                                                             nameof(RelationalOperator.LessThanOrEqual) }
                                                                                                                                                              },
                                                                         }
                                                                         ));
@@ -598,21 +598,21 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt
                                                                             new SystemPropertyDescription("EventName",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.MqttStringList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                             new SystemPropertyDescription("EventValue",
                                                                                                             false,
-                                                                                                            SystemPropertyDescription.ValueTypeEnum.String,
+                                                                                                            SystemPropertyDescription.ValueTypeEnum.ValueString,
                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                             new SystemPropertyDescription("RelationalOperator",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.RelationalOperatorList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                         },
                                                                         new PropertyValueDictionary()
                                                                         {
                                                                                 { nameof(GenericMqttValueTypes.MqttStringList), new List<string>(m_devices[systemName].TopicEvents.Keys) },
-                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList), new List<string>() { nameof(EventChangedEventArgs.RelationalOperatorType.Equal),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.NotEqual) }
+                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList), new List<string>() { nameof(RelationalOperator.Equal),
+                                                                                                                                                             nameof(RelationalOperator.NotEqual) }
                                                                                                                                                              },
                                                                         }
                                                                         ));
@@ -653,21 +653,21 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt
                                                                             new SystemPropertyDescription("EventName",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.MqttPayloadBooleanList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                             new SystemPropertyDescription("EventValue",
                                                                                                             false,
                                                                                                             "BooleanList",
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                             new SystemPropertyDescription("RelationalOperator",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.RelationalOperatorList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                         },
                                                                         new PropertyValueDictionary()
                                                                         {
                                                                                 { nameof(GenericMqttValueTypes.MqttPayloadBooleanList), listPayloadBoolean },
                                                                                 { "BooleanList", ISystemDevice.EVENT_VALUE_BOOLEAN_VALUES_LIST },
-                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList),  new List<string>() { nameof(EventChangedEventArgs.RelationalOperatorType.Equal) }},
+                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList),  new List<string>() { nameof(RelationalOperator.Equal) }},
                                                                         }
                                                                         ));
                     }
@@ -682,25 +682,25 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt
                                                                             new SystemPropertyDescription("EventName",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.MqttPayloadFloatList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                             new SystemPropertyDescription("EventValue",
                                                                                                             false,
-                                                                                                            SystemPropertyDescription.ValueTypeEnum.Float,
+                                                                                                            SystemPropertyDescription.ValueTypeEnum.ValueFloat,
                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                             new SystemPropertyDescription("RelationalOperator",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.RelationalOperatorList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                         },
                                                                         new PropertyValueDictionary()
                                                                         {
                                                                                 { nameof(GenericMqttValueTypes.MqttPayloadFloatList), listPayloadDouble },
-                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList), new List<string>() { nameof(EventChangedEventArgs.RelationalOperatorType.Equal),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.NotEqual),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.GreaterThan),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.GreaterThanOrEqual),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.LessThan),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.LessThanOrEqual) }
+                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList), new List<string>() { nameof(RelationalOperator.Equal),
+                                                                                                                                                             nameof(RelationalOperator.NotEqual),
+                                                                                                                                                             nameof(RelationalOperator.GreaterThan),
+                                                                                                                                                             nameof(RelationalOperator.GreaterThanOrEqual),
+                                                                                                                                                             nameof(RelationalOperator.LessThan),
+                                                                                                                                                             nameof(RelationalOperator.LessThanOrEqual) }
                                                                                                                                                              },
                                                                         }
                                                                         ));
@@ -716,21 +716,21 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt
                                                                             new SystemPropertyDescription("EventName",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.MqttPayloadStringList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                             new SystemPropertyDescription("EventValue",
                                                                                                             false,
-                                                                                                            SystemPropertyDescription.ValueTypeEnum.String,
+                                                                                                            SystemPropertyDescription.ValueTypeEnum.ValueString,
                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                             new SystemPropertyDescription("RelationalOperator",
                                                                                                             false,
                                                                                                             nameof(GenericMqttValueTypes.RelationalOperatorList),
-                                                                                                            SystemPropertyDescription.SystemPropertyList.Single),
+                                                                                                            SystemPropertyDescription.SystemPropertyList.One),
                                                                         },
                                                                         new PropertyValueDictionary()
                                                                         {
                                                                                 { nameof(GenericMqttValueTypes.MqttPayloadStringList), listPayloadString },
-                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList), new List<string>() { nameof(EventChangedEventArgs.RelationalOperatorType.Equal),
-                                                                                                                                                             nameof(EventChangedEventArgs.RelationalOperatorType.NotEqual) }
+                                                                                { nameof(GenericMqttValueTypes.RelationalOperatorList), new List<string>() { nameof(RelationalOperator.Equal),
+                                                                                                                                                             nameof(RelationalOperator.NotEqual) }
                                                                                                                                                              },
                                                                         }
                                                                         ));

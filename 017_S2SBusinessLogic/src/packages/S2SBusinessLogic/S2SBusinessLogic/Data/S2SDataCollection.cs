@@ -295,18 +295,18 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                     string systemName = "DateTimeDevice";
                     List<TypeDescription> typeDescriptions = new List<TypeDescription>();
                     typeDescriptions.Add(new TypeDescription("EventTime", true, new List<SystemPropertyDescription> { 
-                            new SystemPropertyDescription("EventName", false, "SimpleList", SystemPropertyDescription.SystemPropertyList.type),
-                            new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.DateTime, SystemPropertyDescription.SystemPropertyList.unused),
-                            new SystemPropertyDescription("RelationalOperator", false, "OperatorList", SystemPropertyDescription.SystemPropertyList.type, false, ""),
+                            new SystemPropertyDescription("EventName", false, "SimpleList", SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.ValueTime, SystemPropertyDescription.SystemPropertyList.None),
+                            new SystemPropertyDescription("RelationalOperator", false, "OperatorList", SystemPropertyDescription.SystemPropertyList.One, false, ""),
                         },
                         new PropertyValueDictionary() {
                             { "SimpleList", new List<string> { "ONEVALUE" } },
                             { "OperatorList", new List<string> { nameof(RelationalOperator.Equal), nameof(RelationalOperator.GreaterThanOrEqual), nameof(RelationalOperator.LessThan) } }
                         }));
                     typeDescriptions.Add(new TypeDescription("EventDayOfWeek", true, new List<SystemPropertyDescription> {
-                            new SystemPropertyDescription("EventName", false, "SimpleList", SystemPropertyDescription.SystemPropertyList.type),
-                            new SystemPropertyDescription("EventValue", false, "Daysofweeklist", SystemPropertyDescription.SystemPropertyList.multi),
-                            new SystemPropertyDescription("RelationalOperator", false, "OperatorList", SystemPropertyDescription.SystemPropertyList.type),
+                            new SystemPropertyDescription("EventName", false, "SimpleList", SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("EventValue", false, "Daysofweeklist", SystemPropertyDescription.SystemPropertyList.OneOrMore),
+                            new SystemPropertyDescription("RelationalOperator", false, "OperatorList", SystemPropertyDescription.SystemPropertyList.One),
                     },
                         new PropertyValueDictionary() {
                                 {"SimpleList", new List<string>() {"ONEVALUE",}},
@@ -314,9 +314,9 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                                 { "OperatorList", new List<string> { nameof(RelationalOperator.Equal) } }
                     }));
                     typeDescriptions.Add(new TypeDescription("EventDayOfMonth", true, new List<SystemPropertyDescription> {
-                            new SystemPropertyDescription("EventName", false, "SimpleList", SystemPropertyDescription.SystemPropertyList.type),
-                            new SystemPropertyDescription("EventValue", false, "DayList", SystemPropertyDescription.SystemPropertyList.multi),
-                            new SystemPropertyDescription("RelationalOperator", false, "OperatorList", SystemPropertyDescription.SystemPropertyList.type),
+                            new SystemPropertyDescription("EventName", false, "SimpleList", SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("EventValue", false, "DayList", SystemPropertyDescription.SystemPropertyList.OneOrMore),
+                            new SystemPropertyDescription("RelationalOperator", false, "OperatorList", SystemPropertyDescription.SystemPropertyList.One),
                         },
                         new PropertyValueDictionary() {
                                 { "SimpleList", new List<string>() { "ONEVALUE" } },
@@ -324,9 +324,9 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                                 { "OperatorList", new List<string> { nameof(RelationalOperator.Equal) } }
                         }));
                     typeDescriptions.Add(new TypeDescription("EventMonth", true, new List<SystemPropertyDescription> {
-                            new SystemPropertyDescription("EventName", false, "SimpleList", SystemPropertyDescription.SystemPropertyList.type),
-                            new SystemPropertyDescription("EventValue", false, "MonthList", SystemPropertyDescription.SystemPropertyList.multi),
-                            new SystemPropertyDescription("RelationalOperator", false, "OperatorList", SystemPropertyDescription.SystemPropertyList.type),
+                            new SystemPropertyDescription("EventName", false, "SimpleList", SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("EventValue", false, "MonthList", SystemPropertyDescription.SystemPropertyList.OneOrMore),
+                            new SystemPropertyDescription("RelationalOperator", false, "OperatorList", SystemPropertyDescription.SystemPropertyList.One),
                         },
                         new PropertyValueDictionary() {
                                 {"SimpleList", new List<string>() {"ONEVALUE",}},
@@ -381,7 +381,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                             S2SDataSystemType systemType = m_systemsDriverHandler[systemTypeProperty.Value];
                             if (systemType != null && systemType.ConnectionProperties != null)
                             {
-                                var encryptedProps = systemType.ConnectionProperties.Where(spd => spd.ValueType == SystemPropertyDescription.ValueTypeEnum.Secret)
+                                var encryptedProps = systemType.ConnectionProperties.Where(spd => spd.ValueType == SystemPropertyDescription.ValueTypeEnum.ValueEncodedString)
                                     .Select(spd => spd.Name)
                                     .ToHashSet();
 
@@ -694,7 +694,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult SetSystemDefinition(int systemId, SystemDefinition definition)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidSystemData;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
 
             lock (m_locker)
             {
@@ -702,7 +702,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                 {
                     if (m_bRuleEngineConnected)
                     {
-                        result = ConfigurationResult.OK;
+                        result = ConfigurationResult.Ok;
 
                         string oldname = string.Empty;
 
@@ -725,7 +725,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                                             if (nameProperty.Value == definition.entityName)
                                             {
                                                 m_logger.LogWarning("Cannot change name of systemId {0} to '{1}', because it exists on systemId {2}", systemId, definition.entityName, item.Key);
-                                                result = ConfigurationResult.NameConflict;
+                                                result = ConfigurationResult.DuplicateName;
                                                 break;
                                             }
                                         }
@@ -739,15 +739,15 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                             }
                             else
                             {
-                                result = ConfigurationResult.InvalidName;
+                                result = ConfigurationResult.InvalidCharactersInName;
                             }
                         }
                         else
                         {
-                            result = ConfigurationResult.InvalidData;
+                            result = ConfigurationResult.IncompletePropertyValueList;
                         }
 
-                        if (result == ConfigurationResult.OK)
+                        if (result == ConfigurationResult.Ok)
                         {
                             // 
                             // Change the values
@@ -841,7 +841,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                                 }
                             }
 
-                            if (result == ConfigurationResult.OK)
+                            if (result == ConfigurationResult.Ok)
                             {
                                 m_bConfigDirty = true;
                                 SaveConfigFile();
@@ -851,7 +851,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                     }
                     else
                     {
-                        result = ConfigurationResult.RuleengineConnectionError;
+                        result = ConfigurationResult.SubSystemNodeRedNotAvailable;
                     }
                 }
             }
@@ -868,14 +868,14 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult AddSystemDefinition(SystemDefinition definition, bool discovered, out int systemId)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidSystemData;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
             systemId = INVALID_ID;
 
             if (definition !=null)
             {
                 lock (m_locker)
                 {
-                    result = ConfigurationResult.OK;
+                    result = ConfigurationResult.Ok;
 
                     //
                     // Check if name is valid and not already used by another system
@@ -891,22 +891,22 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
 
                                 if (nameProperty != null && nameProperty.Value == definition.entityName)
                                 {
-                                    result = ConfigurationResult.NameConflict;
+                                    result = ConfigurationResult.DuplicateName;
                                     break;
                                 }
                             }
                         }
                         else
                         {
-                            result = ConfigurationResult.InvalidName;
+                            result = ConfigurationResult.InvalidCharactersInName;
                         }
                     }
                     else
                     {
-                        result = ConfigurationResult.InvalidData;
+                        result = ConfigurationResult.IncompletePropertyValueList;
                     }
 
-                    if (result == ConfigurationResult.OK)
+                    if (result == ConfigurationResult.Ok)
                     {
                         systemId = GetNextId();
 
@@ -956,7 +956,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult DeleteSystemDefinition(int systemId)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidSystemData;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
 
             lock (m_locker)
             {
@@ -973,14 +973,14 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                     {
                         // delete
                         m_systems.Remove(systemId);
-                        result = ConfigurationResult.OK;
+                        result = ConfigurationResult.Ok;
 
                         m_bConfigDirty = true;
                         SaveConfigFile();
                     }
                     else
                     {
-                        result = ConfigurationResult.ReferencedError;
+                        result = ConfigurationResult.EntityInUse;
                     }
                 }
             }
@@ -1041,7 +1041,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult AddActionDefinition(ActionDefinition definition, out int actionId)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidSystemData;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
             actionId = INVALID_ID;
 
             lock (m_locker)
@@ -1050,7 +1050,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                 {
                     if (m_bRuleEngineConnected)
                     {
-                        result = ConfigurationResult.OK;
+                        result = ConfigurationResult.Ok;
 
                         //
                         // Check if name is valid and not already used by another system
@@ -1066,22 +1066,22 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
 
                                     if (nameProperty != null && nameProperty.Value == definition.entityName)
                                     {
-                                        result = ConfigurationResult.NameConflict;
+                                        result = ConfigurationResult.DuplicateName;
                                         break;
                                     }
                                 }
                             }
                             else
                             {
-                                result = ConfigurationResult.InvalidName;
+                                result = ConfigurationResult.InvalidCharactersInName;
                             }
                         }
                         else
                         {
-                            result = ConfigurationResult.InvalidData;
+                            result = ConfigurationResult.IncompletePropertyValueList;
                         }
 
-                        if (result == ConfigurationResult.OK)
+                        if (result == ConfigurationResult.Ok)
                         {
                             actionId = GetNextId();
 
@@ -1144,7 +1144,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                     }
                     else
                     {
-                        result = ConfigurationResult.RuleengineConnectionError;
+                        result = ConfigurationResult.SubSystemNodeRedNotAvailable;
                     }
                 }
             }
@@ -1161,7 +1161,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult DeleteActionDefinition(int actionId)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidSystemData;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
 
             lock (m_locker)
             {
@@ -1198,14 +1198,14 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                             }
 
                         }
-                        result = ConfigurationResult.OK;
+                        result = ConfigurationResult.Ok;
 
                         m_bConfigDirty = true;
                         SaveConfigFile();
                     }
                     else
                     {
-                        result = ConfigurationResult.RuleengineConnectionError;
+                        result = ConfigurationResult.SubSystemNodeRedNotAvailable;
                     }
                 }
             }
@@ -1304,7 +1304,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult SetActionDefinition(int actionId, ActionDefinition definition)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidSystemData;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
 
             lock (m_locker)
             {
@@ -1312,7 +1312,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                 {
                     if (m_bRuleEngineConnected)
                     {
-                        result = ConfigurationResult.OK;
+                        result = ConfigurationResult.Ok;
 
                         //
                         // Check if name is valid and not already used by another system
@@ -1331,7 +1331,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                                         if (nameProperty != null && nameProperty.Value == definition.entityName)
                                         {
                                             m_logger.LogWarning("Cannot change name of actionId {0} to '{1}', because it exists on actionId {2}", actionId, definition.entityName, item.Key);
-                                            result = ConfigurationResult.NameConflict;
+                                            result = ConfigurationResult.DuplicateName;
                                             break;
                                         }
                                     }
@@ -1339,15 +1339,15 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                             }
                             else
                             {
-                                result = ConfigurationResult.InvalidName;
+                                result = ConfigurationResult.InvalidCharactersInName;
                             }
                         }
                         else
                         {
-                            result = ConfigurationResult.InvalidData;
+                            result = ConfigurationResult.IncompletePropertyValueList;
                         }
 
-                        if (result == ConfigurationResult.OK)
+                        if (result == ConfigurationResult.Ok)
                         {
                             List<SystemProperty> previousAction = m_actions[actionId];
 
@@ -1428,7 +1428,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                     }
                     else
                     {
-                        result = ConfigurationResult.RuleengineConnectionError;
+                        result = ConfigurationResult.SubSystemNodeRedNotAvailable;
                     }
                 }
 
@@ -1623,19 +1623,19 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult SetEventDefinition(int eventId, EventDefinition definition)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidSystemData;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
 
             lock (m_locker)
             {
                 if (m_events.ContainsKey(eventId))
                 {
-                    result = ConfigurationResult.InvalidData;
+                    result = ConfigurationResult.IncompletePropertyValueList;
 
                     if ((definition != null) && (definition.Conditions.Count > 0))
                     {
                         if (m_bRuleEngineConnected)
                         {
-                            result = ConfigurationResult.OK;
+                            result = ConfigurationResult.Ok;
 
                             //
                             // Check if name is valid and not already used by another system
@@ -1653,22 +1653,22 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
 
                                             if (nameProperty != null && nameProperty.Value == definition.entityName)
                                             {
-                                                result = ConfigurationResult.NameConflict;
+                                                result = ConfigurationResult.DuplicateName;
                                             }
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    result = ConfigurationResult.InvalidName;
+                                    result = ConfigurationResult.InvalidCharactersInName;
                                 }
                             }
                             else
                             {
-                                result = ConfigurationResult.InvalidData;
+                                result = ConfigurationResult.IncompletePropertyValueList;
                             }
 
-                            if (result == ConfigurationResult.OK)
+                            if (result == ConfigurationResult.Ok)
                             {
                                 if (CheckEventConditions(definition.Conditions, m_systems))
                                 {
@@ -1696,13 +1696,13 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                                 }
                                 else
                                 {
-                                    result = ConfigurationResult.InvalidData;
+                                    result = ConfigurationResult.IncompletePropertyValueList;
                                 }
                             }
                         }
                         else
                         {
-                            result = ConfigurationResult.RuleengineConnectionError;
+                            result = ConfigurationResult.SubSystemNodeRedNotAvailable;
                         }
                     }
 
@@ -1720,12 +1720,12 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult AddEventDefinition(EventDefinition definition, out int eventId)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidData;
+            ConfigurationResult result = ConfigurationResult.IncompletePropertyValueList;
             eventId = INVALID_ID;
 
             if ((definition != null) && (definition.Conditions.Count > 0))
             {
-                result = ConfigurationResult.OK;
+                result = ConfigurationResult.Ok;
                 lock (m_locker)
                 {
                     //
@@ -1742,21 +1742,21 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
 
                                 if (nameProperty != null && nameProperty.Value == definition.entityName)
                                 {
-                                    result = ConfigurationResult.NameConflict;
+                                    result = ConfigurationResult.DuplicateName;
                                 }
                             }
                         }
                         else
                         {
-                            result = ConfigurationResult.InvalidName;
+                            result = ConfigurationResult.InvalidCharactersInName;
                         }
                     }
                     else
                     {
-                        result = ConfigurationResult.InvalidData;
+                        result = ConfigurationResult.IncompletePropertyValueList;
                     }
 
-                    if (result == ConfigurationResult.OK)
+                    if (result == ConfigurationResult.Ok)
                     {
                         if (CheckEventConditions(definition.Conditions, m_systems))
                         {
@@ -1776,7 +1776,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                         }
                         else
                         {
-                            result = ConfigurationResult.InvalidData;
+                            result = ConfigurationResult.IncompletePropertyValueList;
                         }
                     }
                 }
@@ -1791,7 +1791,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult DeleteEventDefinition(int eventId)
         {
-            ConfigurationResult result = ConfigurationResult.InvalidSystemData;
+            ConfigurationResult result = ConfigurationResult.UnknownEntity;
 
             lock (m_locker)
             {
@@ -1809,19 +1809,19 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
 
                             m_ruleEngine.DeleteRule(eventId);
 
-                            result = ConfigurationResult.OK;
+                            result = ConfigurationResult.Ok;
 
                             m_bConfigDirty = true;
                             SaveConfigFile();
                         }
                         else
                         {
-                            result = ConfigurationResult.ReferencedError;
+                            result = ConfigurationResult.EntityInUse;
                         }
                     }
                     else
                     {
-                        result = ConfigurationResult.RuleengineConnectionError;
+                        result = ConfigurationResult.SubSystemNodeRedNotAvailable;
                     }
                 }
             }
@@ -1872,7 +1872,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         /// <returns></returns>
         public ConfigurationResult SetConfigurationFile(byte[] source)
         {
-            ConfigurationResult result = ConfigurationResult.ConfigurationUploadFailed;
+            ConfigurationResult result = ConfigurationResult.CorruptConfigurationFile;
 
             lock (m_locker)
             {
@@ -1893,13 +1893,13 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                             if (!calculatedHash.SequenceEqual(sourceHash))
                             {
                                 deserializedata = null;
-                                result = ConfigurationResult.ConfigurationUploadFailed;
+                                result = ConfigurationResult.CorruptConfigurationFile;
                             }
                         }
                         else
                         {
                             deserializedata = null;
-                            result = ConfigurationResult.ConfigurationUploadFailed;
+                            result = ConfigurationResult.CorruptConfigurationFile;
                         }
 
                         if (deserializedata != null)
@@ -1946,7 +1946,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                                     SaveConfigFile();
                                     m_ruleEngine.ResetRules(CreateRules(m_systems, m_actions, m_events));
 
-                                    result = ConfigurationResult.OK;
+                                    result = ConfigurationResult.Ok;
                                 }
                             }
                         }
@@ -1954,7 +1954,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                 }
                 else
                 {
-                    result = ConfigurationResult.RuleengineConnectionError;
+                    result = ConfigurationResult.SubSystemNodeRedNotAvailable;
                 }
             }
 
@@ -2101,7 +2101,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
 
             lock (m_activityLog)
             {
-                result = m_activityLog.Where(sle => sle.LoggingType == LogEntryType.TriggerLog || sle.LoggingType == LogEntryType.ActionLog)
+                result = m_activityLog.Where(sle => sle.LoggingType == LogEntryType.ActionStart || sle.LoggingType == LogEntryType.ActionStop)
                     .Select(sle => new SystemTypeProperty(sle.SystemType, sle.Type))
                     .Distinct()
                     .ToList();
@@ -2120,7 +2120,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
 
             lock (m_activityLog)
             {
-                result = m_activityLog.Where(sle => sle.LoggingType == LogEntryType.RuleengineLog)
+                result = m_activityLog.Where(sle => sle.LoggingType == LogEntryType.Trigger)
                     .Select(sle => new SystemTypeProperty(sle.SystemType, sle.Type)).Distinct().ToList();
             }
 
@@ -2201,7 +2201,7 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                         tmpSecretFields.Add(keyValuePair.Key, new List<string>());
                         foreach (SystemPropertyDescription s in keyValuePair.Value.ConnectionProperties)
                         {
-                            if (SystemPropertyDescription.ValueTypeEnum.Secret == s.ValueType)
+                            if (SystemPropertyDescription.ValueTypeEnum.ValueEncodedString == s.ValueType)
                             {
                                 tmpSecretFields[keyValuePair.Key].Add(s.Name);
                             }
