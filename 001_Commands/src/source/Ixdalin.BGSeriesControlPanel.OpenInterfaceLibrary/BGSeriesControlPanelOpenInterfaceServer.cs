@@ -68,7 +68,16 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 				m_sslStream = new SslStream(m_client.GetStream(), false);
 
 				try {
-					m_sslStream.AuthenticateAsServer(m_serverCertificate, false, SslProtocols.Tls12, true);
+					if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+						m_sslStream.AuthenticateAsServer(m_serverCertificate, false, SslProtocols.Tls12, true);
+					}
+					else {
+						// also allow the only cipher suite that the client offers on Linux (TLS_RSA_WITH_AES_256_CBC_SHA)
+						m_sslStream.AuthenticateAsServer(new SslServerAuthenticationOptions {
+							ServerCertificate = m_serverCertificate, EnabledSslProtocols = SslProtocols.Tls12, CertificateRevocationCheckMode = X509RevocationMode.Online,
+							CipherSuitesPolicy = new CipherSuitesPolicy(new[] { TlsCipherSuite.TLS_ECDHE_RSA_WITH_AES_256_GCM_SHA384, TlsCipherSuite.TLS_ECDHE_RSA_WITH_AES_128_GCM_SHA256, TlsCipherSuite.TLS_RSA_WITH_AES_256_CBC_SHA })
+						});
+					}
 					m_sslStream.WriteTimeout = 5000;
 					b = true;
 				}
