@@ -34,7 +34,6 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary
                         try
                         {
                             token.Cancel();
-                            token.Dispose();
                         }
                         catch (AggregateException)
                         {

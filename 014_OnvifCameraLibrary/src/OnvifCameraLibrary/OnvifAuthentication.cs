@@ -86,8 +86,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary
             if (password != null)
             {
                 byte[] nonce = RandomNumberGenerator.GetBytes(OnvifAuthentication.NONCE_LENGTH);
-                DateTime createtime = DateTime.Now.Add(timeDiff);
-                string createtimeLiteral = createtime.ToUniversalTime().ToString(@"yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'FFF", CultureInfo.InvariantCulture) + "Z";
+                DateTime createtime = DateTime.Now.Subtract(timeDiff);
+                string createtimeLiteral = createtime.ToUniversalTime().ToString(@"yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff", CultureInfo.InvariantCulture) + "Z";
                 byte[] hash = OnvifAuthentication.CreateHash(nonce, createtimeLiteral, password);
                 if (hash != null)
                 {

@@ -738,7 +738,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary
                 throw new ArgumentNullException(nameof(command));
             }
 
-            return null != OnvifSendAuxiliaryCommand.SendMessage(m_logger, m_cancellationTokenHelper, OnvifAuthentication.Authenticate(m_connectionProperties.Username, m_connectionProperties.Password, m_camTimeDiff),
+            return null != OnvifMessages.OnvifSendAuxiliaryCommand.SendMessage(m_logger, m_cancellationTokenHelper, OnvifAuthentication.Authenticate(m_connectionProperties.Username, m_connectionProperties.Password, m_camTimeDiff),
                                m_connectionProperties.ConnectionUrl, command);
         }
         

@@ -108,6 +108,11 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
 
         private class RtcpSetupMessage : RtcpMessage
         {
+            public RtcpSetupMessage(Uri baseUri)
+                : base("SETUP", baseUri)
+            {
+            }
+
             public override string ToString()
             {
                 var command = new StringBuilder(base.ToString());

@@ -1,0 +1,46 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.OnvifMessages.Events
+{
+    /// <summary>
+    /// Event service GetServiceCapabilities.
+    /// </summary>
+    public class OnvifGetServiceCapabilities : OnvifSoapMessage
+    {
+        /// <summary>
+        /// The operation element tev:GetServiceCapabilities.
+        /// </summary>
+        [XmlRoot("GetServiceCapabilities", Namespace = EventServiceNamespace)]
+        [XmlType("OnvifGetServiceCapabilitiesBody", Namespace = EventServiceNamespace)]
+        public class RequestBody
+        {
+        }
+
+        private OnvifGetServiceCapabilities(OnvifUserCredentials credentials, RequestBody body)
+            : base(OnvifMessageType.GetServiceCapabilitiesRequest, credentials, body)
+        {
+        }
+
+        /// <summary>
+        /// Create the request from its raw SOAP envelope.
+        /// </summary>
+        /// <returns>NULL if parsing error occurs.</returns>
+        public static OnvifGetServiceCapabilities CreateObject(OnvifLogger logger, string rawstring)
+        {
+            RequestBody body = ReadBody<RequestBody>(logger, rawstring);
+            return body == null ? null : new OnvifGetServiceCapabilities(null, body);
+        }
+
+        /// <summary>
+        /// Send tev:GetServiceCapabilities to the device and read its answer.
+        /// </summary>
+        /// <returns>NULL if error occurs or timeout is reached.</returns>
+        public static OnvifResponse SendMessage(OnvifLogger logger, ICancellationTokenHelper cancellationTokenHelper, OnvifUserCredentials credentials, Uri url, int timeout = OnvifCamera.MessageTimeOut)
+        {
+            var request = new OnvifGetServiceCapabilities(credentials, new RequestBody());
+            string response = GetWebResponse(logger, cancellationTokenHelper, url, request, out _, timeout);
+            return OnvifResponse.CreateObject(logger, OnvifMessageType.GetServiceCapabilitiesRequestResponse, "GetServiceCapabilitiesResponse", response);
+        }
+    }
+}
