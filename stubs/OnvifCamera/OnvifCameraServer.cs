@@ -40,8 +40,8 @@ namespace OnvifCameraStandIn
         /// <summary>The number of pull point subscriptions.</summary>
         public int SubscriptionCount => m_service.SubscriptionCount;
 
-        /// <summary>Start serving on localhost:<paramref name="port"/>; 0 takes a free port.</summary>
-        public void Start(int port)
+        /// <summary>Start serving on localhost:<paramref name="port"/> (and on <paramref name="alsoOnAddress"/> if given); 0 takes a free port.</summary>
+        public void Start(int port, string? alsoOnAddress = null)
         {
             if (port == 0)
             {
@@ -54,7 +54,7 @@ namespace OnvifCameraStandIn
 
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
-            builder.WebHost.UseUrls(BaseUrl);
+            builder.WebHost.UseUrls(alsoOnAddress == null ? new[] { BaseUrl } : new[] { BaseUrl, $"http://{alsoOnAddress}:{port}" });
             m_app = builder.Build();
             m_app.MapPost("/onvif/{**path}", HandleAsync);
             m_app.StartAsync().GetAwaiter().GetResult();

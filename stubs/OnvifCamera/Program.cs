@@ -7,7 +7,7 @@ namespace OnvifCameraStandIn
 {
     internal static class Program
     {
-        private const string Usage = "usage: OnvifCamera [--port 8080] [--user admin] [--password admin] [--clock-offset seconds]";
+        private const string Usage = "usage: OnvifCamera [--port 8080] [--user admin] [--password admin] [--clock-offset seconds] [--discovery address]";
         private const string Help = "commands: motion on|off, input on|off, rule on|off, cpu <percent>, relay <token> on|off, state, help";
 
         public static async Task<int> Main(string[] args)
@@ -16,6 +16,7 @@ namespace OnvifCameraStandIn
             string user = "admin";
             string password = "admin";
             double clockOffset = 0;
+            string? discovery = null;
             bool ok = args.Length % 2 == 0;
             for (int i = 0; ok && i < args.Length; i += 2)
             {
@@ -26,6 +27,7 @@ namespace OnvifCameraStandIn
                     case "--user": user = value; break;
                     case "--password": password = value; break;
                     case "--clock-offset": ok = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out clockOffset); break;
+                    case "--discovery": ok = System.Net.IPAddress.TryParse(value, out _); discovery = value; break;
                     default: ok = false; break;
                 }
             }
@@ -38,7 +40,16 @@ namespace OnvifCameraStandIn
             using var camera = new OnvifCameraServer(user, password, TimeSpan.FromSeconds(clockOffset));
             camera.Log += line => Console.WriteLine(line);
             camera.State.Changed += n => Console.WriteLine($"event {n.Topic} {n.Data.Key}={n.Data.Value}");
-            camera.Start(port);
+            camera.Start(port, discovery);
+            // answers WS-Discovery probes on the --discovery address (run in a network namespace), says Hello now and Bye at the end
+            using var responder = discovery == null ? null : new WsDiscoveryResponder($"http://{discovery}:{camera.Port}/onvif/device_service",
+                "onvif://www.onvif.org/type/video_encoder onvif://www.onvif.org/type/ptz onvif://www.onvif.org/name/" + camera.State.Hostname +
+                " onvif://www.onvif.org/hardware/" + camera.State.Model);
+            if (responder != null)
+            {
+                responder.Log += line => Console.WriteLine(line);
+                responder.Start(System.Net.IPAddress.Parse(discovery!));
+            }
             Console.WriteLine($"ONVIF stand-in camera on {camera.DeviceServiceUrl} (user \"{user}\")");
             Console.WriteLine(Help);
 
