@@ -38,10 +38,10 @@ namespace Ixdalin.LicenseServer.LicenseServer
         protected override ILogging Logger => Program.Logger;
 
         protected override bool SnapInformationAllowed 
-            => IsAuthorized(WebAuthorizations.Configuration, WebAuthorizations.Diagnostics);
+            => IsAuthorized(WebAuthorizations.ViewLicenses, WebAuthorizations.EditLicenses);
 
         protected override bool DiagnosticsAllowed
-            => IsAuthorized(WebAuthorizations.Diagnostics);
+            => IsAuthorized(WebAuthorizations.EditLicenses);
         protected override string ApplicationServiceName
             => LicenseServerEnvironment.ApplicationServiceName;
 
@@ -70,10 +70,10 @@ namespace Ixdalin.LicenseServer.LicenseServer
             switch (scope)
             {
                 case CONFIGURATION_READ_SCOPE:
-                    authorization = WebAuthorizations.Configuration;
+                    authorization = WebAuthorizations.ViewLicenses;
                     break;
                 case CONFIGURATION_READ_WRITE_SCOPE:
-                    authorization = WebAuthorizations.Configuration | WebAuthorizations.Diagnostics;
+                    authorization = WebAuthorizations.ViewLicenses | WebAuthorizations.EditLicenses;
                     break;
             }
 
@@ -82,7 +82,7 @@ namespace Ixdalin.LicenseServer.LicenseServer
 
         protected override WebAuthorizations GetAllAuthorizationsValue()
         {
-            return WebAuthorizations.Configuration | WebAuthorizations.Diagnostics;
+            return WebAuthorizations.ViewLicenses | WebAuthorizations.EditLicenses;
         }
 
         #endregion
@@ -99,8 +99,8 @@ namespace Ixdalin.LicenseServer.LicenseServer
                 pageAuthorizations =
                 {
                     new PageAuthorization("/advanced-diag", true,
-                                        authorization.HasFlag(WebAuthorizations.Diagnostics), 
-                                        authorization.HasFlag(WebAuthorizations.Diagnostics)),
+                                        authorization.HasFlag(WebAuthorizations.EditLicenses), 
+                                        authorization.HasFlag(WebAuthorizations.EditLicenses)),
                 }
             };
             return authorizations;
@@ -112,7 +112,7 @@ namespace Ixdalin.LicenseServer.LicenseServer
             Logger?.LogDebug("GetFeatures");
 
             LicenseFeatures result = null;
-            if (IsAuthorized(WebAuthorizations.Configuration, WebAuthorizations.Diagnostics))
+            if (IsAuthorized(WebAuthorizations.ViewLicenses, WebAuthorizations.EditLicenses))
             {
                 if (Program.FlexeraServer != null)
                 {
@@ -137,7 +137,7 @@ namespace Ixdalin.LicenseServer.LicenseServer
             Logger?.LogDebug("CheckFeature {0}", featureName);
             int result = -1;
 
-            if (IsAuthorized(WebAuthorizations.Configuration, WebAuthorizations.Diagnostics) 
+            if (IsAuthorized(WebAuthorizations.ViewLicenses, WebAuthorizations.EditLicenses) 
                 && !string.IsNullOrWhiteSpace(featureName) 
                 && (Program.FlexeraServer != null))
             {
@@ -151,7 +151,7 @@ namespace Ixdalin.LicenseServer.LicenseServer
         {
             byte[] result = null;
 
-            if (IsAuthorized(WebAuthorizations.Diagnostics))
+            if (IsAuthorized(WebAuthorizations.EditLicenses))
             {
                 if (Program.FlexeraServer != null)
                 {
@@ -165,7 +165,7 @@ namespace Ixdalin.LicenseServer.LicenseServer
         public byte[] GenerateCapability([FromBody] GenerateCapabilityData generateData)
         {
             byte[] result = null;
-            if (IsAuthorized(WebAuthorizations.Diagnostics))
+            if (IsAuthorized(WebAuthorizations.EditLicenses))
             {
                 if (generateData != null)
                 {
@@ -218,7 +218,7 @@ namespace Ixdalin.LicenseServer.LicenseServer
         public int ProcessCapability([FromBody] byte[] capabilityResponse)
         {
             int result = -1;
-            if (IsAuthorized(WebAuthorizations.Diagnostics))
+            if (IsAuthorized(WebAuthorizations.EditLicenses))
             {
                 if (capabilityResponse != null)
                 {

@@ -62,10 +62,10 @@ namespace Ixdalin.LicenseServer.LicenseServer
         private GenerateCapabilityDelegate _generateCapabilityFunction;
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate int GenerateCapabilityDelegate(
-            [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPUTF8Str, SizeParamIndex = 1)]
+            [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr, SizeParamIndex = 1)]
             string[] activationIds,
             int nrOfActivationIds,
-            [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPUTF8Str, SizeParamIndex = 3)]
+            [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr, SizeParamIndex = 3)]
             string[] vendorData,
             int nrOfVendorDataEntries,
             IntPtr outputBuffer,
@@ -85,6 +85,51 @@ namespace Ixdalin.LicenseServer.LicenseServer
         {
             m_logger = logger;
             this.m_eventServer = eventServer ?? throw new ArgumentNullException(nameof(eventServer));
+        }
+
+        /// <summary>
+        /// Load the native library, bind its exported functions and initialize it
+        /// </summary>
+        /// <param name="nativeLibPath">full path of the native FlexNet client library</param>
+        /// <param name="deviceName">name of this device</param>
+        /// <param name="storagePath">directory where the license (trusted storage) data is kept</param>
+        /// <param name="hostId">host id (serial number) of this device</param>
+        /// <returns>true when the native library is loaded and initialized</returns>
+        public bool Initialize(string nativeLibPath, string deviceName, string storagePath, string hostId)
+        {
+            m_hostId = hostId;
+            try
+            {
+                IntPtr libHandle = NativeLibrary.Load(nativeLibPath);
+
+                _initializeFunction = Marshal.GetDelegateForFunctionPointer<InitializeDelegate>(NativeLibrary.GetExport(libHandle, INIT_FUNCTION));
+                _shutdownFunction = Marshal.GetDelegateForFunctionPointer<ShutdownDelegate>(NativeLibrary.GetExport(libHandle, SHUTDOWN_FUNCTION));
+                _getFeaturesFunction = Marshal.GetDelegateForFunctionPointer<GetFeaturesDelegate>(NativeLibrary.GetExport(libHandle, GETFEATURES_FUNCTION));
+                _checkFeatureFunction = Marshal.GetDelegateForFunctionPointer<CheckFeatureDelegate>(NativeLibrary.GetExport(libHandle, CHECKFEATURE_FUNCTION));
+                _generateCapabilityFunction = Marshal.GetDelegateForFunctionPointer<GenerateCapabilityDelegate>(NativeLibrary.GetExport(libHandle, GENERATECAP_FUNCTION));
+                _processCapabilityFunction = Marshal.GetDelegateForFunctionPointer<ProcessCapabilityDelegate>(NativeLibrary.GetExport(libHandle, PROCESSCAP_FUNCTION));
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is BadImageFormatException || ex is EntryPointNotFoundException)
+            {
+                m_logger?.LogError($"NativeFlexeraServer.Initialize loading \"{nativeLibPath}\" failed: {ex.Message}");
+                return false;
+            }
+
+            lock (m_locker)
+            {
+                var rc = _initializeFunction(deviceName, storagePath, m_hostId, NATIVE_FLEX_VERSION, m_errorText);
+                m_bInitialized = (rc == 0);
+                if (m_bInitialized)
+                {
+                    m_logger?.LogDebug($"NativeFlexeraServer.Initialize device=\"{deviceName}\" storage=\"{storagePath}\" hostId=\"{m_hostId}\"");
+                }
+                else
+                {
+                    m_logger?.LogError($"NativeFlexeraServer.Initialize rc={rc} error: \"{m_errorText.ToString()}\"");
+                }
+            }
+
+            return m_bInitialized;
         }
 
         public void Shutdown()

@@ -124,7 +124,10 @@ namespace Ixdalin.LicenseServer.LicenseServer
                 {
                     s_udpLogger.LogWarning($"NOT s_flexeraServer.Initialized");
                     Console.WriteLine($"Failed to start the NativeFlexeraServer. Press <enter> to exit");
-                    Console.ReadLine();
+                    if (!Console.IsInputRedirected) // no terminal to press <enter> on: don't wait
+                    {
+                        Console.ReadLine();
+                    }
 
                     s_eventServer.Stop();
                     s_eventServer = null;
