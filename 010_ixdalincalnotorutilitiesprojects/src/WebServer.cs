@@ -189,7 +189,7 @@ public class WebServer : BaseClass
 
                                 if (!string.IsNullOrWhiteSpace(wcfServiceRoot) && (null != wcfServiceType))
                                 {
-                                    services.AddControllers().AddApplicationPart(wcfServiceType.Assembly).AddControllersAsServices();
+                                    services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true).AddApplicationPart(wcfServiceType.Assembly).AddControllersAsServices();
                                 }
 
                                 services.AddRouting();

@@ -17,14 +17,19 @@ namespace Ixdalin.CalnoTor.Utilities.Json
             Done = done;
         }
 
+        [System.Text.Json.Serialization.JsonInclude]
         public int NrRequested { get; private set; }
 
+        [System.Text.Json.Serialization.JsonInclude]
         public int NrProcessed { get; private set; }
 
+        [System.Text.Json.Serialization.JsonInclude]
         public int NrLockFailed { get; private set; }
 
+        [System.Text.Json.Serialization.JsonInclude]
         public int NrFailed { get; private set; }
 
+        [System.Text.Json.Serialization.JsonInclude]
         public bool Done { get; private set; }
     }
 }

@@ -12,7 +12,7 @@ public partial class BulkProgressEvent : ServerSentEvent
     {
     }
 
-    public BulkProgressEvent(ServerSentEvent sse) : base(sse?.type, JsonSerializer.Deserialize<ProgressData>(((JsonElement)sse.data).GetRawText()))
+    public BulkProgressEvent(ServerSentEvent sse) : base(sse?.type, JsonSerializer.Deserialize<ProgressData>(((JsonElement)sse.data).GetRawText(), new JsonSerializerOptions { PropertyNameCaseInsensitive = true }))
     {
         if (sse == null || sse.type != Type)
         {

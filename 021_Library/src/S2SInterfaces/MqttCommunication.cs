@@ -54,6 +54,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
         {
           builder.WithTlsOptions(tls => tls
             .UseTls(true)
+            .WithIgnoreCertificateRevocationErrors(true)
             .WithCertificateValidationHandler(cnt => cnt.SslPolicyErrors == SslPolicyErrors.None));
         }
 
@@ -123,6 +124,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
         {
           builder.WithTlsOptions(tls => tls
             .UseTls(true)
+            .WithIgnoreCertificateRevocationErrors(true)
             .WithCertificateValidationHandler(cnt => cnt.SslPolicyErrors == SslPolicyErrors.None));
         }
         MqttClientOptions options = builder.Build();

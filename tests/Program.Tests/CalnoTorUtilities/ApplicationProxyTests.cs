@@ -61,6 +61,12 @@ public class ApplicationProxyTests
         app.EventServer.SendMessage(new TestEvent(), proxy.ConnectionId);
         Assert.True(proxy.Received.Task.Wait(10000));
         Assert.Equal(7, proxy.Received.Task.Result.type);
+
+        TaskCompletionSource<ProgressData> progress = new TaskCompletionSource<ProgressData>();
+        proxy.BulkProgress += (s, e) => progress.TrySetResult(e);
+        app.EventServer.SendMessage(new BulkProgressEvent(new ProgressData(3, 2, 1, 0)), proxy.ConnectionId);
+        Assert.True(progress.Task.Wait(10000));
+        Assert.Equal((3, 2, 1, false), (progress.Task.Result.NrRequested, progress.Task.Result.NrProcessed, progress.Task.Result.NrLockFailed, progress.Task.Result.Done));
         proxy.Stop();
     }
 

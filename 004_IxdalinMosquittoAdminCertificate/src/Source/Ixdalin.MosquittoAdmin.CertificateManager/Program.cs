@@ -390,8 +390,7 @@ namespace Ixdalin.MosquittoAdmin.CertificateManager
         {
             logger.LogDebug(@"Load key file {0}", keyPath);
             string keyFileContent = File.ReadAllText(keyPath);
-            // Modern openssl writes keys in PKCS format no matter what
-            keyFileContent = keyFileContent.Replace(@"PRIVATE KEY", @"RSA PRIVATE KEY", StringComparison.Ordinal);
+            // Modern openssl writes keys in PKCS format no matter what: ImportFromPem reads that ("PRIVATE KEY") as it is
             logger.LogDebug(@"Parse the contents of {0}", keyPath);
             rsa.ImportFromPem(keyFileContent.AsSpan());
         }

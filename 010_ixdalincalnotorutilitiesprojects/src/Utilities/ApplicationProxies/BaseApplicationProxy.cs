@@ -152,7 +152,7 @@ namespace Ixdalin.CalnoTor.Utilities.ApplicationProxies
             {
                 try
                 {
-                    result = JsonSerializer.Deserialize<T>(response) !;
+                    result = JsonSerializer.Deserialize<T>(response, new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) !;
                 }
                 catch (Exception ex)
                 {

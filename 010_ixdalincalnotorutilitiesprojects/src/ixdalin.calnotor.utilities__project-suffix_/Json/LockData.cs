@@ -26,11 +26,13 @@ namespace Ixdalin.CalnoTor.Utilities.Json
         /// <summary>
         /// Gets the id of the entity.
         /// </summary>
+        [System.Text.Json.Serialization.JsonInclude]
         public int entityId { get; private set; }
 
         /// <summary>
         /// Gets the id of the connection.
         /// </summary>
+        [System.Text.Json.Serialization.JsonInclude]
         public string connectionId { get; private set; }
     }
 }

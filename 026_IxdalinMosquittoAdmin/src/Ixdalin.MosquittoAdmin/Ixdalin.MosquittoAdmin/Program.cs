@@ -19,7 +19,7 @@ using Ixdalin.Omneo.Helpers;
 
 using Ixdalin.MosquittoAdmin.ConfigurationInterface;
 
-using Ixdalin.MosquittoAdmin.DynSec;
+using Ixdalin.MosquittoAdmin.Dynsec;
 
 using Ixdalin.MosquittoAdmin.MosquittoAdminLibrary;
 

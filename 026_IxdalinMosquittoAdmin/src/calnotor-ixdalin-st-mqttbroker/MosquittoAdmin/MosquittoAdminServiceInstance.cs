@@ -49,6 +49,9 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
 
         private static object s_locker;
 
+        // whether the caller is local, kept for the DeleteUsers thread that runs on after its request (and HttpContext) ended
+        private bool? m_isLocalRequest;
+
         static MosquittoAdminServiceInstance()
         {
             s_locker = new object();
@@ -69,9 +72,9 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                     repeat = false;
                 }
                 Program.Logger?.LogDebug("Mosquitto control is currently {0}using the default password", repeat ? string.Empty : "NOT ");
-                if (File.Exists(adminPasswordFileName) && new FileInfo(adminPasswordFileName).Length > 0)
+                if (!repeat && System.IO.File.Exists(adminPasswordFileName) && new FileInfo(adminPasswordFileName).Length > 0)
                 {
-                    s_adminPassword = GetPasswordFromBytes(Convert.FromBase64String(File.ReadAllText(adminPasswordFileName)));
+                    s_adminPassword = GetPasswordFromBytes(Convert.FromBase64String(System.IO.File.ReadAllText(adminPasswordFileName)));
                 }
                 else
                 {
@@ -79,7 +82,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                     RandomNumberGenerator.Fill(passwordAsBytes);
                     s_adminPassword = GetPasswordFromBytes(passwordAsBytes);
                     var base64EncodedPassword = Convert.ToBase64String(passwordAsBytes, Base64FormattingOptions.None);
-                    File.WriteAllText(adminPasswordFileName, base64EncodedPassword);
+                    System.IO.File.WriteAllText(adminPasswordFileName, base64EncodedPassword);
                     try
                     {
                         Commands.SetClientPassword(ADMIN_USER_NAME, DEFAULT_ADMIN_PASSWORD, ADMIN_USER_NAME, s_adminPassword);
@@ -88,7 +91,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                     }
                     catch (DynsecException)
                     {
-                        File.Delete(adminPasswordFileName);
+                        System.IO.File.Delete(adminPasswordFileName);
                         repeat = true;
                         Thread.Sleep(5 * 1000);
                     }
@@ -196,18 +199,18 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
             try
             {
                 var dynsecClient = Commands.GetClient(ADMIN_USER_NAME, s_adminPassword, userName);
-                Program.Logger?.LogDebug("User {0}: {1} roles, {2} groups", userName, dynsecClient.Roles.Count, dynsecClient.Groups.Count);
+                Program.Logger?.LogDebug("User {0}: {1} roles, {2} groups", userName, dynsecClient?.Roles.Count, dynsecClient?.Groups.Count);
                 if (dynsecClient != null && dynsecClient.Roles.Count == 1 && dynsecClient.Groups.Count == 0)
                 {
                     var dynsecRole = Commands.GetRole(ADMIN_USER_NAME, s_adminPassword, dynsecClient.Roles[0]);
                     if (dynsecRole != null)
                     {
-                        var acl = AclSettings.AclType.nothing;
+                        var acl = AclSettings.AclType.None;
                         var topic = string.Empty;
                         foreach (var roleSetting in dynsecRole.Settings)
                         {
                             Program.Logger?.LogDebug("Inspect role {0} for user {1}: acl {2}, restriction {3}, topic {4}", dynsecClient.Roles[0], userName, roleSetting.Acl, roleSetting.Restrictions, roleSetting.TopicFilter);
-                            if (roleSetting.Restrictions == AclSettings.RestrictionsType.none)
+                            if (roleSetting.Restrictions == AclSettings.RestrictionsType.allow)
                             {
                                 if (string.IsNullOrEmpty(topic) || string.Equals(topic, roleSetting.TopicFilter, StringComparison.Ordinal))
                                 {
@@ -233,7 +236,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                             }
                             userConfiguration = new UserConfiguration(null, userName, string.Empty, normalizedTopic, includeSubTopics, acl.HasFlag(AclSettings.AclType.subscribeLiteral) && acl.HasFlag(AclSettings.AclType.unsubscribeLiteral) && acl.HasFlag(AclSettings.AclType.subscribePattern) && acl.HasFlag(AclSettings.AclType.unsubscribePattern) && acl.HasFlag(AclSettings.AclType.publishClientReceive), acl.HasFlag(AclSettings.AclType.publishClientSend));
                         }
-                        else if (acl == AclSettings.AclType.nothing)
+                        else if (acl == AclSettings.AclType.None)
                         {
                             Program.Logger?.LogDebug("Create user configuration: user {0}, access {{{1}}}", userName, acl);
                             userConfiguration = new UserConfiguration(null, userName, string.Empty, string.Empty, includeSubTopics: false, readAccess: false, writeAccess: false);
@@ -390,16 +393,16 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
             if (readAccess)
             {
                 Program.Logger?.LogDebug("Add read access for role {0} on topic {1}", roleName, normalizedTopic);
-                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.subscribeLiteral, normalizedTopic, AclSettings.RestrictionsType.none);
-                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.unsubscribeLiteral, normalizedTopic, AclSettings.RestrictionsType.none);
-                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.subscribePattern, normalizedTopic, AclSettings.RestrictionsType.none);
-                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.unsubscribePattern, normalizedTopic, AclSettings.RestrictionsType.none);
-                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.publishClientReceive, normalizedTopic, AclSettings.RestrictionsType.none);
+                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.subscribeLiteral, normalizedTopic, AclSettings.RestrictionsType.allow);
+                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.unsubscribeLiteral, normalizedTopic, AclSettings.RestrictionsType.allow);
+                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.subscribePattern, normalizedTopic, AclSettings.RestrictionsType.allow);
+                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.unsubscribePattern, normalizedTopic, AclSettings.RestrictionsType.allow);
+                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.publishClientReceive, normalizedTopic, AclSettings.RestrictionsType.allow);
             }
             if (writeAccess)
             {
                 Program.Logger?.LogDebug("Add write access for role {0} on topic {1}", roleName, mqttTopic);
-                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.publishClientSend, normalizedTopic, AclSettings.RestrictionsType.none);
+                Commands.AddRoleACL(ADMIN_USER_NAME, s_adminPassword, roleName, AclSettings.AclType.publishClientSend, normalizedTopic, AclSettings.RestrictionsType.allow);
             }
         }
 
@@ -490,7 +493,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
             UserConfiguration userConfiguration = null;
             if (s_userMappings.ContainsKey(userId))
             {
-                var isLocalRequest = HttpContext.IsLocalRequest();
+                var isLocalRequest = m_isLocalRequest ??= HttpContext.IsLocalRequest();
                 userConfiguration = GetUserConfigurationFromDynsec(s_userMappings[userId]);
                 if (userConfiguration != null && userConfiguration.IsMqttTopicValid(isLocalRequest))
                 {
@@ -521,7 +524,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         private ConfigurationResult AuthorizedDeleteUser(string connectionId, int userId)
         {
             Logger?.LogDebug("Delete configuration of user {0} without authorization check", userId);
-            var result = ConfigurationResult.noError;
+            var result = ConfigurationResult.Ok;
             GetUsersFromDynsec();
             var userConfiguration = AuthorizedGetUserConfiguration(userId);
             if (userConfiguration != null)
@@ -544,17 +547,17 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                     catch (DynsecException e)
                     {
                         Logger?.LogWarning("DynsecException: {0}", e.Message);
-                        result = ConfigurationResult.databaseError;
+                        result = ConfigurationResult.UnknownProcessingError;
                     }
                 }
                 else
                 {
-                    result = ConfigurationResult.invalidConnectionId;
+                    result = ConfigurationResult.NotLocked;
                 }
             }
             else
             {
-                result = ConfigurationResult.invalidUserId;
+                result = ConfigurationResult.UnknownEntity;
             }
             return result;
         }
@@ -562,7 +565,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         private ConfigurationResult AuthorizedLockUser(string connectionId, int userId)
         {
             Logger?.LogDebug("Lock user {0} without authorization check", userId);
-            var result = ConfigurationResult.noError;
+            var result = ConfigurationResult.Ok;
             GetUsersFromDynsec();
             var userConfiguration = AuthorizedGetUserConfiguration(userId);
             if (userConfiguration != null)
@@ -579,18 +582,18 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                         }
                         else if (!string.Equals(s_lockedUsers[userId], connectionId, StringComparison.Ordinal))
                         {
-                            result = ConfigurationResult.userKeyMismatch;
+                            result = ConfigurationResult.AlreadyLocked;
                         }
                     }
                     else
                     {
-                        result = ConfigurationResult.invalidUserId;
+                        result = ConfigurationResult.UnknownEntity;
                     }
                 }
             }
             else
             {
-                result = ConfigurationResult.invalidUserId;
+                result = ConfigurationResult.UnknownEntity;
             }
             return result;
         }
@@ -598,7 +601,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         private ConfigurationResult AuthorizedUnlockUser(string connectionId, int userId)
         {
             Logger?.LogDebug("Unlock user {0} without authorization check", userId);
-            var result = ConfigurationResult.noError;
+            var result = ConfigurationResult.Ok;
             GetUsersFromDynsec();
             var userConfiguration = AuthorizedGetUserConfiguration(userId);
             if (userConfiguration != null)
@@ -615,18 +618,18 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                         }
                         else
                         {
-                            result = ConfigurationResult.invalidConnectionId;
+                            result = ConfigurationResult.NotLocked;
                         }
                     }
                     else
                     {
-                        result = ConfigurationResult.invalidUserId;
+                        result = ConfigurationResult.UnknownEntity;
                     }
                 }
             }
             else
             {
-                result = ConfigurationResult.invalidUserId;
+                result = ConfigurationResult.UnknownEntity;
             }
             return result;
         }
@@ -635,9 +638,9 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         #region implementation of AuthorizedController
         protected override ILogging Logger => Program.Logger;
 
-        protected override bool SnapInformationAllowed => IsAuthorized(WebAuthorizations.ConfigurationRead, WebAuthorizations.ConfigurationReadWrite);
+        protected override bool SnapInformationAllowed => IsAuthorized(WebAuthorizations.ViewUsers, WebAuthorizations.EditUsers);
 
-        protected override bool DiagnosticsAllowed => IsAuthorized(WebAuthorizations.ConfigurationReadWrite);
+        protected override bool DiagnosticsAllowed => IsAuthorized(WebAuthorizations.EditUsers);
 
         protected override string ApplicationServiceName => MosquittoEnvironment.ApplicationServiceName;
 
@@ -662,15 +665,15 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
 
         protected override WebAuthorizations ParseAuthorizationScope(string scope)
         {
-            var authorizationValue = WebAuthorizations.NoAccess;
+            var authorizationValue = WebAuthorizations.None;
             switch (scope)
             {
                 case CONFIGURATION_READ_SCOPE:
-                    authorizationValue = WebAuthorizations.ConfigurationRead;
+                    authorizationValue = WebAuthorizations.ViewUsers;
                     break;
 
                 case CONFIGURATION_READ_WRITE_SCOPE:
-                    authorizationValue = WebAuthorizations.ConfigurationRead | WebAuthorizations.ConfigurationReadWrite;
+                    authorizationValue = WebAuthorizations.ViewUsers | WebAuthorizations.EditUsers;
                     break;
             }
             return authorizationValue;
@@ -678,7 +681,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
 
         protected override WebAuthorizations GetAllAuthorizationsValue()
         {
-            return WebAuthorizations.ConfigurationRead | WebAuthorizations.ConfigurationReadWrite;
+            return WebAuthorizations.ViewUsers | WebAuthorizations.EditUsers;
         }
         #endregion
 
@@ -689,10 +692,10 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         public Authorizations GetAuthorizations()
         {
             var webAuhorizations = GetAuthorizations(out var applicationAccessEnabled);
-            return new Authorizations(applicationAccessEnabled, webAuhorizations != WebAuthorizations.NoAccess, new List<PageAuthorization>
+            return new Authorizations(applicationAccessEnabled, webAuhorizations != WebAuthorizations.None, new List<PageAuthorization>
             {
-                new PageAuthorization("/users", false, webAuhorizations.HasFlag(WebAuthorizations.ConfigurationRead), webAuhorizations.HasFlag(WebAuthorizations.ConfigurationReadWrite)),
-                new PageAuthorization("/advanced-diag", true, webAuhorizations.HasFlag(WebAuthorizations.ConfigurationReadWrite), webAuhorizations.HasFlag(WebAuthorizations.ConfigurationReadWrite))
+                new PageAuthorization("/users", false, webAuhorizations.HasFlag(WebAuthorizations.ViewUsers), webAuhorizations.HasFlag(WebAuthorizations.EditUsers)),
+                new PageAuthorization("/advanced-diag", true, webAuhorizations.HasFlag(WebAuthorizations.EditUsers), webAuhorizations.HasFlag(WebAuthorizations.EditUsers))
             });
         }
 
@@ -702,7 +705,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         public IList<int> GetUsers()
         {
             List<int> configuredUsers = null;
-            if (IsAuthorized(WebAuthorizations.ConfigurationRead, WebAuthorizations.ConfigurationReadWrite))
+            if (IsAuthorized(WebAuthorizations.ViewUsers, WebAuthorizations.EditUsers))
             {
                 GetUsersFromDynsec();
                 Logger?.LogDebug("User list contains {0} elements", s_userMappings.Count);
@@ -729,7 +732,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         {
             Logger?.LogDebug("Get configuration of user {0}", userId);
             UserConfiguration userConfiguration = null;
-            if (IsAuthorized(WebAuthorizations.ConfigurationRead, WebAuthorizations.ConfigurationReadWrite))
+            if (IsAuthorized(WebAuthorizations.ViewUsers, WebAuthorizations.EditUsers))
             {
                 userConfiguration = AuthorizedGetUserConfiguration(userId);
             }
@@ -742,8 +745,8 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         public ConfigurationResult SetUserConfiguration([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ui")] int userId, [FromBody] UserConfiguration configuration)
         {
             Logger?.LogDebug("Set configuration of user {0}", userId);
-            var result = ConfigurationResult.noError;
-            if (IsAuthorized(WebAuthorizations.ConfigurationReadWrite))
+            var result = ConfigurationResult.Ok;
+            if (IsAuthorized(WebAuthorizations.EditUsers))
             {
                 GetUsersFromDynsec();
                 var userConfiguration = AuthorizedGetUserConfiguration(userId);
@@ -762,19 +765,19 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                             var trimmedUserName = configuration.entityName?.Trim();
                             if (string.IsNullOrWhiteSpace(trimmedUserName))
                             {
-                                result = ConfigurationResult.invalidUserName;
+                                result = ConfigurationResult.EmptyName;
                             }
                             else if (s_userMappings.Where(kvp => kvp.Key != userId && string.Equals(kvp.Value, trimmedUserName, StringComparison.Ordinal)).Any())
                             {
-                                result = ConfigurationResult.duplicateUserName;
+                                result = ConfigurationResult.DuplicateName;
                             }
                             else if (!configuration.IsMqttTopicValid(isLocalRequest))
                             {
-                                result = ConfigurationResult.invalidMqttTopic;
+                                result = ConfigurationResult.InvalidMqttTopic;
                             }
                             else if (!configuration.readAccess && !configuration.writeAccess)
                             {
-                                result = ConfigurationResult.invalidAccessConfiguration;
+                                result = ConfigurationResult.NoAccessDefined;
                             }
                             else
                             {
@@ -794,7 +797,7 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                                     }
                                     else if (string.IsNullOrEmpty(configuration.password))
                                     {
-                                        result = ConfigurationResult.missingUserPassword;
+                                        result = ConfigurationResult.EmptyPassword;
                                     }
                                     else
                                     {
@@ -805,23 +808,23 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                                 catch (DynsecException e)
                                 {
                                     Logger?.LogWarning("DynsecException: {0}", e.Message);
-                                    result = ConfigurationResult.databaseError;
+                                    result = ConfigurationResult.UnknownProcessingError;
                                 }
                             }
                         }
                         else
                         {
-                            result = ConfigurationResult.databaseError;
+                            result = ConfigurationResult.UnknownProcessingError;
                         }
                     }
                     else
                     {
-                        result = ConfigurationResult.invalidConnectionId;
+                        result = ConfigurationResult.NotLocked;
                     }
                 }
                 else
                 {
-                    result = ConfigurationResult.invalidUserId;
+                    result = ConfigurationResult.UnknownEntity;
                 }
             }
             return result;
@@ -833,8 +836,8 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         public ConfigurationResult AddUser([FromBody] UserConfiguration configuration)
         {
             Logger?.LogDebug("Add configuration of user {0}", configuration?.entityName);
-            var result = ConfigurationResult.noError;
-            if (IsAuthorized(WebAuthorizations.ConfigurationReadWrite))
+            var result = ConfigurationResult.Ok;
+            if (IsAuthorized(WebAuthorizations.EditUsers))
             {
                 GetUsersFromDynsec();
                 if (configuration != null)
@@ -843,23 +846,23 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                     var trimmedUserName = configuration.entityName?.Trim();
                     if (string.IsNullOrWhiteSpace(trimmedUserName))
                     {
-                        result = ConfigurationResult.invalidUserName;
+                        result = ConfigurationResult.EmptyName;
                     }
                     else if (s_userMappings.Where(kvp => string.Equals(kvp.Value, trimmedUserName, StringComparison.Ordinal)).Any())
                     {
-                        result = ConfigurationResult.duplicateUserName;
+                        result = ConfigurationResult.DuplicateName;
                     }
                     else if (string.IsNullOrEmpty(configuration.password))
                     {
-                        result = ConfigurationResult.missingUserPassword;
+                        result = ConfigurationResult.EmptyPassword;
                     }
                     else if (!configuration.IsMqttTopicValid(isLocalRequest))
                     {
-                        result = ConfigurationResult.invalidMqttTopic;
+                        result = ConfigurationResult.InvalidMqttTopic;
                     }
                     else if (!configuration.readAccess && !configuration.writeAccess)
                     {
-                        result = ConfigurationResult.invalidAccessConfiguration;
+                        result = ConfigurationResult.NoAccessDefined;
                     }
                     else
                     {
@@ -871,13 +874,13 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                         catch (DynsecException e)
                         {
                             Logger?.LogWarning("DynsecException: {0}", e.Message);
-                            result = ConfigurationResult.databaseError;
+                            result = ConfigurationResult.UnknownProcessingError;
                         }
                     }
                 }
                 else
                 {
-                    result = ConfigurationResult.databaseError;
+                    result = ConfigurationResult.UnknownProcessingError;
                 }
             }
             return result;
@@ -889,8 +892,8 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         public ConfigurationResult DeleteUser([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ui")] int userId)
         {
             Logger?.LogDebug("Delete configuration of user {0}", userId);
-            var result = ConfigurationResult.noError;
-            if (IsAuthorized(WebAuthorizations.ConfigurationReadWrite))
+            var result = ConfigurationResult.Ok;
+            if (IsAuthorized(WebAuthorizations.EditUsers))
             {
                 result = AuthorizedDeleteUser(connectionId, userId);
             }
@@ -902,12 +905,13 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         [RequestSizeLimit(1000000)]
         public ConfigurationResult DeleteUsers([FromQuery(Name = "ci")] string connectionId, [FromBody] IList<int> userIds)
         {
-            var result = ConfigurationResult.noError;
+            var result = ConfigurationResult.Ok;
             if (userIds != null)
             {
                 Logger?.LogDebug("Delete configuration of {0} users", userIds.Count);
-                if (IsAuthorized(WebAuthorizations.ConfigurationReadWrite))
+                if (IsAuthorized(WebAuthorizations.EditUsers))
                 {
+                    m_isLocalRequest = HttpContext.IsLocalRequest();
                     var deleteUsersThread = new Thread(() =>
                     {
                         var handledUsers = 0;
@@ -916,10 +920,10 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
                         foreach (var userId in userIds)
                         {
                             var res = AuthorizedLockUser(connectionId, userId);
-                            if (res == ConfigurationResult.noError)
+                            if (res == ConfigurationResult.Ok)
                             {
                                 res = AuthorizedDeleteUser(connectionId, userId);
-                                if (res != ConfigurationResult.noError)
+                                if (res != ConfigurationResult.Ok)
                                 {
                                     AuthorizedUnlockUser(connectionId, userId);
                                     deletedUsers++;
@@ -958,8 +962,8 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         public ConfigurationResult LockUser([FromQuery(Name = "ci")] string connectionId, [FromBody] int userId)
         {
             Logger?.LogDebug("Lock user {0}", userId);
-            var result = ConfigurationResult.noError;
-            if (IsAuthorized(WebAuthorizations.ConfigurationReadWrite))
+            var result = ConfigurationResult.Ok;
+            if (IsAuthorized(WebAuthorizations.EditUsers))
             {
                 result = AuthorizedLockUser(connectionId, userId);
             }
@@ -972,8 +976,8 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         public ConfigurationResult UnlockUser([FromQuery(Name = "ci")] string connectionId, [FromBody] int userId)
         {
             Logger?.LogDebug("Unlock user {0}", userId);
-            var result = ConfigurationResult.noError;
-            if (IsAuthorized(WebAuthorizations.ConfigurationReadWrite))
+            var result = ConfigurationResult.Ok;
+            if (IsAuthorized(WebAuthorizations.EditUsers))
             {
                 result = AuthorizedUnlockUser(connectionId, userId);
             }
