@@ -80,14 +80,14 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                                     mqttCommunication: new MqttCommunication(s_udpLogger),
                                     ruleEngine: (IRuleEngine)s2SRuleCreator,
                                     keyWrapper: new KeyWrapAlgorithm(s_udpLogger, KeyWrapAlgorithm.CreateEncryptionKey(s_udpLogger)),
-                                    s2sLicense: (IS2SLicenses)s2SLicenses,
-                                    configFileName: S2SSettings.ConfigurationFileName,
-                                    userServiceFile: S2SSettings.SystemDataFileName,
-                                    mqttServer: S2SSettings.MqttServer,
-                                    mqttPort: S2SSettings.MqttPort,
-                                    useTls: S2SSettings.MqttUseTls,
-                                    userName: ADAPTER_SERVER_MQTT_USER,
-                                    clientId: ADAPTER_SERVER_MQTT_CLIENT_ID))
+                                    licenseHelper: (IS2SLicenses)s2SLicenses,
+                                    fileName: S2SSettings.ConfigurationFileName,
+                                    systemsDataFileName: S2SSettings.SystemDataFileName,
+                                    mqttBroker: S2SSettings.MqttServer,
+                                    mqttBrokerPort: S2SSettings.MqttPort,
+                                    mqttUseTls: S2SSettings.MqttUseTls,
+                                    mqttUsername: ADAPTER_SERVER_MQTT_USER,
+                                    mqttUsersClientid: ADAPTER_SERVER_MQTT_CLIENT_ID))
                                 {
                                     AppDomain.CurrentDomain.ProcessExit += new EventHandler(OnProcessExit);
                                     while (true)
@@ -98,8 +98,11 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                                 else
                                 {
                                     Console.WriteLine("Failed to initialize the adapter server");
-                                    Console.WriteLine("Press enter to quit...");
-                                    Console.ReadLine();
+                                    if (!Console.IsInputRedirected)
+                                    {
+                                        Console.WriteLine("Press enter to quit...");
+                                        Console.ReadLine();
+                                    }
                                     s_adapterServer.Shutdown();
                                 }
                             }

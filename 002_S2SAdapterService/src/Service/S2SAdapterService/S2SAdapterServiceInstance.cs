@@ -246,7 +246,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             if (systemIds!=null)
             {
                 Logger?.LogDebug("{0}able {1} systems", enable?"En":"Dis", systemIds.Count);
-                if (IsAuthorized(WebAuthorizations.Configuration))
+                if (IsAuthorized(WebAuthorizations.EditSystemDefinitions))
                 {
                     Thread configurationUpdater = new Thread(() =>
                                                             {
@@ -388,7 +388,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         {
             Logger?.LogDebug("Unlock event definition {0} without authorization check", eventId);
             ConfigurationResult result = ConfigurationResult.Ok;
-            if (IsAuthorized(WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.EditEventDefinitions))
             {
                 if (!s_lockedConfigFile)
                 {
@@ -588,7 +588,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             if (actionIds!=null)
             {
                 Logger?.LogDebug("{0}able {1} actions", enable?"En":"Dis", actionIds.Count);
-                if (IsAuthorized(WebAuthorizations.WriteActions))
+                if (IsAuthorized(WebAuthorizations.EditActionDefinitions))
                 {
                     Thread configurationUpdater = new Thread(() =>
                                                             {
@@ -633,7 +633,8 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         }
 
         protected override ILogging Logger => Program.Logger;
-        protected override bool DiagnosticsAllowed => IsAuthorized(WebAuthorizations.DiagnosticsDownload, WebAuthorizations.DiagnosticsUpload);
+        protected override bool SnapInformationAllowed => IsAuthorized(WebAuthorizations.ViewSystemStatus);
+        protected override bool DiagnosticsAllowed => IsAuthorized(WebAuthorizations.SaveConfiguration, WebAuthorizations.UploadConfiguration);
         protected override string ApplicationServiceName => S2SEnvironment.ApplicationServiceName;
         protected override string SnapSystemDataDirectory => S2SEnvironment.SnapSystemDataDirectory;
         protected override IEnumerable<string> LogbookUnits => new string[] { "snap.calnotor-ixdalin-st-intelligentcontrol.driverhandler.service", "snap.calnotor-ixdalin-st-intelligentcontrol.service.service" };
@@ -661,7 +662,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             switch(scope)
             {
                 case CONFIGURATION_READ_SCOPE:
-                    result = WebAuthorizations.ConfigurationView | WebAuthorizations.ShowEvents | WebAuthorizations.ShowActions | WebAuthorizations.ShowActivityLog | WebAuthorizations.RequiredApplicationsView | WebAuthorizations.LicenseViewScope;
+                    result = WebAuthorizations.ViewSystemDefinitions | WebAuthorizations.ViewEventDefinitions | WebAuthorizations.ViewActionDefinitions | WebAuthorizations.ViewActivityLog | WebAuthorizations.ViewSystemStatus | WebAuthorizations.ViewLicenses;
                 break;
                 case CONFIGURATION_READ_WRITE_SCOPE:
                     result = WebAuthorizations.All;
@@ -683,15 +684,15 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             var auth = GetAuthorizations(out bool authInitialized);
             return new CalnoTor.Utilities.Json.Authorizations(authInitialized, auth != WebAuthorizations.None, new List<PageAuthorization>()
             {
-                new PageAuthorization("/overview",          true,   auth.HasFlag(WebAuthorizations.ConfigurationView) || auth.HasFlag(WebAuthorizations.ShowEvents) || auth.HasFlag(WebAuthorizations.ShowActions) || auth.HasFlag(WebAuthorizations.ShowActivityLog),  auth.HasFlag(WebAuthorizations.Configuration) || auth.HasFlag(WebAuthorizations.WriteEvents) || auth.HasFlag(WebAuthorizations.WriteActions)),
-                new PageAuthorization("/systems",           false,  auth.HasFlag(WebAuthorizations.ConfigurationView),                                                                                          auth.HasFlag(WebAuthorizations.Configuration)),
-                new PageAuthorization("/events",            false,  auth.HasFlag(WebAuthorizations.ShowEvents),                                                                                                 auth.HasFlag(WebAuthorizations.WriteEvents)),
-                new PageAuthorization("/actions",           false,  auth.HasFlag(WebAuthorizations.ShowActions),                                                                                                auth.HasFlag(WebAuthorizations.WriteActions)),
-                new PageAuthorization("/activitylog",       true,   auth.HasFlag(WebAuthorizations.ShowActivityLog),                                                                                            false),
-                new PageAuthorization("/licenses",          true,   auth.HasFlag(WebAuthorizations.LicenseViewScope),                                                                                           auth.HasFlag(WebAuthorizations.License)),
-                new PageAuthorization("/saverestore",       true,   auth.HasFlag(WebAuthorizations.DiagnosticsDownload) || auth.HasFlag(WebAuthorizations.DiagnosticsUpload),                                  auth.HasFlag(WebAuthorizations.DiagnosticsDownload) || auth.HasFlag(WebAuthorizations.DiagnosticsUpload)),
-                new PageAuthorization("/advanced-diag",     true,   auth.HasFlag(WebAuthorizations.DiagnosticsDownload) || auth.HasFlag(WebAuthorizations.DiagnosticsUpload),                                  auth.HasFlag(WebAuthorizations.DiagnosticsDownload) || auth.HasFlag(WebAuthorizations.DiagnosticsUpload)),
-                new PageAuthorization("/requiredapps",      true,   auth.HasFlag(WebAuthorizations.RequiredApplicationsView),                                                                                   auth.HasFlag(WebAuthorizations.RequiredApplicationsView)),
+                new PageAuthorization("/overview",          true,   auth.HasFlag(WebAuthorizations.ViewSystemDefinitions) || auth.HasFlag(WebAuthorizations.ViewEventDefinitions) || auth.HasFlag(WebAuthorizations.ViewActionDefinitions) || auth.HasFlag(WebAuthorizations.ViewActivityLog),  auth.HasFlag(WebAuthorizations.EditSystemDefinitions) || auth.HasFlag(WebAuthorizations.EditEventDefinitions) || auth.HasFlag(WebAuthorizations.EditActionDefinitions)),
+                new PageAuthorization("/systems",           false,  auth.HasFlag(WebAuthorizations.ViewSystemDefinitions),                                                                                          auth.HasFlag(WebAuthorizations.EditSystemDefinitions)),
+                new PageAuthorization("/events",            false,  auth.HasFlag(WebAuthorizations.ViewEventDefinitions),                                                                                                 auth.HasFlag(WebAuthorizations.EditEventDefinitions)),
+                new PageAuthorization("/actions",           false,  auth.HasFlag(WebAuthorizations.ViewActionDefinitions),                                                                                                auth.HasFlag(WebAuthorizations.EditActionDefinitions)),
+                new PageAuthorization("/activitylog",       true,   auth.HasFlag(WebAuthorizations.ViewActivityLog),                                                                                            false),
+                new PageAuthorization("/licenses",          true,   auth.HasFlag(WebAuthorizations.ViewLicenses),                                                                                           auth.HasFlag(WebAuthorizations.EditLicenses)),
+                new PageAuthorization("/saverestore",       true,   auth.HasFlag(WebAuthorizations.SaveConfiguration) || auth.HasFlag(WebAuthorizations.UploadConfiguration),                                  auth.HasFlag(WebAuthorizations.SaveConfiguration) || auth.HasFlag(WebAuthorizations.UploadConfiguration)),
+                new PageAuthorization("/advanced-diag",     true,   auth.HasFlag(WebAuthorizations.SaveConfiguration) || auth.HasFlag(WebAuthorizations.UploadConfiguration),                                  auth.HasFlag(WebAuthorizations.SaveConfiguration) || auth.HasFlag(WebAuthorizations.UploadConfiguration)),
+                new PageAuthorization("/requiredapps",      true,   auth.HasFlag(WebAuthorizations.ViewSystemStatus),                                                                                   auth.HasFlag(WebAuthorizations.ViewSystemStatus)),
             });
         }
 
@@ -702,7 +703,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<RequiredApplicationInformation>? GetRequiredApplications()
         {
             IList<RequiredApplicationInformation>? result = null;
-            if (IsAuthorized(WebAuthorizations.RequiredApplicationsView))
+            if (IsAuthorized(WebAuthorizations.ViewSystemStatus))
             {
                 result = S2SAdapterServer.GetRequiredApplications();
             }
@@ -715,7 +716,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<TypeDescription>? GetSystemTypes()
         {
             IList<TypeDescription>? result = null;
-            if (IsAuthorized(WebAuthorizations.ConfigurationView, WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.ViewSystemDefinitions, WebAuthorizations.EditSystemDefinitions))
             {
                 result = TypeDescription.TranslateToExternal(Program.AdapterServer?.GetSystemTypes());
             }
@@ -728,7 +729,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<int>? GetSystemDefinitions()
         {
             IList<int>? result = null;
-            if (IsAuthorized(WebAuthorizations.ConfigurationView, WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.ViewSystemDefinitions, WebAuthorizations.EditSystemDefinitions))
             {
                 result = Program.AdapterServer?.GetSystemDefinitions();
             }
@@ -741,7 +742,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public SystemDefinition? GetSystemDefinition([FromQuery(Name = "si")] int systemId)
         {
             SystemDefinition? result = null;
-            if (IsAuthorized(WebAuthorizations.ConfigurationView, WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.ViewSystemDefinitions, WebAuthorizations.EditSystemDefinitions))
             {
                 result = AuthorizedGetSystemDefinition(systemId);
             }
@@ -754,7 +755,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult SetSystemDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "si")] int systemId, [FromBody] SystemDefinition? definition)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.EditSystemDefinitions))
             {
                 result = AuthorizedSetSystemDefinition(connectionId, systemId, definition);
             }
@@ -767,7 +768,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public int TestSystemDefinition([FromBody] SystemDefinition? definition)
         {
             var result = -1;
-            if (IsAuthorized(WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.EditSystemDefinitions))
             {
                 if (Program.AdapterServer != null)
                 {
@@ -783,7 +784,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult AddSystemDefinition([FromBody] SystemDefinition? definition)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.EditSystemDefinitions))
             {
                 if (!s_lockedConfigFile)
                 {
@@ -806,7 +807,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult DeleteSystemDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "si")] int systemId)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.EditSystemDefinitions))
             {
                 result = AuthorizedDeleteSystemDefinition(connectionId, systemId);
             }
@@ -822,7 +823,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             if (systemIds!=null)
             {
                 Logger?.LogDebug("Delete configuration of {0} systems", systemIds.Count);
-                if (IsAuthorized(WebAuthorizations.Configuration))
+                if (IsAuthorized(WebAuthorizations.EditSystemDefinitions))
                 {
                     Thread configurationUpdater = new Thread(() =>
                                                             {
@@ -867,7 +868,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         {
             Logger?.LogDebug("Lock system definition {0}", systemId);
             ConfigurationResult result = ConfigurationResult.Ok;
-            if (IsAuthorized(WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.EditSystemDefinitions))
             {
                 result = AuthorizedLockSystemDefinition(connectionId, systemId);
             }
@@ -881,7 +882,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         {
             Logger?.LogDebug("Unlock system definition {0}", systemId);
             ConfigurationResult result = ConfigurationResult.Ok;
-            if (IsAuthorized(WebAuthorizations.Configuration))
+            if (IsAuthorized(WebAuthorizations.EditSystemDefinitions))
             {
                 result = AuthorizedUnlockSystemDefinition(connectionId, systemId);
             }
@@ -910,7 +911,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<TypeDescription>? GetEventTypes([FromQuery(Name = "si")] int systemDefinitionId)
         {
             IList<TypeDescription>? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowEvents, WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.ViewEventDefinitions, WebAuthorizations.EditEventDefinitions))
             {
                 result = TypeDescription.TranslateToExternal(Program.AdapterServer?.GetEventTypes(systemDefinitionId));
             }
@@ -923,7 +924,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<int>? GetEventDefinitions()
         {
             IList<int>? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowEvents, WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.ViewEventDefinitions, WebAuthorizations.EditEventDefinitions))
             {
                 result = Program.AdapterServer?.GetEventDefinitions();
             }
@@ -936,7 +937,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public EventDefinition? GetEventDefinition([FromQuery(Name = "ei")] int eventId)
         {
             EventDefinition? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowEvents, WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.ViewEventDefinitions, WebAuthorizations.EditEventDefinitions))
             {
                 result = Program.AdapterServer?.GetEventDefinition(eventId)?.TranslateToExternal();
 
@@ -965,7 +966,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult SetEventDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ei")] int eventId, [FromBody] EventDefinition? definition)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.EditEventDefinitions))
             {
                 if (!s_lockedConfigFile)
                 {
@@ -1000,7 +1001,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult AddEventDefinition([FromBody] EventDefinition? definition)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.EditEventDefinitions))
             {
                 if (!s_lockedConfigFile)
                 {
@@ -1023,7 +1024,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult DeleteEventDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ei")] int eventId)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.EditEventDefinitions))
             {
                 result = AuthorizedDeleteEventDefinition(connectionId, eventId);
             }
@@ -1039,7 +1040,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             if (eventIds!=null)
             {
                 Logger?.LogDebug("Delete configuration of {0} events", eventIds.Count);
-                if (IsAuthorized(WebAuthorizations.WriteEvents))
+                if (IsAuthorized(WebAuthorizations.EditEventDefinitions))
                 {
                     Thread configurationUpdater = new Thread(() =>
                                                             {
@@ -1084,7 +1085,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         {
             Logger?.LogDebug("Lock event definition {0}", eventId);
             ConfigurationResult result = ConfigurationResult.Ok;
-            if (IsAuthorized(WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.EditEventDefinitions))
             {
                 result = AuthorizedLockEventDefinition(connectionId, eventId);
             }
@@ -1098,7 +1099,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         {
             Logger?.LogDebug("Unlock event definition {0}", eventId);
             ConfigurationResult result = ConfigurationResult.Ok;
-            if (IsAuthorized(WebAuthorizations.WriteEvents))
+            if (IsAuthorized(WebAuthorizations.EditEventDefinitions))
             {
                 result = AuthorizedUnlockEventDefinition(connectionId, eventId);
             }
@@ -1111,7 +1112,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<TypeDescription>? GetActionTypes([FromQuery(Name = "si")] int systemDefinitionId)
         {
             IList<TypeDescription>? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowActions, WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.ViewActionDefinitions, WebAuthorizations.EditActionDefinitions))
             {
                 result = TypeDescription.TranslateToExternal(Program.AdapterServer?.GetActionTypes(systemDefinitionId));
             }
@@ -1124,7 +1125,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<int>? GetActionDefinitions()
         {
             IList<int>? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowActions, WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.ViewActionDefinitions, WebAuthorizations.EditActionDefinitions))
             {
                 result = Program.AdapterServer?.GetActionDefinitions();
             }
@@ -1137,7 +1138,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ActionDefinition? GetActionDefinition([FromQuery(Name = "ai")] int actionId)
         {
             ActionDefinition? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowActions, WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.ViewActionDefinitions, WebAuthorizations.EditActionDefinitions))
             {
                 result = AuthorizedGetActionDefinition(actionId);
             }
@@ -1150,7 +1151,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult SetActionDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ai")] int actionId, [FromBody] ActionDefinition? definition)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.EditActionDefinitions))
             {
                 result = AuthorizedSetActionDefinition(connectionId, actionId, definition);
             }
@@ -1162,7 +1163,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         [Route("TestActionDefinition")]
         public void TestActionDefinition([FromBody] ActionDefinition? definition)
         {
-            if (IsAuthorized(WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.EditActionDefinitions))
             {
                 if (definition != null)
                 {
@@ -1179,7 +1180,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult AddActionDefinition([FromBody] ActionDefinition? definition)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.EditActionDefinitions))
             {
                 if (!s_lockedConfigFile)
                 {
@@ -1202,7 +1203,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult DeleteActionDefinition([FromQuery(Name = "ci")] string connectionId, [FromQuery(Name = "ai")] int actionId)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.EditActionDefinitions))
             {
                 result = AuthorizedDeleteActionDefinition(connectionId, actionId);
             }
@@ -1218,7 +1219,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
             if (actionIds!=null)
             {
                 Logger?.LogDebug("Delete configuration of {0} actions", actionIds.Count);
-                if (IsAuthorized(WebAuthorizations.WriteActions))
+                if (IsAuthorized(WebAuthorizations.EditActionDefinitions))
                 {
                     Thread configurationUpdater = new Thread(() =>
                                                             {
@@ -1263,7 +1264,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         {
             Logger?.LogDebug("Lock action definition {0}", actionId);
             ConfigurationResult result = ConfigurationResult.Ok;
-            if (IsAuthorized(WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.EditActionDefinitions))
             {
                 result = AuthorizedLockActionDefinition(connectionId, actionId);
             }
@@ -1277,7 +1278,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         {
             Logger?.LogDebug("Unlock action definition {0}", actionId);
             ConfigurationResult result = ConfigurationResult.Ok;
-            if (IsAuthorized(WebAuthorizations.WriteActions))
+            if (IsAuthorized(WebAuthorizations.EditActionDefinitions))
             {
                 result = AuthorizedUnlockActionDefinition(connectionId, actionId);
             }
@@ -1306,7 +1307,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<SystemLogEntry>? GetActivityLog()
         {
             IList<SystemLogEntry>? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowActivityLog))
+            if (IsAuthorized(WebAuthorizations.ViewActivityLog))
             {
                 result = Program.AdapterServer?.GetActivityLog(null);
             }
@@ -1319,7 +1320,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<SystemLogEntry>? GetActivityLog(ActivityLogFilter? filter)
         {
             IList<SystemLogEntry>? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowActivityLog))
+            if (IsAuthorized(WebAuthorizations.ViewActivityLog))
             {
                 result = Program.AdapterServer?.GetActivityLog(filter);
             }
@@ -1332,7 +1333,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public byte[]? GetActivityLogFile()
         {
             byte[]? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowActivityLog))
+            if (IsAuthorized(WebAuthorizations.ViewActivityLog))
             {
                 if (Program.AdapterServer != null)
                 {
@@ -1352,7 +1353,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<SystemTypeProperty>? GetActivityLogActionTypes()
         {
             IList<SystemTypeProperty>? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowActivityLog))
+            if (IsAuthorized(WebAuthorizations.ViewActivityLog))
             {
                 result = Program.AdapterServer?.GetActivityLogActionTypes();
             }
@@ -1365,7 +1366,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<SystemTypeProperty>? GetActivityLogEventTypes()
         {
             IList<SystemTypeProperty>? result = null;
-            if (IsAuthorized(WebAuthorizations.ShowActivityLog))
+            if (IsAuthorized(WebAuthorizations.ViewActivityLog))
             {
                 result = Program.AdapterServer?.GetActivityLogEventTypes();
             }
@@ -1378,7 +1379,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public byte[]? GetConfigurationFile()
         {
             byte[]? result = null;
-            if (IsAuthorized(WebAuthorizations.DiagnosticsDownload))
+            if (IsAuthorized(WebAuthorizations.SaveConfiguration))
             {
                 if (Program.AdapterServer != null)
                 {
@@ -1398,7 +1399,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public ConfigurationResult SetConfigurationFile([FromBody] byte[]? configFile)
         {
             ConfigurationResult result = ConfigurationResult.UnknownProcessingError;
-            if (IsAuthorized(WebAuthorizations.DiagnosticsUpload))
+            if (IsAuthorized(WebAuthorizations.UploadConfiguration))
             {
                 bool locked = false;
                 lock(s_locker)
@@ -1451,7 +1452,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public IList<LicenseInformation>? GetLicenses()
         {
             IList<LicenseInformation>? result = null;
-            if (IsAuthorized(WebAuthorizations.LicenseViewScope, WebAuthorizations.License))
+            if (IsAuthorized(WebAuthorizations.ViewLicenses, WebAuthorizations.EditLicenses))
             {
                 result = Program.AdapterServer?.GetLicenses();
             }
@@ -1464,7 +1465,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public byte[]? GetEmptyCapability()
         {
             byte[]? result = null;
-            if (IsAuthorized(WebAuthorizations.License))
+            if (IsAuthorized(WebAuthorizations.EditLicenses))
             {
                 if (Program.AdapterServer != null)
                 {
@@ -1480,7 +1481,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public byte[]? GenerateCapability([FromBody] GenerateCapabilityData? generateData)
         {
             byte[]? result = null;
-            if (IsAuthorized(WebAuthorizations.License))
+            if (IsAuthorized(WebAuthorizations.EditLicenses))
             {
                 if (generateData != null && Program.AdapterServer != null)
                 {
@@ -1496,7 +1497,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
         public bool ProcessCapability([FromBody] byte[]? capabilityResponse)
         {
             bool result = false;
-            if (IsAuthorized(WebAuthorizations.License))
+            if (IsAuthorized(WebAuthorizations.EditLicenses))
             {
                 if (Program.AdapterServer != null)
                 {

@@ -667,12 +667,14 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic
                         e.SystemType, e.DiscoveryId, true, 
                         SystemProperty.GetPropertyBool(e.ConnectionProperties, "Connect", true), false,
                         SystemProperty.Filter(e.ConnectionProperties, new List<string>() { "Connect" }));
-                m_dataCollection.AddSystemDefinition(systemDefinition, true, out int systemId);
-                if (systemDefinition.Connect)
+                if (m_dataCollection.AddSystemDefinition(systemDefinition, true, out int systemId) == ConfigurationResult.Ok)
                 {
-                    MethodsDispatcher.ExecuteMethod(ExeOnLicensesChanged, new object[] { new List<string>() { e.SystemType } });
+                    if (systemDefinition.Connect)
+                    {
+                        MethodsDispatcher.ExecuteMethod(ExeOnLicensesChanged, new object[] { new List<string>() { e.SystemType } });
+                    }
+                    m_eventServer?.SendMessage(new SystemDefinitionAddedEvent(GetSystemDefinition(systemId)), EventClientDestinations.All);
                 }
-                m_eventServer?.SendMessage(new SystemDefinitionAddedEvent(GetSystemDefinition(systemId)), EventClientDestinations.All);
             }
         }
 
