@@ -107,6 +107,7 @@ public sealed class S2SAdapterServiceTests
     public void Systems_Test_PublishesTheRequestAndReportsTheDriversResultOnSse()
     {
         using var client = m_program.Connect();
+        _ = m_program.Mqtt; // subscribed before the request goes out
 
         int testId = client.TestSystemDefinition(Driver.System(Driver.Unique("Test")));
         Assert.True(testId > 0);
@@ -157,6 +158,7 @@ public sealed class S2SAdapterServiceTests
         Assert.Equal(ConfigurationResult.Ok, client.UnlockSystemDefinition(client.Id, systemId));
 
         // the test's start request goes out on S2S/Actions/<type>/<system>/<action type>/TEST_ACTION_<action>
+        _ = m_program.Mqtt; // subscribed before the request goes out
         client.TestActionDefinition(client.GetActionDefinition(actionId));
         var actionTopic = $"{S2SSettings.MqttActionsTopic}/{Driver.MqttDevice}/{systemName}/PublishMessage/TEST_ACTION_{actionName}";
         var start = m_program.WaitForMessage(m => m.Topic == actionTopic, Timeout);
@@ -204,6 +206,7 @@ public sealed class S2SAdapterServiceTests
         int eventId = Driver.AddEvent(client, Driver.Event(Driver.Unique("Ev"), new[] { Driver.Condition(systemId, "BooleanValue", "door", "True", RelationalOperator.Equal) }));
         int actionId = Driver.AddAction(client, Driver.Action(Driver.Unique("Act"), eventId, systemId, "Ext/out"));
         m_program.Publish($"{S2SSettings.MqttTriggersTopic}/{Driver.MqttDevice}/{systemName}/BooleanValue/door", "{\"Value\":\"Open\"}");
+        _ = m_program.Mqtt; // subscribed before the request goes out
         client.TestActionDefinition(client.GetActionDefinition(actionId));
 
         S2SAdapterServiceProgram.WaitUntil(() => client.GetActivityLog().Count(e => e.SystemName == systemName) >= 2, Timeout, () => "no trigger and action entries in the activity log");

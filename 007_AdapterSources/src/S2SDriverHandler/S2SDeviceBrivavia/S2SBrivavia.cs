@@ -226,14 +226,14 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                                            new List<SystemPropertyDescription>
                                                                            {
                                                                                new SystemPropertyDescription(nameof(BrivaviaConnectionPropertyTypes.HostOrIp), false,
-                                                                                                             SystemPropertyDescription.ValueTypeEnum.HostOrIp,
-                                                                                                             SystemPropertyDescription.SystemPropertyList.NoneSelectedList),
+                                                                                                             SystemPropertyDescription.ValueTypeEnum.ValueHostNameOrIpAddress,
+                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                                new SystemPropertyDescription(nameof(BrivaviaConnectionPropertyTypes.UserName), false,
-                                                                                                             SystemPropertyDescription.ValueTypeEnum.String,
-                                                                                                             SystemPropertyDescription.SystemPropertyList.NoneSelectedList),
+                                                                                                             SystemPropertyDescription.ValueTypeEnum.ValueString,
+                                                                                                             SystemPropertyDescription.SystemPropertyList.None),
                                                                                new SystemPropertyDescription(nameof(BrivaviaConnectionPropertyTypes.Password), false,
-                                                                                                             SystemPropertyDescription.ValueTypeEnum.Password,
-                                                                                                             SystemPropertyDescription.SystemPropertyList.NoneSelectedList)
+                                                                                                             SystemPropertyDescription.ValueTypeEnum.ValueEncodedString,
+                                                                                                             SystemPropertyDescription.SystemPropertyList.None)
                                                                            },
                                                                            new PropertyValueDictionary());
         #endregion
@@ -529,28 +529,28 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                            new List<SystemPropertyDescription>
                                                            {
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.CallPriority), false,
-                                                                                             SystemPropertyDescription.ValueTypeEnum.Integer,
-                                                                                             BrivaviaValueTypes.CallPriorityList.ToString()),
+                                                                                             SystemPropertyDescription.ValueTypeEnum.ValueInteger,
+                                                                                             BrivaviaValueTypes.CallPriorityList.ToString(), SystemPropertyDescription.SystemPropertyList.One),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Attenuation), false,
-                                                                                             SystemPropertyDescription.ValueTypeEnum.Integer,
-                                                                                             BrivaviaValueTypes.CallAttenuationList.ToString()),
+                                                                                             SystemPropertyDescription.ValueTypeEnum.ValueInteger,
+                                                                                             BrivaviaValueTypes.CallAttenuationList.ToString(), SystemPropertyDescription.SystemPropertyList.One),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.StartChime), false,
                                                                                              BrivaviaValueTypes.ChimeList.ToString(),
-                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrOneList,
+                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrOne,
                                                                                              true),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Messages), false,
                                                                                              BrivaviaValueTypes.MessageList.ToString(),
-                                                                                             SystemPropertyDescription.SystemPropertyList.OrderedManyList),
+                                                                                             SystemPropertyDescription.SystemPropertyList.OneOrMoreOrderedWithDuplicates),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.EndChime), false,
                                                                                              BrivaviaValueTypes.ChimeList.ToString(), 
-                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrOneList,
+                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrOne,
                                                                                              true),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones), false,
                                                                                              BrivaviaValueTypes.ZoneList.ToString(),
-                                                                                             SystemPropertyDescription.SystemPropertyList.ManyList),
+                                                                                             SystemPropertyDescription.SystemPropertyList.OneOrMore),
                                                                new SystemPropertyDescription("ActionIsStoppable", false,
-                                                                                             SystemPropertyDescription.ValueTypeEnum.Boolean,
-                                                                                             SystemPropertyDescription.SystemPropertyList.NoneSelectedList,
+                                                                                             SystemPropertyDescription.ValueTypeEnum.ValueBoolean,
+                                                                                             SystemPropertyDescription.SystemPropertyList.None,
                                                                                              false,
                                                                                              false.ToString())
                                                            },
@@ -570,29 +570,29 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                            new List<SystemPropertyDescription>
                                                            {
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.CallPriority), false,
-                                                                                             SystemPropertyDescription.ValueTypeEnum.Integer,
-                                                                                             BrivaviaValueTypes.CallPriorityList.ToString()),
+                                                                                             SystemPropertyDescription.ValueTypeEnum.ValueInteger,
+                                                                                             BrivaviaValueTypes.CallPriorityList.ToString(), SystemPropertyDescription.SystemPropertyList.One),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Attenuation), false,
-                                                                                             SystemPropertyDescription.ValueTypeEnum.Integer,
-                                                                                             BrivaviaValueTypes.CallAttenuationList.ToString()),
+                                                                                             SystemPropertyDescription.ValueTypeEnum.ValueInteger,
+                                                                                             BrivaviaValueTypes.CallAttenuationList.ToString(), SystemPropertyDescription.SystemPropertyList.One),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.StartChime), false,
                                                                                              BrivaviaValueTypes.ChimeList.ToString(), 
-                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrOneList, 
+                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrOne, 
                                                                                              true),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Messages), false,
                                                                                              BrivaviaValueTypes.MessageList.ToString(), 
-                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrManyList, 
+                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrMore, 
                                                                                              true),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.AudioInput), false,
                                                                                              BrivaviaValueTypes.AudioInputList.ToString(),
-                                                                                             SystemPropertyDescription.SystemPropertyList.OneList),
+                                                                                             SystemPropertyDescription.SystemPropertyList.One),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.EndChime), false,
                                                                                              BrivaviaValueTypes.ChimeList.ToString(), 
-                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrOneList, 
+                                                                                             SystemPropertyDescription.SystemPropertyList.NoneOrOne, 
                                                                                              true),
                                                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones), false,
                                                                                              BrivaviaValueTypes.ZoneList.ToString(),
-                                                                                             SystemPropertyDescription.SystemPropertyList.ManyList),
+                                                                                             SystemPropertyDescription.SystemPropertyList.OneOrMore),
                                                            },
                                                            new PropertyValueDictionary
                                                            {
@@ -612,7 +612,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                            new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones),
                                                                                          false,
                                                                                          BrivaviaValueTypes.ZoneList.ToString(),
-                                                                                         SystemPropertyDescription.SystemPropertyList.ManyList)
+                                                                                         SystemPropertyDescription.SystemPropertyList.OneOrMore)
                                                        },
                                                        new PropertyValueDictionary
                                                        {
@@ -626,7 +626,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                            new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones),
                                                                                          false,
                                                                                          BrivaviaValueTypes.ZoneList.ToString(),
-                                                                                         SystemPropertyDescription.SystemPropertyList.ManyList),
+                                                                                         SystemPropertyDescription.SystemPropertyList.OneOrMore),
                                                        },
                                                        new PropertyValueDictionary
                                                        {
@@ -638,12 +638,12 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                        {
                                                            new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Volume),
                                                                                          false,
-                                                                                         SystemPropertyDescription.ValueTypeEnum.Integer,
-                                                                                         BrivaviaValueTypes.BgmVolumeList.ToString()),
+                                                                                         SystemPropertyDescription.ValueTypeEnum.ValueInteger,
+                                                                                         BrivaviaValueTypes.BgmVolumeList.ToString(), SystemPropertyDescription.SystemPropertyList.One),
                                                            new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones),
                                                                                          false,
                                                                                          BrivaviaValueTypes.ZoneList.ToString(),
-                                                                                         SystemPropertyDescription.SystemPropertyList.ManyList),
+                                                                                         SystemPropertyDescription.SystemPropertyList.OneOrMore),
                                                        },
                                                        new PropertyValueDictionary
                                                        {
@@ -658,9 +658,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                        true,
                                                        new List<SystemPropertyDescription>()
                                                        {
-                                                           new SystemPropertyDescription(nameof(ActionVirtualInputContactPropertyTypes.ContactName), false, BrivaviaValueTypes.VirtualInputContactList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                                           new SystemPropertyDescription(nameof(ActionVirtualInputContactPropertyTypes.Action), false, BrivaviaValueTypes.ActivateDeactivateList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                                           new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.NoneSelectedList, false, false.ToString())
+                                                           new SystemPropertyDescription(nameof(ActionVirtualInputContactPropertyTypes.ContactName), false, BrivaviaValueTypes.VirtualInputContactList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                                           new SystemPropertyDescription(nameof(ActionVirtualInputContactPropertyTypes.Action), false, BrivaviaValueTypes.ActivateDeactivateList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                                           new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
                                                        },
                                                        new PropertyValueDictionary
                                                        {
@@ -674,9 +674,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                             true,
                             new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.BgmChannel), false, BrivaviaValueTypes.BgmChannelList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones), false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.ManyList)),
-                                new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.NoneSelectedList, false, false.ToString())
+                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.BgmChannel), false, BrivaviaValueTypes.BgmChannelList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones), false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneOrMore)),
+                                new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
                             },
                             new PropertyValueDictionary
                             {
@@ -688,9 +688,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                             true,
                             new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.BgmChannel), false, BrivaviaValueTypes.BgmChannelList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones), false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.ManyList)),
-                                new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.NoneSelectedList, false, false.ToString())
+                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.BgmChannel), false, BrivaviaValueTypes.BgmChannelList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription(nameof(ActionCallPropertyTypes.Zones), false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneOrMore)),
+                                new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
                             },
                             new PropertyValueDictionary
                             {
@@ -702,8 +702,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                     retVal.Add(new TypeDescription(BrivaviaActionTypes.ReportFault.ToString(), true,
                                                    new List<SystemPropertyDescription>()
                                                    {
-                                                       new SystemPropertyDescription(nameof(ActionReportFaultPropertyTypes.FaultText), false, SystemPropertyDescription.ValueTypeEnum.String, SystemPropertyDescription.SystemPropertyList.NoneSelectedList),
-                                                       new SystemPropertyDescription("ActionIsStoppable", true, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.NoneSelectedList, false, true.ToString())
+                                                       new SystemPropertyDescription(nameof(ActionReportFaultPropertyTypes.FaultText), false, SystemPropertyDescription.ValueTypeEnum.ValueString, SystemPropertyDescription.SystemPropertyList.None),
+                                                       new SystemPropertyDescription("ActionIsStoppable", true, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, true.ToString())
                                                    },
                                                    new PropertyValueDictionary()));
                     retVal.Add(new TypeDescription(BrivaviaActionTypes.SynchronizeDateTime.ToString(), true, 
@@ -725,9 +725,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                    true,
                                                    new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ConnectedList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("EventValue", false, "BooleanList", (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
+                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ConnectedList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("EventValue", false, "BooleanList", (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
                             },
                                                     new PropertyValueDictionary
                                                     {
@@ -740,9 +740,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                    true,
                                                    new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.FaultOrEvacList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("EventValue", false, BrivaviaValueTypes.AckOrResetList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
+                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.FaultOrEvacList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("EventValue", false, BrivaviaValueTypes.AckOrResetList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
                                                    },
                                                         new PropertyValueDictionary
                                 {
@@ -756,9 +756,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                        true,
                                                        new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.VirtualInputContactList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("EventValue", false, "BooleanList", (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("RelationalOperator", false,  BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
+                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.VirtualInputContactList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("EventValue", false, "BooleanList", (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("RelationalOperator", false,  BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
                                                    },
                                                         new PropertyValueDictionary
                                 {
@@ -779,9 +779,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                        true,
                                                        new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("EventValue", false, BrivaviaValueTypes.BgmChannelList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
+                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("EventValue", false, BrivaviaValueTypes.BgmChannelList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
                                                    },
                                                         new PropertyValueDictionary
                                 {
@@ -795,9 +795,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                        true,
                                                        new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.Integer, BrivaviaValueTypes.BgmVolumeList.ToString()),
-                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
+                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, BrivaviaValueTypes.BgmVolumeList.ToString(), SystemPropertyDescription.SystemPropertyList.One),
+                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
                                                    },
                                                         new PropertyValueDictionary
                                 {
@@ -815,9 +815,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                        true,
                                                        new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("EventValue", false, "BooleanList", SystemPropertyDescription.SystemPropertyList.OneList),
-                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
+                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("EventValue", false, "BooleanList", SystemPropertyDescription.SystemPropertyList.One),
+                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
                                                    },
                                                         new PropertyValueDictionary
                                 {
@@ -829,9 +829,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                                        true,
                                                        new List<SystemPropertyDescription>()
                             {
-                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
-                                new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.Integer, BrivaviaValueTypes.CallPriorityList.ToString()),
-                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.OneList)),
+                                new SystemPropertyDescription("EventName", false, BrivaviaValueTypes.ZoneList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
+                                new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, BrivaviaValueTypes.CallPriorityList.ToString(), SystemPropertyDescription.SystemPropertyList.One),
+                                new SystemPropertyDescription("RelationalOperator", false, BrivaviaValueTypes.RelationalOperatorList.ToString(), (SystemPropertyDescription.SystemPropertyList.One)),
                                                    },
                                                         new PropertyValueDictionary
                                 {
@@ -1147,7 +1147,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                         };
                                         break;
                                     case BrivaviaActionTypes.ReportFault:
-                                        string? faultText = SystemProperty.GetPropertyString(properties, nameof(ActionReportFaultPropertyTypes.FaultText));
+                                        string? faultText = SystemProperty.GetPropertyString(properties, nameof(ActionReportFaultPropertyTypes.FaultText), null);
                                         if (!string.IsNullOrWhiteSpace(faultText))
                                         {
                                             if (m_devices[systemName].ReportFault(faultText, out uint eventId))

@@ -8,7 +8,6 @@ using Ixdalin.CalnoTor.Utilities;
 using Ixdalin.System2SystemAdapter.S2SInterfaces;
 using System.Collections.Concurrent;
 using Ixdalin.System2SystemAdapter.ConfigurationInterface.Json;
-using Ixdalin.System2SystemAdapter.S2SAdapterLibrary.StringResources;
 
 namespace Ixdalin.System2SystemAdapter.DriverHandling
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Ixdalin.BGSeriesControlPanel.OpenInterface;
+using Commands = Ixdalin.BGSeriesControlPanel.OpenInterface.Commands;
 using Ixdalin.CalnoTor.Utilities;
 using Ixdalin.Omneo.Helpers;
 using Ixdalin.System2SystemAdapter.ConfigurationInterface.SystemProperties;
@@ -300,11 +301,11 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                 bool readOnly = true;
                 List<SystemPropertyDescription> validProperties = new List<SystemPropertyDescription>
                 {
-                    new SystemPropertyDescription(nameof(BGSeriesControlPanelConnectionPropertyTypes.HostOrIp), false, SystemPropertyDescription.ValueTypeEnum.StringType, SystemPropertyDescription.SystemPropertyList.None)
+                    new SystemPropertyDescription(nameof(BGSeriesControlPanelConnectionPropertyTypes.HostOrIp), false, SystemPropertyDescription.ValueTypeEnum.ValueString, SystemPropertyDescription.SystemPropertyList.None)
                 };
 
-                validProperties.Add(new SystemPropertyDescription(nameof(BGSeriesControlPanelConnectionPropertyTypes.Port), false, SystemPropertyDescription.ValueTypeEnum.NumberType, nameof(BGSeriesControlPanelValueTypes.PortList), SystemPropertyDescription.SystemPropertyList.Range, false, DEFAULT_BGSERIESCONTROLPANEL_PORT.ToString(CultureInfo.InvariantCulture)));
-                validProperties.Add(new SystemPropertyDescription(nameof(BGSeriesControlPanelConnectionPropertyTypes.Password), false, SystemPropertyDescription.ValueTypeEnum.PasswordType, SystemPropertyDescription.SystemPropertyList.None, true, string.Empty));
+                validProperties.Add(new SystemPropertyDescription(nameof(BGSeriesControlPanelConnectionPropertyTypes.Port), false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, nameof(BGSeriesControlPanelValueTypes.PortList), SystemPropertyDescription.SystemPropertyList.One, false, DEFAULT_BGSERIESCONTROLPANEL_PORT.ToString(CultureInfo.InvariantCulture)));
+                validProperties.Add(new SystemPropertyDescription(nameof(BGSeriesControlPanelConnectionPropertyTypes.Password), false, SystemPropertyDescription.ValueTypeEnum.ValueEncodedString, SystemPropertyDescription.SystemPropertyList.None, true, string.Empty));
 
                 PropertyValueDictionary propertyValues = new PropertyValueDictionary
                 {
@@ -453,8 +454,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                     {
                         lstActions.Add(new TypeDescription(nameof(BGSeriesControlPanelActionTypes.ArmDisarmArea), true, new List<SystemPropertyDescription>
                         {
-                            new SystemPropertyDescription(nameof(ActionArmAreaPropertyTypes.AreaName), false, nameof(BGSeriesControlPanelValueTypes.AreaList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription(nameof(ActionArmAreaPropertyTypes.AreaState), false, nameof(BGSeriesControlPanelValueTypes.AreaStateList), SystemPropertyDescription.SystemPropertyList.AllowedValues)
+                            new SystemPropertyDescription(nameof(ActionArmAreaPropertyTypes.AreaName), false, nameof(BGSeriesControlPanelValueTypes.AreaList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription(nameof(ActionArmAreaPropertyTypes.AreaState), false, nameof(BGSeriesControlPanelValueTypes.AreaStateList), SystemPropertyDescription.SystemPropertyList.One)
                         },
                         new PropertyValueDictionary
                             {
@@ -466,8 +467,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                     {
                         lstActions.Add(new TypeDescription(nameof(BGSeriesControlPanelActionTypes.SetDoorState), true, new List<SystemPropertyDescription>
                         {
-                            new SystemPropertyDescription(nameof(ActionSetDoorStatePropertyTypes.DoorName), false, nameof(BGSeriesControlPanelValueTypes.DoorList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription(nameof(ActionSetDoorStatePropertyTypes.DoorState), false, nameof(BGSeriesControlPanelValueTypes.DoorStateList), SystemPropertyDescription.SystemPropertyList.AllowedValues)
+                            new SystemPropertyDescription(nameof(ActionSetDoorStatePropertyTypes.DoorName), false, nameof(BGSeriesControlPanelValueTypes.DoorList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription(nameof(ActionSetDoorStatePropertyTypes.DoorState), false, nameof(BGSeriesControlPanelValueTypes.DoorStateList), SystemPropertyDescription.SystemPropertyList.One)
                         },
 
                             new PropertyValueDictionary
@@ -480,8 +481,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                     {
                         lstActions.Add(new TypeDescription(nameof(BGSeriesControlPanelActionTypes.SetOutputState), true, new List<SystemPropertyDescription>
                         {
-                            new SystemPropertyDescription(nameof(ActionSetOutputStatePropertyTypes.OutputName), false, nameof(BGSeriesControlPanelValueTypes.OutputList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription(nameof(ActionSetOutputStatePropertyTypes.OutputState), false, nameof(BGSeriesControlPanelValueTypes.OutputStateList), SystemPropertyDescription.SystemPropertyList.AllowedValues)
+                            new SystemPropertyDescription(nameof(ActionSetOutputStatePropertyTypes.OutputName), false, nameof(BGSeriesControlPanelValueTypes.OutputList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription(nameof(ActionSetOutputStatePropertyTypes.OutputState), false, nameof(BGSeriesControlPanelValueTypes.OutputStateList), SystemPropertyDescription.SystemPropertyList.One)
                         },
 
                             new PropertyValueDictionary
@@ -509,9 +510,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                 {
                     lstTriggers.Add(new TypeDescription("Connection", true, new List<SystemPropertyDescription>
                     {
-                        new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.ConnectedList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                        new SystemPropertyDescription("EventValue", false, "BooleanList", SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                        new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.AllowedValues)
+                        new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.ConnectedList), SystemPropertyDescription.SystemPropertyList.One),
+                        new SystemPropertyDescription("EventValue", false, "BooleanList", SystemPropertyDescription.SystemPropertyList.One),
+                        new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.One)
                     },
                         new PropertyValueDictionary
                         {
@@ -523,9 +524,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                     {
                         lstTriggers.Add(new TypeDescription(nameof(BGSeriesControlPanelEventTypes.Point), true, new List<SystemPropertyDescription>
                         {
-                            new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.PointList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription("EventValue", false, nameof(BGSeriesControlPanelValueTypes.PointStateList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.AllowedValues)
+                            new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.PointList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("EventValue", false, nameof(BGSeriesControlPanelValueTypes.PointStateList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.One)
                         },
                             new PropertyValueDictionary
                             {
@@ -538,9 +539,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                     {
                         lstTriggers.Add(new TypeDescription(nameof(BGSeriesControlPanelEventTypes.Area), true, new List<SystemPropertyDescription>
                         {
-                            new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.AreaList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription("EventValue", false, nameof(BGSeriesControlPanelValueTypes.AreaStateList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.AllowedValues)
+                            new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.AreaList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("EventValue", false, nameof(BGSeriesControlPanelValueTypes.AreaStateList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.One)
                         },
                             new PropertyValueDictionary
                             {
@@ -555,9 +556,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                         {
                             lstTriggers.Add(new TypeDescription(SystemProperty.TranslateToInternal(strDoor), true, new List<SystemPropertyDescription>
                             {
-                                new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.DoorStateList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                                new SystemPropertyDescription("EventValue", false, "BooleanList", SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                                new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.AllowedValues)
+                                new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.DoorStateList), SystemPropertyDescription.SystemPropertyList.One),
+                                new SystemPropertyDescription("EventValue", false, "BooleanList", SystemPropertyDescription.SystemPropertyList.One),
+                                new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.One)
                             },
                                 new PropertyValueDictionary
                                 {
@@ -571,9 +572,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                     {
                         lstTriggers.Add(new TypeDescription(nameof(BGSeriesControlPanelEventTypes.Output), true, new List<SystemPropertyDescription>
                         {
-                            new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.OutputList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription("EventValue", false, nameof(BGSeriesControlPanelValueTypes.OutputStateList), SystemPropertyDescription.SystemPropertyList.AllowedValues),
-                            new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.AllowedValues)
+                            new SystemPropertyDescription("EventName", false, nameof(BGSeriesControlPanelValueTypes.OutputList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("EventValue", false, nameof(BGSeriesControlPanelValueTypes.OutputStateList), SystemPropertyDescription.SystemPropertyList.One),
+                            new SystemPropertyDescription("RelationalOperator", false, nameof(BGSeriesControlPanelValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.One)
                         },
                             new PropertyValueDictionary
                             {
@@ -715,7 +716,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
                                 {
                                     bool bParseError = false;
                                     string strOutputName = null;
-                                    OutputStatus outputState = OutputStatus.Off;
+                                    OutputStatus outputState = OutputStatus.Inactive;
                                     bool bSetOutputState = false;
 
                                     foreach (SystemProperty systemProperty in properties)
@@ -773,16 +774,16 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBGSeriesControl
         {
             switch (e.Level)
             {
-                case BGSeriesControlPanelLoggingEventArgs.BGSeriesControlPanelLoggingLevelEnum.LoggingDebug:
+                case BGSeriesControlPanelLoggingEventArgs.BGSeriesControlPanelLoggingLevelEnum.Debug:
                     m_logger?.LogDebug(e.Logging);
                     break;
-                case BGSeriesControlPanelLoggingEventArgs.BGSeriesControlPanelLoggingLevelEnum.LoggingInfo:
+                case BGSeriesControlPanelLoggingEventArgs.BGSeriesControlPanelLoggingLevelEnum.Information:
                     m_logger?.LogInfo(e.Logging);
                     break;
-                case BGSeriesControlPanelLoggingEventArgs.BGSeriesControlPanelLoggingLevelEnum.LoggingWarning:
+                case BGSeriesControlPanelLoggingEventArgs.BGSeriesControlPanelLoggingLevelEnum.Warning:
                     m_logger?.LogWarning(e.Logging);
                     break;
-                case BGSeriesControlPanelLoggingEventArgs.BGSeriesControlPanelLoggingLevelEnum.LoggingError:
+                case BGSeriesControlPanelLoggingEventArgs.BGSeriesControlPanelLoggingLevelEnum.Error:
                     m_logger?.LogError(e.Logging);
                     break;
             }

@@ -1,7 +1,5 @@
 using Ixdalin.CalnoTor.Utilities;
 using Ixdalin.Omneo.Helpers;
-using Ixdalin.PRAESENSA.OpenInterfaceLibrary;
-using Ixdalin.PRAESENSA.OpenInterfaceLibrary.Contract;
 using Ixdalin.System2SystemAdapter.ConfigurationInterface.SystemProperties;
 using Ixdalin.System2SystemAdapter.S2SInterfaces;
 using System;
@@ -157,10 +155,10 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
             {
                 var sysProperty = new List<SystemPropertyDescription>
                 {
-                    new SystemPropertyDescription("HostOrIp", false, SystemPropertyDescription.ValueTypeEnum.HostOrIp, SystemPropertyDescription.SystemPropertyList.None, false, ""),
-                    new SystemPropertyDescription("UserName", false, SystemPropertyDescription.ValueTypeEnum.String, SystemPropertyDescription.SystemPropertyList.None, false, ""),
-                    new SystemPropertyDescription("Password", false, SystemPropertyDescription.ValueTypeEnum.Password, SystemPropertyDescription.SystemPropertyList.None, false, ""),
-                    new SystemPropertyDescription("Secure", false, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.None, false, true.ToString(CultureInfo.InvariantCulture)),
+                    new SystemPropertyDescription("HostOrIp", false, SystemPropertyDescription.ValueTypeEnum.ValueHostNameOrIpAddress, SystemPropertyDescription.SystemPropertyList.None, false, ""),
+                    new SystemPropertyDescription("UserName", false, SystemPropertyDescription.ValueTypeEnum.ValueString, SystemPropertyDescription.SystemPropertyList.None, false, ""),
+                    new SystemPropertyDescription("Password", false, SystemPropertyDescription.ValueTypeEnum.ValueEncodedString, SystemPropertyDescription.SystemPropertyList.None, false, ""),
+                    new SystemPropertyDescription("Secure", false, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, true.ToString(CultureInfo.InvariantCulture)),
                 };
                 var typeDescrip = new TypeDescription(m_systemTypeName, true, sysProperty, new PropertyValueDictionary());
                 return typeDescrip;
@@ -314,13 +312,13 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                             returnDescription.Add(new TypeDescription(PraesensaActionTypes.Call.ToString(), true,
                                 new List<SystemPropertyDescription>
                                 {
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.CallPriority.ToString(), false, SystemPropertyDescription.ValueTypeEnum.Integer, nameof(PraesensaValueTypes.CallPriorityList), SystemPropertyDescription.SystemPropertyList.Min, false, ""),
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.Attenuation.ToString(), false, SystemPropertyDescription.ValueTypeEnum.Integer, nameof(PraesensaValueTypes.CallAttenuationList), SystemPropertyDescription.SystemPropertyList.Min, false, ""),
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.StartChime.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.Zero, true, ""),
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.Messages.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.Max, false, ""),
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.EndChime.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.Zero, true, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.CallPriority.ToString(), false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, nameof(PraesensaValueTypes.CallPriorityList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.Attenuation.ToString(), false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, nameof(PraesensaValueTypes.CallAttenuationList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.StartChime.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.NoneOrOne, true, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.Messages.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.OneOrMoreOrderedWithDuplicates, false, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.EndChime.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.NoneOrOne, true, ""),
                                     new SystemPropertyDescription(ActionCallPropertyTypes.Zones.ToString(), false, nameof(PraesensaValueTypes.ZoneList), SystemPropertyDescription.SystemPropertyList.OneOrMore, false, ""),
-                                    new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
+                                    new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
                                 },
                                 new PropertyValueDictionary()
                                 {
@@ -350,12 +348,12 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                             returnDescription.Add(new TypeDescription(PraesensaActionTypes.LiveSpeechCall.ToString(), true,
                                 new List<SystemPropertyDescription>
                                 {
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.CallPriority.ToString(), false, SystemPropertyDescription.ValueTypeEnum.Integer, nameof(PraesensaValueTypes.CallPriorityList), SystemPropertyDescription.SystemPropertyList.Min, false, ""),
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.Attenuation.ToString(), false, SystemPropertyDescription.ValueTypeEnum.Integer, nameof(PraesensaValueTypes.CallAttenuationList), SystemPropertyDescription.SystemPropertyList.Min, false, ""),
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.StartChime.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.Zero, true, ""),
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.Messages.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.ZeroOrOne, true, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.CallPriority.ToString(), false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, nameof(PraesensaValueTypes.CallPriorityList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.Attenuation.ToString(), false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, nameof(PraesensaValueTypes.CallAttenuationList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.StartChime.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.NoneOrOne, true, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.Messages.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.NoneOrOne, true, ""),
                                     new SystemPropertyDescription(ActionCallPropertyTypes.AudioInput.ToString(), false, nameof(PraesensaValueTypes.AudioInputList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
-                                    new SystemPropertyDescription(ActionCallPropertyTypes.EndChime.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.Zero, true, ""),
+                                    new SystemPropertyDescription(ActionCallPropertyTypes.EndChime.ToString(), false, nameof(PraesensaValueTypes.MessageList), SystemPropertyDescription.SystemPropertyList.NoneOrOne, true, ""),
                                     new SystemPropertyDescription(ActionCallPropertyTypes.Zones.ToString(), false, nameof(PraesensaValueTypes.ZoneList), SystemPropertyDescription.SystemPropertyList.OneOrMore, false, "")
                                 },
                                 new PropertyValueDictionary()
@@ -403,7 +401,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                         returnDescription.Add(new TypeDescription(PraesensaActionTypes.SetBgmVolume.ToString(), true,
                               new List<SystemPropertyDescription>
                               {
-                                   new SystemPropertyDescription(ActionCallPropertyTypes.Volume.ToString(), false, SystemPropertyDescription.ValueTypeEnum.Integer, nameof(PraesensaValueTypes.BgmVolumeList), SystemPropertyDescription.SystemPropertyList.Min, false, ""),
+                                   new SystemPropertyDescription(ActionCallPropertyTypes.Volume.ToString(), false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, nameof(PraesensaValueTypes.BgmVolumeList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
                                    new SystemPropertyDescription(ActionCallPropertyTypes.Zones.ToString(), false, nameof(PraesensaValueTypes.ZoneList), SystemPropertyDescription.SystemPropertyList.OneOrMore, false, "")
                               },
                               new PropertyValueDictionary()
@@ -420,7 +418,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                         {
                             new SystemPropertyDescription(ActionVirtualInputContactPropertyTypes.ContactName.ToString(), false, nameof(PraesensaValueTypes.VirtualInputContactList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
                             new SystemPropertyDescription(ActionVirtualInputContactPropertyTypes.Action.ToString(), false, nameof(PraesensaValueTypes.ActivateDeactivateList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
-                            new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
+                            new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
                         },
                         new PropertyValueDictionary()
                         {
@@ -436,7 +434,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                         {
                             new SystemPropertyDescription(ActionCallPropertyTypes.BgmChannel.ToString(), false, nameof(PraesensaValueTypes.BgmChannelList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
                             new SystemPropertyDescription(ActionCallPropertyTypes.Zones.ToString(), false, nameof(PraesensaValueTypes.ZoneList), SystemPropertyDescription.SystemPropertyList.OneOrMore, false, ""),
-                            new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
+                            new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
                         },
                         new PropertyValueDictionary()
                         {
@@ -448,7 +446,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                         {
                             new SystemPropertyDescription(ActionCallPropertyTypes.BgmChannel.ToString(), false, nameof(PraesensaValueTypes.BgmChannelList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
                             new SystemPropertyDescription(ActionCallPropertyTypes.Zones.ToString(), false, nameof(PraesensaValueTypes.ZoneList), SystemPropertyDescription.SystemPropertyList.OneOrMore, false, ""),
-                            new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
+                            new SystemPropertyDescription("ActionIsStoppable", false, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, false.ToString())
                         },
                         new PropertyValueDictionary()
                         {
@@ -460,8 +458,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                     returnDescription.Add(new TypeDescription(PraesensaActionTypes.ReportFault.ToString(), true,
                                 new List<SystemPropertyDescription>
                                 {
-                                    new SystemPropertyDescription(ActionReportFaultPropertyTypes.FaultText.ToString(), false, SystemPropertyDescription.ValueTypeEnum.String, SystemPropertyDescription.SystemPropertyList.None, false, ""),
-                                    new SystemPropertyDescription("ActionIsStoppable", true, SystemPropertyDescription.ValueTypeEnum.Boolean, SystemPropertyDescription.SystemPropertyList.None, false, true.ToString())
+                                    new SystemPropertyDescription(ActionReportFaultPropertyTypes.FaultText.ToString(), false, SystemPropertyDescription.ValueTypeEnum.ValueString, SystemPropertyDescription.SystemPropertyList.None, false, ""),
+                                    new SystemPropertyDescription("ActionIsStoppable", true, SystemPropertyDescription.ValueTypeEnum.ValueBoolean, SystemPropertyDescription.SystemPropertyList.None, false, true.ToString())
                                 },
                                 new PropertyValueDictionary()));
                 }
@@ -547,7 +545,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                         new List<SystemPropertyDescription>
                         {
                             new SystemPropertyDescription("EventName", false, nameof(PraesensaValueTypes.ZoneList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
-                            new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.Integer, nameof(PraesensaValueTypes.BgmVolumeList), SystemPropertyDescription.SystemPropertyList.Min, false, ""),
+                            new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, nameof(PraesensaValueTypes.BgmVolumeList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
                             new SystemPropertyDescription("RelationalOperator", false, nameof(PraesensaValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
                         },
                         new PropertyValueDictionary()
@@ -581,7 +579,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                         new List<SystemPropertyDescription>
                         {
                             new SystemPropertyDescription("EventName", false, nameof(PraesensaValueTypes.ZoneList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
-                            new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.Integer, nameof(PraesensaValueTypes.CallPriorityList), SystemPropertyDescription.SystemPropertyList.Min, false, ""),
+                            new SystemPropertyDescription("EventValue", false, SystemPropertyDescription.ValueTypeEnum.ValueInteger, nameof(PraesensaValueTypes.CallPriorityList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
                             new SystemPropertyDescription("RelationalOperator", false, nameof(PraesensaValueTypes.RelationalOperatorList), SystemPropertyDescription.SystemPropertyList.One, false, ""),
                         },
                         new PropertyValueDictionary()
@@ -735,7 +733,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                                                                 }
                                                                 break;
                                                             case ActionCallPropertyTypes.Priority:
-                                                                if (uint.TryParse(prop.Value, out priority))
+                                                                if (!uint.TryParse(prop.Value, out priority))
                                                                 {
                                                                     callParamError = true;
                                                                 }
@@ -952,7 +950,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                                         break;
                                     case PraesensaActionTypes.ReportFault:
                                         {
-                                            string faultName = SystemProperty.GetPropertyString(properties, nameof(ActionReportFaultPropertyTypes.FaultText));
+                                            string faultName = SystemProperty.GetPropertyString(properties, nameof(ActionReportFaultPropertyTypes.FaultText), string.Empty);
                                             if (!string.IsNullOrWhiteSpace(faultName))
                                             {
                                                 if (m_devices[systemName].ReportFault(faultName, out uint id))

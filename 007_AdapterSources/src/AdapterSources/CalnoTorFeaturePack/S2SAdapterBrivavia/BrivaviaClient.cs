@@ -93,7 +93,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
             using (OpenInterfaceNetClient c = new OpenInterfaceNetClient())
             {
                 TOIErrorCode toic = c.Connect(hostOrIp, userName, password);
-                if (TOIErrorCode.Success == toic)
+                if (TOIErrorCode.OIERROR_OK == toic)
                 {
                     bOk = true;
                     c.Disconnect();
@@ -138,44 +138,44 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                     m_connectionTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     if (m_bInitialized && !m_bConnected)
                     {
-                        if (TOIErrorCode.Success == m_client.Connect(m_connectionProperties.HostOrIp, m_connectionProperties.Username, m_connectionProperties.Password))
+                        if (TOIErrorCode.OIERROR_OK == m_client.Connect(m_connectionProperties.HostOrIp, m_connectionProperties.Username, m_connectionProperties.Password))
                         {
                             // try and get the collections
-                            if (TOIErrorCode.Success == m_client.GetMessageNames(ref m_messageNames) &&
-                               TOIErrorCode.Success == m_client.GetChimeNames(ref m_chimes) &&
-                               TOIErrorCode.Success == m_client.GetZoneNames(string.Empty, ref m_zoneNames) &&
-                               TOIErrorCode.Success == m_client.GetZoneGroupNames(ref m_zoneGroupNames) &&
-                               TOIErrorCode.Success == m_client.GetVirtualControlInputNames(ref m_viNames) &&
-                               TOIErrorCode.Success == m_client.GetAudioInputNames(ref m_audioInputNames) &&
-                               TOIErrorCode.Success == m_client.GetBGMChannelNames(ref m_bgmChannelNames))
+                            if (TOIErrorCode.OIERROR_OK == m_client.GetMessageNames(out m_messageNames) &&
+                               TOIErrorCode.OIERROR_OK == m_client.GetChimeNames(out m_chimes) &&
+                               TOIErrorCode.OIERROR_OK == m_client.GetZoneNames(string.Empty, out m_zoneNames) &&
+                               TOIErrorCode.OIERROR_OK == m_client.GetZoneGroupNames(out m_zoneGroupNames) &&
+                               TOIErrorCode.OIERROR_OK == m_client.GetVirtualControlInputNames(out m_viNames) &&
+                               TOIErrorCode.OIERROR_OK == m_client.GetAudioInputNames(out m_audioInputNames) &&
+                               TOIErrorCode.OIERROR_OK == m_client.GetBGMChannelNames(out m_bgmChannelNames))
                             {
-                                TOIErrorCode toic = TOIErrorCode.Success;
+                                TOIErrorCode toic = TOIErrorCode.OIERROR_OK;
                                 if (m_zoneNames.Count > 0)
                                 {
                                     toic = m_client.SetSubscriptionBGMVolume(true, m_zoneNames);
-                                    if (TOIErrorCode.Success == toic)
+                                    if (TOIErrorCode.OIERROR_OK == toic)
                                     {
                                         toic = m_client.SetSubscriptionResources(true, m_zoneNames);
                                     }
                                 }
-                                if (TOIErrorCode.Success == toic && m_viNames.Count > 0)
+                                if (TOIErrorCode.OIERROR_OK == toic && m_viNames.Count > 0)
                                 {
                                     toic = m_client.SetSubscriptionVirtualControlInputs(true, m_viNames);
                                 }
-                                if (TOIErrorCode.Success == toic)
+                                if (TOIErrorCode.OIERROR_OK == toic)
                                 {
-                                    toic = m_client.SubscribeToAlarmUpdates(TOIAlarmType.AlarmTypeEvacuation, true);
+                                    toic = m_client.SubscribeToAlarmUpdates(TOIAlarmType.OIAT_EVAC, true);
                                 }
-                                if (TOIErrorCode.Success == toic)
+                                if (TOIErrorCode.OIERROR_OK == toic)
                                 {
-                                    toic = m_client.SubscribeToAlarmUpdates(TOIAlarmType.AlarmTypeFault, true);
+                                    toic = m_client.SubscribeToAlarmUpdates(TOIAlarmType.OIAT_FAULT, true);
                                 }
-                                if (TOIErrorCode.Success == toic)
+                                if (TOIErrorCode.OIERROR_OK == toic)
                                 {
                                     foreach (string s in m_bgmChannelNames)
                                     {
                                         toic = m_client.SetSubscriptionBGMRouting(true, s);
-                                        if (TOIErrorCode.Success != toic)
+                                        if (TOIErrorCode.OIERROR_OK != toic)
                                         {
                                             m_logger.LogWarning("SetSubscriptionBgmRouting returns {0} for bgm channel {1}", toic, s);
                                         }
@@ -248,7 +248,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
         {
             try
             {
-                if ((TOICallState.Terminated == e.State || TOICallState.Cancelled == e.State) && null != OnCallEndded)
+                if ((TOICallState.OICS_END == e.State || TOICallState.OICS_ABORT == e.State) && null != OnCallEndded)
                 {
                     OnCallEndded(this, new CallEndedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, e.CallId));
                 }
@@ -268,7 +268,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                 {
                     if (null != VirtualInputContactChanged)
                     {
-                        VirtualInputContactChanged(this, new VirtualInputContactChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, SystemProperty.TranslateToInternal(s), (TOIVirtualControlInputState.ControlInputActive == e.State)));
+                        VirtualInputContactChanged(this, new VirtualInputContactChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, SystemProperty.TranslateToInternal(s), (TOIVirtualControlInputState.OIVCIS_ACTIVE == e.State)));
                     }
                 }
             }
@@ -286,25 +286,25 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                 EvacAndFaultState eStatus = EvacAndFaultState.Inactive;
                 switch (e.State)
                 {
-                    case TOIAlarmState.AlarmStateActive:
+                    case TOIAlarmState.OIAS_ACTIVE:
                         eStatus = EvacAndFaultState.Active;
                         break;
-                    case TOIAlarmState.AlarmStateAcknowledged:
+                    case TOIAlarmState.OIAS_ACKNOWLEDGED:
                         eStatus = EvacAndFaultState.Acknowledged;
                         break;
-                    case TOIAlarmState.AlarmStateResolved:
+                    case TOIAlarmState.OIAS_INACTIVE:
                         eStatus = EvacAndFaultState.Inactive;
                         break;
                 }
                 switch(e.Type)
                 {
-                    case TOIAlarmType.AlarmTypeEvacuation:
+                    case TOIAlarmType.OIAT_EVAC:
                         if(null != EvacStateChanged)
                         {
                             EvacStateChanged(this, new AlarmStateChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, eStatus));
                         }
                         break;
-                    case TOIAlarmType.AlarmTypeFault:
+                    case TOIAlarmType.OIAT_FAULT:
                         if (null != FaultStateChanged)
                         {
                             FaultStateChanged(this, new AlarmStateChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, eStatus));
@@ -357,7 +357,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
             {
                 if(null != ResourceStateChanged)
                 {
-                    ResourceStateChanged(this, new ResourceStateChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, (TOIResourceState.ResourceStateInUse == e.State), e.Priority, SystemProperty.TranslateToInternal(e.Resources)));
+                    ResourceStateChanged(this, new ResourceStateChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, (TOIResourceState.OIRS_INUSE == e.State), e.Priority, SystemProperty.TranslateToInternal(e.Resources)));
                 }
             }
             catch(Exception exc)
@@ -401,8 +401,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
             uint outCallId;
             m_client.CreateCall(SystemProperty.TranslateToExternal(zones),
                                 callPriority,
-                                TOICallOutputHandling.CallOutputHandlingNone,
-                                TOICallStackingMode.CallStackingModeNone,
+                                TOICallOutputHandling.OICOH_PARTIAL,
+                                TOICallStackingMode.OICSM_WAIT_FOR_ALL,
                                 0,
                                 startChime == null ? string.Empty : startChime,
                                 endChime == null ? string.Empty : endChime,
@@ -410,7 +410,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                 string.IsNullOrWhiteSpace(audioInput) ? string.Empty : audioInput,
                                 messages == null ? new List<string>() : new List<string>(messages),
                                 0,
-                                TOICallTiming.TimingNone,
+                                TOICallTiming.OICTM_IMMEDIATE,
                                 string.Empty,
                                 attenuation,
                                 attenuation,
@@ -424,7 +424,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
         {
             bool bResult = false;
 
-            if ((INVALID_CALLID != callId) && (TOIErrorCode.Success == m_client.StartCreatedCall(callId)))
+            if ((INVALID_CALLID != callId) && (TOIErrorCode.OIERROR_OK == m_client.StartCreatedCall(callId)))
             {
                 bResult = true;
             }
@@ -433,27 +433,27 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
 
         public bool AbortCall(uint callid)
         {
-            return TOIErrorCode.Success == m_client.AbortCall(callid);
+            return TOIErrorCode.OIERROR_OK == m_client.AbortCall(callid);
         }
 
         public bool StopCall(uint callid)
         {
-            return TOIErrorCode.Success == m_client.StopCall(callid);
+            return TOIErrorCode.OIERROR_OK == m_client.StopCall(callid);
         }
 
         public bool ActivateVirtualControlInput(string viName)
         {
-            return TOIErrorCode.Success == m_client.ActivateVirtualControlInput(viName);
+            return TOIErrorCode.OIERROR_OK == m_client.ActivateVirtualControlInput(viName);
         }
 
         public bool DeactivateVirtualControlInput(string viName)
         {
-            return TOIErrorCode.Success == m_client.DeactivateVirtualControlInput(viName, TOIVirtualControlInputDeactivation.VirtualControlInputDeactivationTimed);
+            return TOIErrorCode.OIERROR_OK == m_client.DeactivateVirtualControlInput(viName, TOIVirtualControlInputDeactivation.OIVCI_STOP);
         }
 
         public bool SetBgmVolume(int vol, IList<string> zones)
         {
-            return (TOIErrorCode.Success == m_client.SetBgmVolume(vol, SystemProperty.TranslateToExternal(zones)));
+            return (TOIErrorCode.OIERROR_OK == m_client.SetBgmVolume(vol, SystemProperty.TranslateToExternal(zones)));
         }
 
         public bool IncrementBgmVolume(IList<string> zones)
@@ -461,7 +461,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
             bool bResult = false;
             if(null != zones)
             {
-                bResult = (TOIErrorCode.Success == m_client.IncrementBgmVolume(SystemProperty.TranslateToExternal(zones)));
+                bResult = (TOIErrorCode.OIERROR_OK == m_client.IncrementBgmVolume(SystemProperty.TranslateToExternal(zones)));
             }
             return bResult;
         }
@@ -471,24 +471,24 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
             bool bResult = false;
             if (null != zones)
             {
-                bResult = (TOIErrorCode.Success == m_client.DecrementBgmVolume(SystemProperty.TranslateToExternal(zones)));
+                bResult = (TOIErrorCode.OIERROR_OK == m_client.DecrementBgmVolume(SystemProperty.TranslateToExternal(zones)));
             }
             return bResult;
         }
 
         public bool AddBgmRouting(string channel, IList<string> zones)
         {
-            return (TOIErrorCode.Success == m_client.AddBgmRouting(SystemProperty.TranslateToExternal(channel), SystemProperty.TranslateToExternal(zones)));
+            return (TOIErrorCode.OIERROR_OK == m_client.AddBgmRouting(SystemProperty.TranslateToExternal(channel), SystemProperty.TranslateToExternal(zones)));
         }
 
         public bool RemoveBgmRouting(string channel, IList<string> zones)
         {
-            return (TOIErrorCode.Success == m_client.RemoveBgmRouting(SystemProperty.TranslateToExternal(channel), SystemProperty.TranslateToExternal(zones)));
+            return (TOIErrorCode.OIERROR_OK == m_client.RemoveBgmRouting(SystemProperty.TranslateToExternal(channel), SystemProperty.TranslateToExternal(zones)));
         }
 
         public bool ReportFault(string faultText, out uint eventId)
         {
-            return (TOIErrorCode.Success == m_client.ReportFault(faultText, out eventId));
+            return (TOIErrorCode.OIERROR_OK == m_client.ReportFault(faultText, out eventId));
         }
 
         public bool SynchronizeDateTime()
@@ -496,7 +496,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
             TimeZoneInfo.ClearCachedData();
             DateTime dtNow = System.DateTime.Now;
             m_logger.LogWarning("SynchronizeDateTime: {0}", dtNow.ToString("dd/MM/yyyy HH:mm:ss tt \"GMT\"zzz"));
-            return (TOIErrorCode.Success == m_client.SetDateAndTime((uint)dtNow.Year,
+            return (TOIErrorCode.OIERROR_OK == m_client.SetDateAndTime((uint)dtNow.Year,
                                                                     (uint)dtNow.Month,
                                                                     (uint)dtNow.Day,
                                                                     (uint)dtNow.Hour,
@@ -506,17 +506,17 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
 
         public bool AckFault(uint eventId)
         {
-            return (TOIErrorCode.Success == m_client.AckFault(eventId));
+            return (TOIErrorCode.OIERROR_OK == m_client.AckFault(eventId));
         }
 
         public bool ResetFault(uint eventId)
         {
-            return (TOIErrorCode.Success == m_client.ResetFault(eventId));
+            return (TOIErrorCode.OIERROR_OK == m_client.ResetFault(eventId));
         }
 
         public bool ResolveFault(uint eventId)
         {
-            return (TOIErrorCode.Success == m_client.ResolveFault(eventId));
+            return (TOIErrorCode.OIERROR_OK == m_client.ResolveFault(eventId));
         }
     }
 }

@@ -1,5 +1,4 @@
 using Ixdalin.CalnoTor.Utilities;
-using Ixdalin.System2SystemAdapter.ConfigurationInterface.Devices;
 using Ixdalin.System2SystemAdapter.S2SInterfaces;
 
 namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia

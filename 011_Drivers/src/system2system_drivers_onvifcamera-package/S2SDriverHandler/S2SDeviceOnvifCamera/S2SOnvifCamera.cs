@@ -81,12 +81,12 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                     true,
                     new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                     {
-                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.Manufacturer.ToString(), true, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.String, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
-                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.Hardware.ToString(), true, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.String, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
-                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.MACAddress.ToString(), true, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.String, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
-                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.ConnectionUrl.ToString(), false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.Uri, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, false, string.Empty),
-                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.UserName.ToString(), false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.String, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
-                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.Password.ToString(), false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.Password, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
+                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.Manufacturer.ToString(), true, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueString, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
+                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.Hardware.ToString(), true, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueString, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
+                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.MACAddress.ToString(), true, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueString, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
+                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.ConnectionUrl.ToString(), false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueUrl, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, false, string.Empty),
+                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.UserName.ToString(), false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueString, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
+                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription(OnvifCameraConnectionPropertyTypes.Password.ToString(), false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueEncodedString, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, true, string.Empty),
                     },
                     new ConfigurationInterface.SystemProperties.PropertyValueDictionary());
             }
@@ -228,7 +228,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                             true,
                             new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                             {
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription(ActionGotoPredefinedPositionPropertyTypes.Presetname.ToString(), false, OnvifCameraValueTypes.PresetNameList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription(ActionGotoPredefinedPositionPropertyTypes.Presetname.ToString(), false, OnvifCameraValueTypes.PresetNameList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
                             },
                             new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                             {
@@ -246,8 +246,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                             true,
                             new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                             {
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription(ActionRelayOutputTypes.RelayOutputName.ToString(), false, OnvifCameraValueTypes.RelayOutputList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("ActionIsStoppable", false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.Bool, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, false, false.ToString()),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription(ActionRelayOutputTypes.RelayOutputName.ToString(), false, OnvifCameraValueTypes.RelayOutputList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("ActionIsStoppable", false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueBoolean, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, false, false.ToString()),
                             },
                             new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                             {
@@ -262,8 +262,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                             true,
                             new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                             {
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription(ActionRelayOutputTypes.RelayOutputName.ToString(), false, OnvifCameraValueTypes.RelayOutputList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("ActionIsStoppable", false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.Bool, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, false, false.ToString()),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription(ActionRelayOutputTypes.RelayOutputName.ToString(), false, OnvifCameraValueTypes.RelayOutputList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("ActionIsStoppable", false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueBoolean, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, false, false.ToString()),
                             },
                             new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                             {
@@ -281,7 +281,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                             true,
                             new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>()
                             {
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription(ActionAuxiliaryCommandTypes.AuxiliaryCommandName.ToString(), false, OnvifCameraValueTypes.AuxiliaryCommandList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription(ActionAuxiliaryCommandTypes.AuxiliaryCommandName.ToString(), false, OnvifCameraValueTypes.AuxiliaryCommandList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
                             },
                             new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                             {
@@ -315,9 +315,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                             true,
                             new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                             {
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, OnvifCameraValueTypes.ConnectedList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, "BooleanList", ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
-                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, OnvifCameraValueTypes.ConnectedList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, "BooleanList", ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
                             },
                             new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                             {
@@ -337,9 +337,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                                     true,
                                     new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                                     {
-                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, LISTNAMEX, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
-                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, "BooleanList", ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
-                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
+                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, LISTNAMEX, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, "BooleanList", ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
                                     },
                                     new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                                     {
@@ -355,9 +355,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                                         true,
                                         new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                                         {
-                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, LISTNAMEX, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
-                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.Int32, LISTNAMEY, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.Ranged, false, string.Empty),
-                                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
+                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, LISTNAMEX, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueInteger, LISTNAMEY, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
                                         },
                                         new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                                         {
@@ -372,9 +372,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                                         true,
                                         new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                                         {
-                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, LISTNAMEX, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
-                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.Float, LISTNAMEY, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.Ranged, false, string.Empty),
-                                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
+                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, LISTNAMEX, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, ConfigurationInterface.SystemProperties.SystemPropertyDescription.ValueTypeEnum.ValueFloat, LISTNAMEY, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
+                                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
                                         },
                                         new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                                         {
@@ -389,9 +389,9 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                                         true,
                                         new List<ConfigurationInterface.SystemProperties.SystemPropertyDescription>
                                         {
-                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, LISTNAMEX, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
+                                            new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventName", false, LISTNAMEX, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
                                             new ConfigurationInterface.SystemProperties.SystemPropertyDescription("EventValue", false, LISTNAMEY, ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.None, false, string.Empty),
-                                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.FixedList, false, string.Empty),
+                                        new ConfigurationInterface.SystemProperties.SystemPropertyDescription("RelationalOperator", false, OnvifCameraValueTypes.RelationalOperatorList.ToString(), ConfigurationInterface.SystemProperties.SystemPropertyDescription.SystemPropertyList.One, false, string.Empty),
                                         },
                                         new ConfigurationInterface.SystemProperties.PropertyValueDictionary()
                                         {
@@ -677,7 +677,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceOnvifCamera
                 case OnvifLoggingEventArgs.OnvifLoggingLevelEnum.Debug:
                     this.m_logger?.LogDebug(e.Logging);
                     break;
-                case OnvifLoggingEventArgs.OnvifLoggingLevelEnum.Info:
+                case OnvifLoggingEventArgs.OnvifLoggingLevelEnum.Information:
                     this.m_logger?.LogInfo(e.Logging);
                     break;
                 case OnvifLoggingEventArgs.OnvifLoggingLevelEnum.Warning:

@@ -89,7 +89,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
             OpenInterfaceNetClient client = new OpenInterfaceNetClient();
             TOIErrorCode res = client.Connect(hostOrIp, userName, password, bSecure);
 
-            if (res == TOIErrorCode.NoError)
+            if (res == TOIErrorCode.OIERROR_OK)
             {
                 bResult = true;
                 client.Disconnect();
@@ -163,8 +163,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
             TOIErrorCode res = m_client.CreateCallEx3(
                 SystemProperty.TranslateToExternal(zones),
                 callPriority,
-                TOICallOutputHandling.Voice,
-                TOICallStackingMode.Standard,
+                TOICallOutputHandling.OI_OUTPUT_HANDLING_SYNCHRONOUS,
+                TOICallStackingMode.OICSM_WAIT_FOR_ALL,
                 0,
                 startChime == null ? string.Empty : startChime,
                 endChime == null ? string.Empty : endChime,
@@ -172,14 +172,14 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                 string.IsNullOrWhiteSpace(audioInput) ? string.Empty : audioInput,
                 messages == null ? new List<string>() : new List<string>(messages),
                 0,
-                TOICallTiming.Default,
+                TOICallTiming.OI_CALL_TIMING_NOW_END_OF_PLANNED,
                 string.Empty,
                 attenuation,
                 attenuation,
                 attenuation, 
                 attenuation,
                 false,
-                ref callid);
+                out callid);
 
             return callid;
         }
@@ -190,7 +190,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
 
             if (PraesensaClient.INVALID_CALLID != callId)
             {
-                if (m_client.StartCreatedCall(callId) == TOIErrorCode.NoError)
+                if (m_client.StartCreatedCall(callId) == TOIErrorCode.OIERROR_OK)
                 {
                     bResult = true;
                 }
@@ -201,28 +201,28 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
         public bool AbortCall(uint callid)
         {
             TOIErrorCode res = m_client.AbortCall(callid);
-            return res == TOIErrorCode.NoError;
+            return res == TOIErrorCode.OIERROR_OK;
         }
 
         public bool StopCall(uint callid)
         {
             TOIErrorCode res = m_client.StopCall(callid);
-            return res == TOIErrorCode.NoError;
+            return res == TOIErrorCode.OIERROR_OK;
         }
 
         public bool ActivateVirtualInputContact(string name)
         {
-            return m_client.ActivateVirtualControlInput(SystemProperty.TranslateToExternal(name)) == TOIErrorCode.NoError;
+            return m_client.ActivateVirtualControlInput(SystemProperty.TranslateToExternal(name)) == TOIErrorCode.OIERROR_OK;
         }
 
         public bool DeactivateVirtualInputContact(string name)
         {
-            return m_client.DeactivateVirtualControlInput(SystemProperty.TranslateToExternal(name), TOIVirtualControlInputDeactivation.IfActivatedByApplication) == TOIErrorCode.NoError;
+            return m_client.DeactivateVirtualControlInput(SystemProperty.TranslateToExternal(name), TOIVirtualControlInputDeactivation.OIVCI_STOP) == TOIErrorCode.OIERROR_OK;
         }
 
         public bool SetBgmVolume(int vol, IList<string> zones)
         {
-            return m_client.SetBgmVolume(vol, SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.NoError;
+            return m_client.SetBgmVolume(vol, SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.OIERROR_OK;
         }
 
         public bool IncrementBgmVolume(IList<string> zones)
@@ -231,7 +231,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
 
             if (zones != null)
             {
-                bRes = m_client.IncrementBgmVolume(SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.NoError;
+                bRes = m_client.IncrementBgmVolume(SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.OIERROR_OK;
             }
 
             return bRes;
@@ -243,7 +243,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
 
             if (zones != null)
             {
-                bRes = m_client.DecrementBgmVolume(SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.NoError;
+                bRes = m_client.DecrementBgmVolume(SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.OIERROR_OK;
             }
 
             return bRes;
@@ -251,32 +251,32 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
 
         public bool AddBgmRouting(string channel, IList<string> zones)
         {
-            return m_client.AddBgmRouting(SystemProperty.TranslateToExternal(channel), SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.NoError;
+            return m_client.AddBgmRouting(SystemProperty.TranslateToExternal(channel), SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.OIERROR_OK;
         }
 
         public bool RemoveBgmRouting(string channel, IList<string> zones)
         {
-            return m_client.RemoveBgmRouting(SystemProperty.TranslateToExternal(channel), SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.NoError;
+            return m_client.RemoveBgmRouting(SystemProperty.TranslateToExternal(channel), SystemProperty.TranslateToExternal(zones)) == TOIErrorCode.OIERROR_OK;
         }
 
         public bool ReportFault(string faultText, out uint eventId)
         {
-            return m_client.ReportFault(faultText, out eventId) == TOIErrorCode.NoError;
+            return m_client.ReportFault(faultText, out eventId) == TOIErrorCode.OIERROR_OK;
         }
 
         public bool AckFault(uint eventId)
         {
-            return m_client.AckFault(eventId) == TOIErrorCode.NoError;
+            return m_client.AckFault(eventId) == TOIErrorCode.OIERROR_OK;
         }
 
         public bool ResetFault(uint eventId)
         {
-            return m_client.ResetFault(eventId) == TOIErrorCode.NoError;
+            return m_client.ResetFault(eventId) == TOIErrorCode.OIERROR_OK;
         }
 
         public bool ResolveFault(uint eventId)
         {
-            return m_client.ResolveFault(eventId) == TOIErrorCode.NoError;
+            return m_client.ResolveFault(eventId) == TOIErrorCode.OIERROR_OK;
         }
 
         private void OnConnectionTimerElapsed(object o)
@@ -291,24 +291,24 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                     {
                         TOIErrorCode res = m_client.Connect(m_connectionProperties.HostOrIp, m_connectionProperties.Username, m_connectionProperties.Password, m_connectionProperties.Secure);
 
-                        if (res == TOIErrorCode.NoError)
+                        if (res == TOIErrorCode.OIERROR_OK)
                         {
-                            if (m_client.GetMessageNames(ref m_messageNames) == TOIErrorCode.NoError &&
-                                m_client.GetZoneNames(string.Empty, ref m_zoneNames) == TOIErrorCode.NoError &&
-                                m_client.GetZoneGroupNames(ref m_zoneGroupNames) == TOIErrorCode.NoError &&
-                                m_client.GetVirtualControlInputNames(ref m_viNames) == TOIErrorCode.NoError &&
-                                m_client.GetAudioInputNames(ref m_audioInputNames) == TOIErrorCode.NoError &&
-                                m_client.GetBgmChannelNames(ref m_bgmChannelNames) == TOIErrorCode.NoError)
+                            if (m_client.GetMessageNames(out m_messageNames) == TOIErrorCode.OIERROR_OK &&
+                                m_client.GetZoneNames(string.Empty, out m_zoneNames) == TOIErrorCode.OIERROR_OK &&
+                                m_client.GetZoneGroupNames(out m_zoneGroupNames) == TOIErrorCode.OIERROR_OK &&
+                                m_client.GetVirtualControlInputNames(out m_viNames) == TOIErrorCode.OIERROR_OK &&
+                                m_client.GetAudioInputNames(out m_audioInputNames) == TOIErrorCode.OIERROR_OK &&
+                                m_client.GetBgmChannelNames(out m_bgmChannelNames) == TOIErrorCode.OIERROR_OK)
                             {
-                                TOIErrorCode err = TOIErrorCode.NoError;
+                                TOIErrorCode err = TOIErrorCode.OIERROR_OK;
                                 if (m_zoneNames.Count > 0)
                                 {
                                     err = m_client.SetSubscriptionBgmVolume(true, m_zoneNames);
-                                    if (err == TOIErrorCode.NoError)
+                                    if (err == TOIErrorCode.OIERROR_OK)
                                         err = m_client.SetSubscriptionResources(true, m_zoneNames);
                                 }
 
-                                if (err == TOIErrorCode.NoError)
+                                if (err == TOIErrorCode.OIERROR_OK)
                                 {
                                     if (m_viNames.Count > 0)
                                     {
@@ -316,22 +316,22 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                                     }
                                 }
 
-                                if(err == TOIErrorCode.NoError)
+                                if(err == TOIErrorCode.OIERROR_OK)
                                 {
-                                    err = m_client.SetSubscriptionAlarm(TOIAlarmType.Evacuation, true);
+                                    err = m_client.SetSubscriptionAlarm(TOIAlarmType.OIAT_EVAC, true);
                                 }
 
-                                if(err == TOIErrorCode.NoError)
+                                if(err == TOIErrorCode.OIERROR_OK)
                                 {
-                                    err = m_client.SetSubscriptionAlarm(TOIAlarmType.Fault, true);
+                                    err = m_client.SetSubscriptionAlarm(TOIAlarmType.OIAT_FAULT, true);
                                 }
 
-                                if(err == TOIErrorCode.NoError)
+                                if(err == TOIErrorCode.OIERROR_OK)
                                 {
                                     foreach (string bgmChannel in m_bgmChannelNames)
                                     {
                                         err = m_client.SetSubscriptionBgmRouting(true, bgmChannel);
-                                        if (err != TOIErrorCode.NoError)
+                                        if (err != TOIErrorCode.OIERROR_OK)
                                         {
                                             m_logger.LogWarning("SetSubscriptionBgmRouting returns {0} for bgm channel {1}", err, bgmChannel);
                                         }
@@ -401,7 +401,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
         {
             try
             {
-                if(TOICallState.Ended == e.State || TOICallState.Aborted == e.State)
+                if(TOICallState.OICS_END == e.State || TOICallState.OICS_ABORT == e.State)
                 {
                     OnCallEndded?.Invoke(this, new CallEndedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, e.CallId));
                 }
@@ -417,7 +417,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
         {
             try
             {
-                VirtualInputContactChanged?.Invoke(this, new VirtualInputContactChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, SystemProperty.TranslateToInternal(e.VirtualControlInputs), e.State == TOIVirtualControlInputState.Activated));
+                VirtualInputContactChanged?.Invoke(this, new VirtualInputContactChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, SystemProperty.TranslateToInternal(e.VirtualControlInputs), e.State == TOIVirtualControlInputState.OIVCIS_ACTIVE));
             }
             catch (Exception ex)
             {
@@ -433,23 +433,23 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
                 EvacAndFaultState eState = EvacAndFaultState.Inactive;
                 switch (e.State)
                 {
-                    case TOIAlarmState.Acknowledged:
+                    case TOIAlarmState.OIAS_ACKNOWLEDGED:
                         eState = EvacAndFaultState.Acknowledged;
                         break;
-                    case TOIAlarmState.Active:
+                    case TOIAlarmState.OIAS_ACTIVE:
                         eState = EvacAndFaultState.Active;
                         break;
-                    case TOIAlarmState.Inactive:
+                    case TOIAlarmState.OIAS_INACTIVE:
                         eState = EvacAndFaultState.Inactive;
                         break;
                 }
 
                 switch (e.Type)
                 {
-                    case TOIAlarmType.Evacuation:
+                    case TOIAlarmType.OIAT_EVAC:
                         EvacStateChanged?.Invoke(this, new AlarmStateChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, eState));
                         break;
-                    case TOIAlarmType.Fault:
+                    case TOIAlarmType.OIAT_FAULT:
                         FaultStateChanged?.Invoke(this, new AlarmStateChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, eState));
                         break;
                 }
@@ -491,7 +491,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
         {
             try
             {
-                ResourceStateChanged?.Invoke(this, new ResourceStateChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, e.State == TOIResourceState.InUse, e.Priority, SystemProperty.TranslateToInternal(e.Resources)));
+                ResourceStateChanged?.Invoke(this, new ResourceStateChangedEventArgs(m_deviceName, m_connectionProperties.HostOrIp, e.State == TOIResourceState.OIRS_INUSE, e.Priority, SystemProperty.TranslateToInternal(e.Resources)));
             }
             catch (Exception ex)
             {
