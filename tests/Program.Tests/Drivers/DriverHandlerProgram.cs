@@ -10,6 +10,7 @@ using Ixdalin.System2SystemAdapter.S2SInterfaces;
 using OnvifCameraStandIn;
 using PaController;
 using Program.Tests.S2SCore;
+using static Program.Tests.TestPrograms;
 
 namespace Program.Tests.Drivers;
 
@@ -173,24 +174,7 @@ public sealed class DriverHandlerProgram : IDisposable
         WaitForMessage(topic, p => p == MqttClient.SerializeObject(new JsonEventValue(value)), timeoutSeconds);
     }
 
-    public static void WaitUntil(Func<bool> condition, TimeSpan timeout, Func<string>? failure)
-    {
-        var until = DateTime.UtcNow + timeout;
-        while (!condition())
-        {
-            if (DateTime.UtcNow > until)
-            {
-                if (failure != null)
-                {
-                    Assert.Fail(failure());
-                }
-                return;
-            }
-            Thread.Sleep(50);
-        }
-    }
-
-    public static string Tail(string text) => text[Math.Max(0, text.Length - 4000)..];
+    private void StartHost(int port, string relativeDll) => TestPrograms.StartHost(m_hosts, Root, Environment, port, relativeDll);
 
     public void Dispose()
     {
@@ -230,83 +214,5 @@ public sealed class DriverHandlerProgram : IDisposable
         catch (IOException)
         {
         }
-    }
-
-    private void StartHost(int port, string relativeDll)
-    {
-        if (PortInUse(port))
-        {
-            return;
-        }
-        var output = new StringBuilder();
-        var process = StartProcess(Path.Combine(Root, relativeDll), Environment, output);
-        m_hosts.Add(process);
-        WaitUntil(() => PortInUse(port) || process.HasExited, TimeSpan.FromSeconds(30), null);
-        if (!PortInUse(port))
-        {
-            throw new InvalidOperationException($"{relativeDll} did not come up on port {port}:\n" + Tail(output.ToString()));
-        }
-    }
-
-    private static Process StartProcess(string dll, IEnumerable<KeyValuePair<string, string>> environment, StringBuilder output)
-    {
-        var startInfo = new ProcessStartInfo("dotnet")
-        {
-            WorkingDirectory = Path.GetDirectoryName(dll)!,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            RedirectStandardInput = true,
-        };
-        startInfo.ArgumentList.Add(dll);
-        foreach (var (name, value) in environment)
-        {
-            startInfo.Environment[name] = value;
-        }
-        var process = Process.Start(startInfo)!;
-        process.OutputDataReceived += (_, e) => { lock (output) { output.AppendLine(e.Data); } };
-        process.ErrorDataReceived += (_, e) => { lock (output) { output.AppendLine(e.Data); } };
-        process.BeginOutputReadLine();
-        process.BeginErrorReadLine();
-        return process;
-    }
-
-    private static bool PortInUse(int port)
-    {
-        try
-        {
-            using var socket = new TcpClient("localhost", port);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
-    }
-
-    private static string FindRoot()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            if (File.Exists(Path.Combine(dir.FullName, "Program.slnx")))
-            {
-                return dir.FullName;
-            }
-        }
-        return "/work/main";
-    }
-
-    private static Dictionary<string, string> ReadEnvFile(string path)
-    {
-        if (!File.Exists(path))
-        {
-            throw new InvalidOperationException($"{path} is missing: run scripts/runtime up first");
-        }
-        var result = new Dictionary<string, string>();
-        foreach (var line in File.ReadAllLines(path).Where(l => l.StartsWith("export ", StringComparison.Ordinal)))
-        {
-            var parts = line["export ".Length..].Split('=', 2);
-            result[parts[0]] = parts[1].Trim('"');
-        }
-        return result;
     }
 }

@@ -92,10 +92,10 @@ public sealed partial class DriverHandlerTests
     private static void Executed(ConcurrentQueue<string> log, string command, string? or = null, int count = 1)
     {
         bool Done(string line) => line.EndsWith($" OIP_{command} -> Ok", StringComparison.Ordinal) || (or != null && line.EndsWith($" OIP_{or} -> Ok", StringComparison.Ordinal));
-        DriverHandlerProgram.WaitUntil(() => log.Count(Done) >= count, TimeSpan.FromSeconds(10),
+        TestPrograms.WaitUntil(() => log.Count(Done) >= count, TimeSpan.FromSeconds(10),
             () => $"the controller did not carry out {command}:\n" + string.Join("\n", log.TakeLast(30)));
     }
 
     private void WaitFor(Func<bool> condition, string failure) =>
-        DriverHandlerProgram.WaitUntil(condition, TimeSpan.FromSeconds(10), () => failure + "\n" + DriverHandlerProgram.Tail(m_program.Output));
+        TestPrograms.WaitUntil(condition, TimeSpan.FromSeconds(10), () => failure + "\n" + TestPrograms.Tail(m_program.Output));
 }

@@ -52,7 +52,7 @@ public sealed partial class DriverHandlerTests : IClassFixture<DriverHandlerProg
         m_program.Request($"S2S/Actions/Intrusion/{name}/ArmDisarmArea/arm", m_program.Property("AreaName", "Warehouse"), m_program.Property("AreaState", nameof(ArmingType.MasterInstantArm)));
         m_program.Request($"S2S/Actions/Intrusion/{name}/SetDoorState/unlock", m_program.Property("DoorName", "Main Entrance"), m_program.Property("DoorState", nameof(DoorState.UnlockDoor)));
         m_program.Request($"S2S/Actions/Intrusion/{name}/SetOutputState/siren", m_program.Property("OutputName", "Siren"), m_program.Property("OutputState", nameof(OutputStatus.Active)));
-        DriverHandlerProgram.WaitUntil(() => m_program.Panel.AreaStatusOf(2) == AreaStatus.AllOnInstantArmed
+        TestPrograms.WaitUntil(() => m_program.Panel.AreaStatusOf(2) == AreaStatus.AllOnInstantArmed
                                              && (m_program.Panel.DoorStatusOf(1) & (byte)DoorStatusBitmasks.DoorUnlocked) != 0
                                              && m_program.Panel.OutputStatusOf(1) == OutputStatus.Active,
             TimeSpan.FromSeconds(10), () => "the panel did not follow the actions:\n" + m_program.Panel.Describe());
@@ -66,7 +66,7 @@ public sealed partial class DriverHandlerTests : IClassFixture<DriverHandlerProg
         m_program.WaitForValue($"{triggers}/Connection/Connected", "False");
         m_program.WaitForMessage($"{triggers}/Point/Hall PIR", p => p.Length == 0);
         m_program.WaitForMessage($"S2S/Actions/Intrusion/{name}", p => p.Length == 0);
-        DriverHandlerProgram.WaitUntil(() => m_program.Panel.ConnectionCount == 0, TimeSpan.FromSeconds(10), () => "the panel connection stayed open");
+        TestPrograms.WaitUntil(() => m_program.Panel.ConnectionCount == 0, TimeSpan.FromSeconds(10), () => "the panel connection stayed open");
     }
 
     [Fact]
@@ -111,7 +111,7 @@ public sealed partial class DriverHandlerTests : IClassFixture<DriverHandlerProg
         m_program.Publish("S2S/Diagnostics/UdpLogging", MqttClient.SerializeObject(new JsonUdpReceiver("localhost", port)));
         string marker = "NoSuchType" + m_program.Run;
         var received = new List<string>();
-        DriverHandlerProgram.WaitUntil(() =>
+        TestPrograms.WaitUntil(() =>
         {
             // an unknown system type is logged as an error
             m_program.Request($"S2S/Connection/{marker}/x", m_program.Property("HostOrIp", "localhost"));

@@ -5,6 +5,7 @@ using System.Text;
 using Ixdalin.CalnoTor.Utilities.Json;
 using Ixdalin.CalnoTor.Utilities.PlatformProxies;
 using Ixdalin.MosquittoAdmin.ConfigurationInterface.Proxies;
+using static Program.Tests.TestPrograms;
 
 namespace Program.Tests.MosquittoAdmin;
 
@@ -123,46 +124,6 @@ public sealed class MosquittoAdminProgram : IDisposable
             m_process.WaitForExit(5000);
         }
         m_process.Dispose();
-    }
-
-    private static bool PortInUse(int port)
-    {
-        try
-        {
-            using var socket = new TcpClient("localhost", port);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
-    }
-
-    private static string FindRoot()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            if (File.Exists(Path.Combine(dir.FullName, "Program.slnx")))
-            {
-                return dir.FullName;
-            }
-        }
-        return "/work/main";
-    }
-
-    private static Dictionary<string, string> ReadEnvFile(string path)
-    {
-        if (!File.Exists(path))
-        {
-            throw new InvalidOperationException($"{path} is missing: run scripts/runtime up first");
-        }
-        var result = new Dictionary<string, string>();
-        foreach (var line in File.ReadAllLines(path).Where(l => l.StartsWith("export ", StringComparison.Ordinal)))
-        {
-            var parts = line["export ".Length..].Split('=', 2);
-            result[parts[0]] = parts[1].Trim('"');
-        }
-        return result;
     }
 
     /// <summary>The MosquittoAdmin client of the configuration interface, with its token from the platform's auth socket.</summary>

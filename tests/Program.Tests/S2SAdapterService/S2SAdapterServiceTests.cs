@@ -99,7 +99,7 @@ public sealed class S2SAdapterServiceTests
         Assert.All(ids, id => Assert.False(client.GetSystemDefinition(id).Connect));
 
         Assert.Equal(ConfigurationResult.Ok, client.EnableSystemDefinitions(client.Id, ids));
-        S2SAdapterServiceProgram.WaitUntil(() => client.Received.Count(e => e.Type == Sse.BulkProgress && (bool)e.Data!["done"]!) == 2, Timeout, () => "no second final BulkProgress event");
+        TestPrograms.WaitUntil(() => client.Received.Count(e => e.Type == Sse.BulkProgress && (bool)e.Data!["done"]!) == 2, Timeout, () => "no second final BulkProgress event");
         Assert.All(ids, id => Assert.True(client.GetSystemDefinition(id).Connect));
     }
 
@@ -127,7 +127,7 @@ public sealed class S2SAdapterServiceTests
         var systemName = Driver.Unique("Dev");
         int systemId = Driver.AddSystem(client, systemName);
         Driver.PublishSystemTypes(m_program, systemName, "door");
-        S2SAdapterServiceProgram.WaitUntil(() => client.GetEventTypes(systemId).Any() && client.GetActionTypes(systemId).Any(), Timeout, () => "no event and action types");
+        TestPrograms.WaitUntil(() => client.GetEventTypes(systemId).Any() && client.GetActionTypes(systemId).Any(), Timeout, () => "no event and action types");
         Assert.Equal("BooleanValue", client.GetEventTypes(systemId).Single().Name);
         Assert.Equal("PublishMessage", client.GetActionTypes(systemId).Single().Name);
 
@@ -181,7 +181,7 @@ public sealed class S2SAdapterServiceTests
 
         // the condition's value, published as the driver handler publishes a trigger, starts the action in Node-RED
         var actionTopic = $"{S2SSettings.MqttActionsTopic}/{Driver.MqttDevice}/{systemName}/PublishMessage/{actionName}";
-        S2SAdapterServiceProgram.WaitUntil(() =>
+        TestPrograms.WaitUntil(() =>
         {
             m_program.Publish($"{S2SSettings.MqttTriggersTopic}/{Driver.MqttDevice}/{systemName}/BooleanValue/door", "{\"Value\":\"False\"}");
             m_program.Publish($"{S2SSettings.MqttTriggersTopic}/{Driver.MqttDevice}/{systemName}/BooleanValue/door", "{\"Value\":\"True\"}");
@@ -209,7 +209,7 @@ public sealed class S2SAdapterServiceTests
         _ = m_program.Mqtt; // subscribed before the request goes out
         client.TestActionDefinition(client.GetActionDefinition(actionId));
 
-        S2SAdapterServiceProgram.WaitUntil(() => client.GetActivityLog().Count(e => e.SystemName == systemName) >= 2, Timeout, () => "no trigger and action entries in the activity log");
+        TestPrograms.WaitUntil(() => client.GetActivityLog().Count(e => e.SystemName == systemName) >= 2, Timeout, () => "no trigger and action entries in the activity log");
         var entries = client.GetActivityLog().Where(e => e.SystemName == systemName).ToList();
         Assert.Contains(entries, e => e.LoggingType == LogEntryType.Trigger && e.Value == "Open");
         Assert.Contains(entries, e => e.LoggingType == LogEntryType.ActionStart && e.Type == "PublishMessage");
