@@ -26,7 +26,10 @@ public sealed class CertificateManagerTests
     [Fact]
     public void Run_MakesTheBrokersCertificatesAndKey_WithWhichTheBrokerStarts()
     {
-        File.Delete(s_caCertificate); // as after a lost CA: everything is made anew
+        if (File.Exists(s_caCertificate))
+        {
+            File.Delete(s_caCertificate); // as after a lost CA: everything is made anew
+        }
         var (exitCode, output) = RunProgram(TimeSpan.FromSeconds(90), _ => false);
         Assert.True(exitCode == 0, output);
 
@@ -63,7 +66,10 @@ public sealed class CertificateManagerTests
     [Fact]
     public void FailedKeyGeneration_StopsWithAnError_AndLeavesNoKey()
     {
-        File.Delete(s_caCertificate);
+        if (File.Exists(s_caCertificate))
+        {
+            File.Delete(s_caCertificate);
+        }
         using var platform = new HttpClient { BaseAddress = new Uri($"http://localhost:{s_environment["PLATFORM_PORT"]}/") };
         platform.PostAsync("stand-in/certificate-manager/fail-tasks", new StringContent("1000")).Result.EnsureSuccessStatusCode();
         try
