@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using static Program.Tests.TestPrograms;
 
 namespace Program.Tests.CertificateManager;
 
@@ -141,27 +142,5 @@ public sealed class CertificateManagerTests
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         return ((IPEndPoint)listener.LocalEndpoint).Port;
-    }
-
-    private static string FindRoot()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            if (File.Exists(Path.Combine(dir.FullName, "Program.slnx")))
-            {
-                return dir.FullName;
-            }
-        }
-        return "/work/main";
-    }
-
-    private static Dictionary<string, string> ReadEnvFile(string path)
-    {
-        if (!File.Exists(path))
-        {
-            throw new InvalidOperationException($"{path} is missing: run scripts/runtime up first");
-        }
-        return File.ReadAllLines(path).Where(l => l.StartsWith("export ", StringComparison.Ordinal))
-            .Select(l => l["export ".Length..].Split('=', 2)).ToDictionary(p => p[0], p => p[1].Trim('"'));
     }
 }

@@ -75,19 +75,7 @@ public sealed class LicenseServerProcess : IDisposable
         return value;
     }
 
-    public static bool PortInUse()
-    {
-        try
-        {
-            using TcpClient client = new TcpClient();
-            client.Connect("localhost", Port);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
-    }
+    public static bool PortInUse() => TestPrograms.PortInUse(Port);
 
     /// <summary>Waits until the web API answers; false when the program ends first or the time is over.</summary>
     public bool WaitForWebApi(TimeSpan timeout)
