@@ -143,10 +143,18 @@ namespace Ixdalin.Omneo.Helpers.Bootp
                 m_notificationQueue = new BlockingQueue<BootpRequestEventArgs>();                
             }
 
-            // Create the UDP listener on the server address.
-            IPEndPoint serverEndpoint = new IPEndPoint(m_ipAddress, m_serverPort);
+            // Create the UDP listener on any address (a socket bound to the server address gets no broadcast requests on Linux),
+            // tied to the interface that holds the server address.
+            IPEndPoint serverEndpoint = new IPEndPoint(IPAddress.Any, m_serverPort);
             // Server socket - TUDP - for bootp messages.
-            m_server = new UdpClient(serverEndpoint);
+            m_server = new UdpClient(AddressFamily.InterNetwork);
+            NetworkInterface serverInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(i => i.GetIPProperties().UnicastAddresses.Any(a => a.Address.Equals(m_ipAddress)));
+            if (serverInterface != null && OperatingSystem.IsLinux())
+            {
+                // SOL_SOCKET, SO_BINDTODEVICE
+                m_server.Client.SetRawSocketOption(1, 25, System.Text.Encoding.ASCII.GetBytes(serverInterface.Name + "\0"));
+            }
+            m_server.Client.Bind(serverEndpoint);
             // Use lease time to read with timeout.
             m_server.Client.ReceiveTimeout = m_maxLeaseTime * 1000;
             // Enable broadcast.

@@ -53,8 +53,7 @@ public sealed class BGPanelSession : IBGSeriesControlPanel
             case Mode2WhatareYou:
                 return new Mode2WhatAreYouResponse(5, 2, 0, 0);
             case Mode2Passcode passcode:
-                // the panel side reads the terminating zero as part of the passcode
-                m_authorized = passcode.Passcode.TrimEnd('\0') == m_panel.Passcode;
+                m_authorized = passcode.Passcode == m_panel.Passcode;
                 return new Mode2PasscodeResponse(m_authorized);
             case Mode2TerminateSession:
                 m_authorized = false;

@@ -19,5 +19,10 @@ namespace Ixdalin.CalnoTor.Utilities.Json
         /// The task finished successfully.
         /// </summary>
         TASK_FINISHED,
+
+        /// <summary>
+        /// The task failed.
+        /// </summary>
+        TASK_FAILED,
     }
 }

@@ -187,7 +187,9 @@ namespace Ixdalin.System2SystemAdapter.S2SRuleCreator.NodeRed
                                 items.RemoveAt(removeIndex);
                             }
 
-                            var originalData = items.ToJsonString(null);
+                            var rootNodeConverter = new RootNodeConverter(m_logger, GlobalBrokerId);
+                            _ = JsonSerializer.Deserialize<List<RootNode>>(items.ToJsonString(null), new JsonSerializerOptions { Converters = { rootNodeConverter } });
+                            var originalData = Node_Red_Configuration_Start + string.Join(",", rootNodeConverter.Items) + Node_Red_Configuration_End;
 
                             List<object> newData = new()
                             {

@@ -9,7 +9,8 @@ namespace Ixdalin.DeviceDiscovery.Mdns
     /// Finds the instances of one DNS-SD service type (e.g. "_praoip._tcp.local.") over mDNS on the network interfaces
     /// that hold the given local addresses. The mDNS work is done by Makaretu.Dns.Multicast: the instances are asked for
     /// (PTR query, the first one shortly after Initialize, then one every query interval); an instance is found when it
-    /// answers or announces itself, and lost when it says goodbye (TTL 0) or its PTR record expires.
+    /// answers or announces itself, and lost when it says goodbye (TTL 0) or its PTR record expires. Nothing is found before
+    /// the first query has gone out (an announcement before it is left to the query's answer).
     /// An instance is known by its instance name, the first label of its DNS name: it is found and lost under that name.
     /// </summary>
     public class MdnsDiscovery : IDisposable
@@ -23,6 +24,7 @@ namespace Ixdalin.DeviceDiscovery.Mdns
         private DomainName? m_serviceType;
         private Timer? m_queryTimer;
         private bool m_bInitialized = false;
+        private bool m_bQuerySent = false;
 
         private sealed class KnownInstance
         {
@@ -116,6 +118,7 @@ namespace Ixdalin.DeviceDiscovery.Mdns
             lock (m_locker)
             {
                 m_bInitialized = false;
+                m_bQuerySent = false;
 
                 m_queryTimer?.Dispose();
                 m_queryTimer = null;
@@ -176,6 +179,7 @@ namespace Ixdalin.DeviceDiscovery.Mdns
                     }
 
                     m_mdns?.SendQuery(m_serviceType, DnsClass.IN, DnsType.PTR);
+                    m_bQuerySent = true;
                 }
 
                 foreach (string name in lost)
@@ -223,7 +227,7 @@ namespace Ixdalin.DeviceDiscovery.Mdns
                 bool isNewOrChanged;
                 lock (m_locker)
                 {
-                    if (!m_bInitialized)
+                    if (!m_bInitialized || !m_bQuerySent)
                     {
                         return;
                     }

@@ -12,7 +12,8 @@ namespace Ixdalin.DeviceDiscovery.WebServices
     /// 239.255.255.250:3702 on the given local addresses: it sends a Probe on each address (the first one shortly after
     /// Initialize, then one every probe interval), takes the ProbeMatches that come back to it, and listens on port 3702
     /// for the devices' Hello and Bye. A device is discovered when it is first seen or its data change, and lost when it
-    /// says Bye or has not answered for some probe intervals.
+    /// says Bye or has not answered for some probe intervals. Nothing is reported before the first Probe has gone out (a
+    /// Hello before it is left to the Probe's answer), so that a caller may drop what it holds from an earlier run until then.
     /// </summary>
     public class OnvifWebServiceDiscovery : IDisposable
     {
@@ -42,6 +43,7 @@ namespace Ixdalin.DeviceDiscovery.WebServices
         private Timer? m_probeTimer;
         private CancellationTokenSource? m_cancellation;
         private bool m_bInitialized = false;
+        private bool m_bProbeSent = false;
 
         private sealed class KnownDevice
         {
@@ -154,6 +156,7 @@ namespace Ixdalin.DeviceDiscovery.WebServices
             lock (m_locker)
             {
                 m_bInitialized = false;
+                m_bProbeSent = false;
 
                 m_probeTimer?.Dispose();
                 m_probeTimer = null;
@@ -213,6 +216,7 @@ namespace Ixdalin.DeviceDiscovery.WebServices
                         lost.Add(device.Key);
                     }
                     clients = new List<UdpClient>(m_probeClients);
+                    m_bProbeSent = true;
                 }
 
                 foreach (string id in lost)
@@ -368,7 +372,7 @@ namespace Ixdalin.DeviceDiscovery.WebServices
             bool isNewOrChanged;
             lock (m_locker)
             {
-                if (!m_bInitialized)
+                if (!m_bInitialized || !m_bProbeSent)
                 {
                     return;
                 }

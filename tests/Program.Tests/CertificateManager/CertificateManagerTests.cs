@@ -76,6 +76,7 @@ public sealed class CertificateManagerTests
         try
         {
             var (_, output) = RunProgram(TimeSpan.FromSeconds(30), line => line.Contains("Generating key for CA certificate failed", StringComparison.Ordinal));
+            Assert.Contains("Final key generation result: TASK_FAILED", output);
             Assert.Contains("Generating key for CA certificate failed", output);
             string keys = Path.Combine(s_mirror, "own", "private");
             Assert.Empty(Directory.Exists(keys) ? Directory.GetFiles(keys, "*", SearchOption.AllDirectories) : Array.Empty<string>());

@@ -46,20 +46,27 @@ public sealed class DeviceDiscoveryTests
     }
 
     [Fact]
-    public void Onvif_HelloOfACameraIsDiscovered_OtherDevicesAreNot_AndSilenceIsLost()
+    public void Onvif_NothingBeforeTheFirstProbe_ThenAHelloOfACameraIsDiscovered_OtherDevicesAreNot_AndSilenceIsLost()
     {
         using var namespaces = new DiscoveryNamespaces();
-        using var discovery = new OnvifWebServiceDiscovery { FirstProbeDelay = TimeSpan.FromSeconds(1), ProbeInterval = TimeSpan.FromMilliseconds(300), MissedProbesUntilLost = 2 };
+        using var discovery = new OnvifWebServiceDiscovery { FirstProbeDelay = TimeSpan.FromSeconds(1), ProbeInterval = TimeSpan.FromSeconds(2), MissedProbesUntilLost = 2 };
         var found = new BlockingCollection<OnvifDeviceDiscoveredEventArgs>();
         var lost = new BlockingCollection<string>();
         discovery.DeviceDiscovered += (_, e) => found.Add(e);
         discovery.DeviceLost += (_, e) => lost.Add(e.Identification);
         NetworkNamespaces.RunIn(namespaces.Discoverer, () => { discovery.Initialize(new List<IPAddress> { namespaces.DiscovererAddress }); return 0; });
 
+        // a Hello before the first Probe is not reported: the Probe's answer is
+        using var early = new WsDiscoveryResponder($"http://{namespaces.DevicesAddress}/onvif/early", "onvif://www.onvif.org/name/Cam");
+        NetworkNamespaces.RunIn(namespaces.Devices, () => { early.Start(namespaces.DevicesAddress); return 0; });
+        Assert.False(found.TryTake(out _, TimeSpan.FromMilliseconds(700)), "reported before the first Probe");
+        Assert.True(found.TryTake(out var first, Wait), "the first Probe found nothing");
+        Assert.Equal(early.EndpointAddress, "urn:uuid:" + first.UniqueId);
+
         using var camera = new WsDiscoveryResponder($"http://{namespaces.DevicesAddress}/onvif/device_service", "onvif://www.onvif.org/name/Cam");
         NetworkNamespaces.RunIn(namespaces.Devices, () =>
         {
-            // a printer's Hello (other type) first, then the camera's
+            // a printer's Hello (other type) first, then the camera's, both well before the next Probe
             using var printer = new System.Net.Sockets.UdpClient(new IPEndPoint(namespaces.DevicesAddress, 0));
             byte[] hello = System.Text.Encoding.UTF8.GetBytes(
                 "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://schemas.xmlsoap.org/ws/2004/08/addressing\" " +
@@ -71,13 +78,13 @@ public sealed class DeviceDiscoveryTests
             return 0;
         });
 
-        Assert.True(found.TryTake(out var device, Wait), "the Hello was not taken");
+        Assert.True(found.TryTake(out var device, TimeSpan.FromMilliseconds(800)), "the Hello was not taken");
         Assert.Equal(camera.EndpointAddress, "urn:uuid:" + device.UniqueId);
 
-        // the camera goes silent (its link down, no Bye): lost after two probe intervals without an answer
+        // the cameras go silent (their link down, no Bye): lost after two probe intervals without an answer
         DiscoveryNamespaces.Ip($"-n {namespaces.Devices} link set {namespaces.DevicesLink} down");
-        Assert.True(lost.TryTake(out var id, Wait), "a silent camera was not lost");
-        Assert.Equal(device.UniqueId, id);
+        var silent = new[] { lost.Take(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token), lost.Take(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token) };
+        Assert.Equal(new[] { first.UniqueId, device.UniqueId }.Order(), silent.Order());
         Assert.Empty(found);
     }
 

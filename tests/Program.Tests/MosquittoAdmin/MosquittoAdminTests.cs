@@ -151,6 +151,33 @@ public sealed class MosquittoAdminTests
     }
 
     [Fact]
+    public void SetUserConfiguration_NarrowsAnAllTopicsUser_AndRemoteHostsSeeItEnterAndLeaveExt()
+    {
+        using var admin = m_program.Connect(Rw);
+        var remoteHttp = m_program.Http(MosquittoAdminProgram.DirectUrl, Rw);
+        remoteHttp.DefaultRequestHeaders.Add("X-Forwarded-For", "192.0.2.7");
+        using var remote = new EventStream(remoteHttp);
+        string name = Name("all");
+        Assert.Equal(ConfigurationResult.Ok, admin.AddUser(User(name, "", read: true, write: true)));
+        int id = Ids(admin)[name];
+        Assert.Equal(ConfigurationResult.Ok, admin.LockUser("cleanup", id));
+
+        var external = User(name, "Ext/all", read: true, write: true, password: "");
+        external.id = id;
+        Assert.Equal(ConfigurationResult.Ok, admin.SetUserConfiguration("cleanup", id, external));
+        Assert.Equal("Ext/all", remote.WaitFor(UserAdded, d => d.GetProperty("id").GetInt32() == id).GetProperty("mqttTopic").GetString());
+        Assert.Equal("Ext/all", admin.GetUserConfiguration(id).mqttTopic);
+        Assert.Contains("Not authorized", Cli.Run("mosquitto_pub", Cli.Tls(name, "pw", "-V", "mqttv5", "-t", "S2S/x", "-m", "x", "-q", "1")).Output);
+
+        var local = User(name, "S2S/all", read: true, write: true, password: "");
+        local.id = id;
+        Assert.Equal(ConfigurationResult.Ok, admin.SetUserConfiguration("cleanup", id, local));
+        remote.WaitFor(UserDeleted, d => d.GetInt32() == id);
+        Assert.DoesNotContain(remote.Received, e => e.Type == UserAdded && e.Data.GetProperty("mqttTopic").GetString() == "S2S/all");
+        DeleteAll(admin, name);
+    }
+
+    [Fact]
     public void DeleteUser_NeedsTheLock_AndDeleteUsersReportsItsProgress()
     {
         using var admin = m_program.Connect(Rw);
@@ -192,7 +219,7 @@ public sealed class MosquittoAdminTests
     }
 
     // the program's event types (022 ServerEventType; 010 BulkProgressEvent.Type)
-    private const int UserChanged = 1, UserDeleted = 2, UserLocked = 3, UserUnlocked = 4, BulkProgress = -5;
+    private const int UserAdded = 0, UserChanged = 1, UserDeleted = 2, UserLocked = 3, UserUnlocked = 4, BulkProgress = -5;
 
     private static Dictionary<string, (bool Access, bool Edit)> Pages(HttpClient http)
     {

@@ -24,10 +24,13 @@ public class BootpServerTests
 
         BootpMessage? reply = NetworkNamespaces.RunIn(NetworkNamespaces.Second, () =>
         {
-            using UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Any, 68));
+            // as a device without an address asks: broadcast, out of its interface (SOL_SOCKET, SO_BINDTODEVICE)
+            using UdpClient client = new UdpClient(AddressFamily.InterNetwork) { EnableBroadcast = true };
+            client.Client.SetRawSocketOption(1, 25, System.Text.Encoding.ASCII.GetBytes("prgtest-veth-b\0"));
+            client.Client.Bind(new IPEndPoint(IPAddress.Any, 68));
             client.Client.ReceiveTimeout = 5000;
             byte[] request = new BootpRequestMessage(BootpMessage.HardwareType.Ethernet, 4711, 0, mac, 0, 3, null).GetMarshalledData();
-            client.Send(request, request.Length, new IPEndPoint(IPAddress.Parse("10.77.0.1"), 67));
+            client.Send(request, request.Length, new IPEndPoint(IPAddress.Broadcast, 67));
             IPEndPoint? from = null;
             return BootpMessage.Create(client.Receive(ref from));
         });

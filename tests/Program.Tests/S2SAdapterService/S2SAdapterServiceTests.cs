@@ -28,7 +28,7 @@ public sealed class S2SAdapterServiceTests
         Assert.True(File.Exists(Path.Combine(m_program.DataDirectory, "s2sadapterpwd.txt")));
         Assert.NotNull(m_program.WaitForMessage(m => m.Topic == "S2S/Clients/Ixdalin.S2SAdapter.ServerInstance", Timeout));
         // Node-RED was reached with the platform's token: the rules' broker node is deployed there
-        Assert.Contains(m_program.NodeRedFlows(), n => (string?)n!["type"] == "mqtt-broker" && (string?)n["id"] == "EFFEBE.FFE666");
+        Assert.Single(m_program.NodeRedFlows(), n => (string?)n!["type"] == "mqtt-broker" && (string?)n["id"] == "EFFEBE.FFE666");
 
         using var client = m_program.Connect();
         Assert.False(string.IsNullOrEmpty(client.Id));

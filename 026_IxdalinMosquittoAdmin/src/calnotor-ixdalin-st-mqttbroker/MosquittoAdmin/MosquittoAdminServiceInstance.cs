@@ -410,7 +410,11 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
         private static void ClearAcl(string roleName, string mqttTopic, bool includeSubTopics)
         {
             string normalizedTopic;
-            if (includeSubTopics)
+            if (includeSubTopics && string.IsNullOrEmpty(mqttTopic))
+            {
+                normalizedTopic = ALL_TOPICS;
+            }
+            else if (includeSubTopics)
             {
                 normalizedTopic = mqttTopic + SUB_TOPIC_POSTFIX;
             }
@@ -478,11 +482,11 @@ namespace Ixdalin.MosquittoAdmin.MosquittoAdmin
             }
             else if (newConfiguration.IsLocalHostUser)
             {
-                Program.EventServer?.SendMessage(new UserAddedEvent(newConfiguration), EventClientDestinations.RemoteHosts);
+                Program.EventServer?.SendMessage(new UserDeletedEvent((int)newConfiguration.id), EventClientDestinations.RemoteHosts);
             }
             else
             {
-                Program.EventServer?.SendMessage(new UserDeletedEvent((int)newConfiguration.id), EventClientDestinations.RemoteHosts);
+                Program.EventServer?.SendMessage(new UserAddedEvent(newConfiguration), EventClientDestinations.RemoteHosts);
             }
             Program.EventServer?.SendMessage(new UserChangedEvent(newConfiguration), EventClientDestinations.LocalHost);
         }

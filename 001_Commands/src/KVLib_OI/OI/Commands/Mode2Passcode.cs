@@ -39,7 +39,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         {
             if (data is object && data.Length > 1)
             {
-                var count = System.Math.Min(data[1] - 2, data.Length - 4);
+                var count = System.Math.Min(data[1] - 3, data.Length - 4);
                 if (count >= 0)
                 {
                     m_passcode = System.Text.Encoding.UTF8.GetString(data, 4, count);
