@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Program.Tests.MosquittoAdmin;
 using static Program.Tests.TestPrograms;
 
 namespace Program.Tests.CertificateManager;
@@ -34,7 +35,7 @@ public sealed class CertificateManagerTests
         var (exitCode, output) = RunProgram(TimeSpan.FromSeconds(90), _ => false);
         Assert.True(exitCode == 0, output);
 
-        Assert.Contains(": OK", Run("openssl", "verify", "-CAfile", s_caCertificate, s_serverCertificate).Output);
+        Assert.Contains(": OK", Cli.Run("openssl", "verify", "-CAfile", s_caCertificate, s_serverCertificate).Output);
         using var server = X509CertificateLoader.LoadCertificateFromFile(s_serverCertificate);
         Assert.Equal(Dns.GetHostName(), server.GetNameInfo(X509NameType.SimpleName, false));
         using var key = RSA.Create();
@@ -53,7 +54,7 @@ public sealed class CertificateManagerTests
             for (int i = 0; i < 50 && published.ExitCode != 0; i++)
             {
                 Thread.Sleep(100);
-                published = Run("mosquitto_pub", "-h", "localhost", "-p", port.ToString(), "--cafile", s_caCertificate, "--insecure", "-t", "t", "-m", "m");
+                published = Cli.Run("mosquitto_pub", "-h", "localhost", "-p", port.ToString(), "--cafile", s_caCertificate, "--insecure", "-t", "t", "-m", "m");
             }
             Assert.True(published.ExitCode == 0, published.Output);
         }
@@ -93,31 +94,9 @@ public sealed class CertificateManagerTests
     {
         var configuration = AppContext.BaseDirectory.Contains("/bin/Release/", StringComparison.Ordinal) ? "Release" : "Debug";
         var dll = Path.Combine(s_root, "004_IxdalinMosquittoAdminCertificate", "bin", configuration, "net10.0", "Ixdalin.MosquittoAdmin.CertificateManager.dll");
-        var startInfo = new ProcessStartInfo("dotnet", new[] { dll }) { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
-        foreach (var (name, value) in s_environment)
-        {
-            startInfo.Environment[name] = value;
-        }
-        using var process = Process.Start(startInfo)!;
         var output = new System.Text.StringBuilder();
-        var stop = new ManualResetEventSlim();
-        DataReceivedEventHandler collect = (_, e) =>
-        {
-            lock (output)
-            {
-                output.AppendLine(e.Data);
-            }
-            if (e.Data is not null && stopAt(e.Data))
-            {
-                stop.Set();
-            }
-        };
-        process.OutputDataReceived += collect;
-        process.ErrorDataReceived += collect;
-        process.BeginOutputReadLine();
-        process.BeginErrorReadLine();
-        var exited = Task.Run(() => process.WaitForExit(timeout));
-        WaitHandle.WaitAny(new[] { stop.WaitHandle, ((IAsyncResult)exited).AsyncWaitHandle }, timeout);
+        using var process = StartProcess(dll, s_environment, output);
+        WaitUntil(() => process.HasExited || Lines(output).Any(stopAt), timeout, null);
         if (!process.HasExited)
         {
             process.Kill();
@@ -129,13 +108,12 @@ public sealed class CertificateManagerTests
         }
     }
 
-    private static (int ExitCode, string Output) Run(string file, params string[] args)
+    private static string[] Lines(System.Text.StringBuilder output)
     {
-        using var process = Process.Start(new ProcessStartInfo(file, args) { RedirectStandardOutput = true, RedirectStandardError = true })!;
-        var stdout = process.StandardOutput.ReadToEndAsync();
-        var stderr = process.StandardError.ReadToEndAsync();
-        process.WaitForExit();
-        return (process.ExitCode, stdout.Result + stderr.Result);
+        lock (output)
+        {
+            return output.ToString().Split(System.Environment.NewLine);
+        }
     }
 
     private static int FreePort()

@@ -82,7 +82,7 @@ public sealed class DeviceDiscoveryTests
         Assert.Equal(camera.EndpointAddress, "urn:uuid:" + device.UniqueId);
 
         // the cameras go silent (their link down, no Bye): lost after two probe intervals without an answer
-        DiscoveryNamespaces.Ip($"-n {namespaces.Devices} link set {namespaces.DevicesLink} down");
+        NetworkNamespaces.Ip($"-n {namespaces.Devices} link set {namespaces.DevicesLink} down");
         var silent = new[] { lost.Take(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token), lost.Take(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token) };
         Assert.Equal(new[] { first.UniqueId, device.UniqueId }.Order(), silent.Order());
         Assert.Empty(found);

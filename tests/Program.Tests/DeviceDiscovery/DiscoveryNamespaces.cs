@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net;
 using Program.Tests.OmneoHelpers;
 
@@ -27,15 +26,15 @@ internal sealed class DiscoveryNamespaces : IDisposable
         DevicesLink = vethDevices;
 
         Dispose();
-        Ip($"netns add {Discoverer}");
-        Ip($"netns add {Devices}");
-        Ip($"link add {vethDiscoverer} netns {Discoverer} type veth peer name {vethDevices} netns {Devices}");
+        NetworkNamespaces.Ip($"netns add {Discoverer}");
+        NetworkNamespaces.Ip($"netns add {Devices}");
+        NetworkNamespaces.Ip($"link add {vethDiscoverer} netns {Discoverer} type veth peer name {vethDevices} netns {Devices}");
         foreach (var (ns, veth, address) in new[] { (Discoverer, vethDiscoverer, DiscovererAddress), (Devices, vethDevices, DevicesAddress) })
         {
-            Ip($"-n {ns} addr add {address}/24 dev {veth}");
-            Ip($"-n {ns} link set lo up");
-            Ip($"-n {ns} link set {veth} up");
-            Ip($"-n {ns} route add 224.0.0.0/4 dev {veth}");
+            NetworkNamespaces.Ip($"-n {ns} addr add {address}/24 dev {veth}");
+            NetworkNamespaces.Ip($"-n {ns} link set lo up");
+            NetworkNamespaces.Ip($"-n {ns} link set {veth} up");
+            NetworkNamespaces.Ip($"-n {ns} route add 224.0.0.0/4 dev {veth}");
         }
     }
 
@@ -49,23 +48,5 @@ internal sealed class DiscoveryNamespaces : IDisposable
 
     public string DevicesLink { get; }
 
-    public static void Ip(string arguments)
-    {
-        using Process process = Process.Start(new ProcessStartInfo("ip", arguments) { RedirectStandardError = true })!;
-        string error = process.StandardError.ReadToEnd();
-        process.WaitForExit();
-        if (process.ExitCode != 0)
-        {
-            throw new InvalidOperationException($"ip {arguments}: {error}");
-        }
-    }
-
-    public void Dispose()
-    {
-        foreach (string ns in new[] { Discoverer, Devices })
-        {
-            using Process? process = Process.Start(new ProcessStartInfo("ip", $"netns del {ns}") { RedirectStandardError = true });
-            process?.WaitForExit();
-        }
-    }
+    public void Dispose() => NetworkNamespaces.Delete(Discoverer, Devices);
 }

@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace Program.Tests.LicenseServer;
@@ -18,24 +16,13 @@ public sealed class LicenseServerProcess : IDisposable
     /// <param name="snap">a SNAP folder to use instead of the runtime's one</param>
     public LicenseServerProcess(string? snap = null)
     {
-        ProcessStartInfo startInfo = new ProcessStartInfo("bash")
+        Dictionary<string, string> environment = RuntimeEnvironment();
+        if (snap != null)
         {
-            // stdin stays an open pipe: a start that waited for <enter> would hang
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-        };
-        foreach (string argument in new[] { "-c", ". \"$0\" && if [ -n \"$1\" ]; then SNAP=\"$1\"; fi && exec dotnet \"$2\"",
-                     EnvFile, snap ?? string.Empty, Path.Combine(AppContext.BaseDirectory, "Ixdalin.LicenseServer.LicenseServer.dll") })
-        {
-            startInfo.ArgumentList.Add(argument);
+            environment["SNAP"] = snap;
         }
-        Process = Process.Start(startInfo)!;
-        Process.OutputDataReceived += (s, e) => { lock (m_output) { m_output.AppendLine(e.Data); } };
-        Process.ErrorDataReceived += (s, e) => { lock (m_output) { m_output.AppendLine(e.Data); } };
-        Process.BeginOutputReadLine();
-        Process.BeginErrorReadLine();
+        // stdin stays an open pipe: a start that waited for <enter> would hang
+        Process = TestPrograms.StartProcess(Path.Combine(AppContext.BaseDirectory, "Ixdalin.LicenseServer.LicenseServer.dll"), environment, m_output);
     }
 
     public Process Process { get; }
@@ -45,35 +32,10 @@ public sealed class LicenseServerProcess : IDisposable
         get { lock (m_output) { return m_output.ToString(); } }
     }
 
-    public static string EnvFile => FindEnvFile();
-
-    private static string FindEnvFile([CallerFilePath] string sourceFile = "")
-    {
-        // the checkout: above this source file
-        DirectoryInfo? directory = new DirectoryInfo(Path.GetDirectoryName(sourceFile)!);
-        while (directory != null && !File.Exists(Path.Combine(directory.FullName, "Program.slnx")))
-        {
-            directory = directory.Parent;
-        }
-        Assert.True(directory != null, "the checkout holding Program.slnx is not above " + sourceFile);
-        string envFile = Path.Combine(directory!.FullName, ".run", "env");
-        Assert.True(File.Exists(envFile), envFile + " is missing: run scripts/runtime up first");
-        return envFile;
-    }
-
     /// <summary>The value of one variable of <c>.run/env</c>.</summary>
-    public static string Env(string name)
-    {
-        ProcessStartInfo startInfo = new ProcessStartInfo("bash") { RedirectStandardOutput = true, UseShellExecute = false };
-        foreach (string argument in new[] { "-c", ". \"$0\" && printf %s \"${!1}\"", EnvFile, name })
-        {
-            startInfo.ArgumentList.Add(argument);
-        }
-        using Process process = Process.Start(startInfo)!;
-        string value = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        return value;
-    }
+    public static string Env(string name) => RuntimeEnvironment()[name];
+
+    private static Dictionary<string, string> RuntimeEnvironment() => TestPrograms.ReadEnvFile(Path.Combine(TestPrograms.FindRoot(), ".run", "env"));
 
     public static bool PortInUse() => TestPrograms.PortInUse(Port);
 

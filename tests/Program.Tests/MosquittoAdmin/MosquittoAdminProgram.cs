@@ -45,17 +45,7 @@ public sealed class MosquittoAdminProgram : IDisposable
 
         var configuration = AppContext.BaseDirectory.Contains("/bin/Release/", StringComparison.Ordinal) ? "Release" : "Debug";
         var dll = Path.Combine(Root, "026_IxdalinMosquittoAdmin", "bin", configuration, "net10.0", "Ixdalin.MosquittoAdmin.dll");
-        var startInfo = new ProcessStartInfo("dotnet") { WorkingDirectory = Path.GetDirectoryName(dll)!, RedirectStandardOutput = true, RedirectStandardError = true };
-        startInfo.ArgumentList.Add(dll);
-        foreach (var (name, value) in Environment)
-        {
-            startInfo.Environment[name] = value;
-        }
-        m_process = Process.Start(startInfo)!;
-        m_process.OutputDataReceived += (_, e) => { lock (m_output) { m_output.AppendLine(e.Data); } };
-        m_process.ErrorDataReceived += (_, e) => { lock (m_output) { m_output.AppendLine(e.Data); } };
-        m_process.BeginOutputReadLine();
-        m_process.BeginErrorReadLine();
+        m_process = StartProcess(dll, Environment, m_output);
 
         // up when its web server says so (not just when port 9482 answers: that may be another instance)
         var until = DateTime.UtcNow.AddSeconds(30);

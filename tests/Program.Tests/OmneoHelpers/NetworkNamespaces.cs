@@ -63,16 +63,19 @@ internal sealed class NetworkNamespaces : IDisposable
         return result;
     }
 
-    public void Dispose()
+    public void Dispose() => Delete(First, Second);
+
+    /// <summary>Deletes the namespaces that exist of those named.</summary>
+    public static void Delete(params string[] namespaces)
     {
-        foreach (string ns in new[] { First, Second })
+        foreach (string ns in namespaces)
         {
             using Process? process = Process.Start(new ProcessStartInfo("ip", $"netns del {ns}") { RedirectStandardError = true });
             process?.WaitForExit();
         }
     }
 
-    private static void Ip(string arguments)
+    public static void Ip(string arguments)
     {
         using Process process = Process.Start(new ProcessStartInfo("ip", arguments) { RedirectStandardError = true })!;
         string error = process.StandardError.ReadToEnd();
