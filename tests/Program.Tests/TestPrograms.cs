@@ -50,6 +50,10 @@ internal static class TestPrograms
         return result;
     }
 
+    /// <summary>A program's dll as built beside its project, in the configuration (Debug or Release) of these tests.</summary>
+    public static string BuiltDll(string root, string folder, string dll) =>
+        Path.Combine(root, folder, "bin", AppContext.BaseDirectory.Contains("/bin/Release/", StringComparison.Ordinal) ? "Release" : "Debug", "net10.0", dll);
+
     public static Process StartProcess(string dll, IEnumerable<KeyValuePair<string, string>> environment, StringBuilder output)
     {
         var startInfo = new ProcessStartInfo("dotnet")
@@ -91,19 +95,19 @@ internal static class TestPrograms
 
     public static string Tail(string text) => text[Math.Max(0, text.Length - 4000)..];
 
-    public static void StartHost(List<Process> hosts, string root, IEnumerable<KeyValuePair<string, string>> environment, int port, string relativeDll)
+    public static void StartHost(List<Process> hosts, IEnumerable<KeyValuePair<string, string>> environment, int port, string dll)
     {
         if (PortInUse(port))
         {
             return;
         }
         var output = new StringBuilder();
-        var process = StartProcess(Path.Combine(root, relativeDll), environment, output);
+        var process = StartProcess(dll, environment, output);
         hosts.Add(process);
         WaitUntil(() => PortInUse(port) || process.HasExited, TimeSpan.FromSeconds(30), null);
         if (!PortInUse(port))
         {
-            throw new InvalidOperationException($"{relativeDll} did not come up on port {port}:\n" + Tail(output.ToString()));
+            throw new InvalidOperationException($"{dll} did not come up on port {port}:\n" + Tail(output.ToString()));
         }
     }
 }

@@ -73,9 +73,9 @@ public sealed class DriverHandlerProgram : IDisposable
         CameraServer = new OnvifCameraServer();
         CameraServer.Start(0);
 
-        var mosquittoAdmin = Path.Combine("026_IxdalinMosquittoAdmin", "bin", Configuration, "net10.0", "Ixdalin.MosquittoAdmin.dll");
+        var mosquittoAdmin = BuiltDll(Root, "026_IxdalinMosquittoAdmin", "Ixdalin.MosquittoAdmin.dll");
         StartHost(9482, mosquittoAdmin);
-        var dll = Path.Combine(Root, "009_Drivers", "bin", Configuration, "net10.0", "Ixdalin.System2SystemAdapter.DriverHandling.dll");
+        var dll = BuiltDll(Root, "009_Drivers", "Ixdalin.System2SystemAdapter.DriverHandling.dll");
         m_process = StartProcess(dll, Environment.Append(new("SNAP_COMMON", DataDirectory)), m_output);
         WaitUntil(() =>
         {
@@ -127,8 +127,6 @@ public sealed class DriverHandlerProgram : IDisposable
 
     public string Output { get { lock (m_output) { return m_output.ToString(); } } }
 
-    private static string Configuration => AppContext.BaseDirectory.Contains("/bin/Release/", StringComparison.Ordinal) ? "Release" : "Debug";
-
     public void Publish(string topic, string payload, bool retain = false)
     {
         Assert.True(m_mqtt!.Publish(topic, payload, retain), "publish failed: " + topic);
@@ -174,7 +172,7 @@ public sealed class DriverHandlerProgram : IDisposable
         WaitForMessage(topic, p => p == MqttClient.SerializeObject(new JsonEventValue(value)), timeoutSeconds);
     }
 
-    private void StartHost(int port, string relativeDll) => TestPrograms.StartHost(m_hosts, Root, Environment, port, relativeDll);
+    private void StartHost(int port, string dll) => TestPrograms.StartHost(m_hosts, Environment, port, dll);
 
     public void Dispose()
     {

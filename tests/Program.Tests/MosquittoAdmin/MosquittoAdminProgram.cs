@@ -43,8 +43,7 @@ public sealed class MosquittoAdminProgram : IDisposable
             Cli.Run("mosquitto_ctrl", "-u", "admin", "-P", StoredAdminPassword(), "dynsec", "setClientPassword", "admin", "admin");
         }
 
-        var configuration = AppContext.BaseDirectory.Contains("/bin/Release/", StringComparison.Ordinal) ? "Release" : "Debug";
-        var dll = Path.Combine(Root, "026_IxdalinMosquittoAdmin", "bin", configuration, "net10.0", "Ixdalin.MosquittoAdmin.dll");
+        var dll = BuiltDll(Root, "026_IxdalinMosquittoAdmin", "Ixdalin.MosquittoAdmin.dll");
         m_process = StartProcess(dll, Environment, m_output);
 
         // up when its web server says so (not just when port 9482 answers: that may be another instance)

@@ -45,8 +45,8 @@ public sealed class S2SAdapterServiceProgram : IDisposable
         }
         try
         {
-            StartHost(9482, Path.Combine("026_IxdalinMosquittoAdmin", "bin", Configuration, "net10.0", "Ixdalin.MosquittoAdmin.dll"));
-            StartHost(9483, Path.Combine("008_LicensesMS", "bin", Configuration, "net10.0", "Ixdalin.LicenseServer.LicenseServer.dll"));
+            StartHost(9482, BuiltDll(Root, "026_IxdalinMosquittoAdmin", "Ixdalin.MosquittoAdmin.dll"));
+            StartHost(9483, BuiltDll(Root, "008_LicensesMS", "Ixdalin.LicenseServer.LicenseServer.dll"));
             Start();
         }
         catch
@@ -65,8 +65,6 @@ public sealed class S2SAdapterServiceProgram : IDisposable
 
     public string Output { get { lock (m_output) { return m_output.ToString(); } } }
 
-    private static string Configuration => AppContext.BaseDirectory.Contains("/bin/Release/", StringComparison.Ordinal) ? "Release" : "Debug";
-
     /// <summary>Starts the service and waits until it serves REST and has reached both the broker and Node-RED.</summary>
     public void Start()
     {
@@ -78,7 +76,7 @@ public sealed class S2SAdapterServiceProgram : IDisposable
         {
             m_output.Clear();
         }
-        var dll = Path.Combine(Root, "002_S2SAdapterService", "bin", Configuration, "net10.0", "Ixdalin.System2SystemAdapter.S2SAdapterService.dll");
+        var dll = BuiltDll(Root, "002_S2SAdapterService", "Ixdalin.System2SystemAdapter.S2SAdapterService.dll");
         m_process = StartProcess(dll, Environment.ToDictionary(e => e.Key, e => e.Value).Append(new("SNAP_COMMON", DataDirectory)), m_output);
         WaitUntil(() => Output.Contains("MQTT broker connected", StringComparison.Ordinal) && Output.Contains("Rule engine connected", StringComparison.Ordinal),
             TimeSpan.FromSeconds(90), () => "S2SAdapterService did not reach the broker and Node-RED:\n" + Tail(Output));
@@ -181,7 +179,7 @@ public sealed class S2SAdapterServiceProgram : IDisposable
         return JsonNode.Parse(http.GetStringAsync("https://localhost/node-red/flows").Result)!.AsArray();
     }
 
-    private void StartHost(int port, string relativeDll) => TestPrograms.StartHost(m_hosts, Root, Environment, port, relativeDll);
+    private void StartHost(int port, string dll) => TestPrograms.StartHost(m_hosts, Environment, port, dll);
 
     public void Dispose()
     {
