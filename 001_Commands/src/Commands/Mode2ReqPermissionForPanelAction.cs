@@ -43,7 +43,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
 
     public class Mode2ReqPermissionForPanelActionResponse : BGSeriesControlPanelResponse
     {
-        private Dictionary<PermissionActionType, bool> m_typesAllowed;
+        private Dictionary<PermissionActionType, bool> m_typesAllowed = new Dictionary<PermissionActionType, bool>();
         public Dictionary<PermissionActionType, bool> TypesAllowed { get { return m_typesAllowed; } }
 
         public override byte Length
