@@ -13,7 +13,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
             if (entries != null)
             {
                 entries.Sort();
-                pEntryMask = new byte[(byte)(((entries[entries.Count - 1] - 1) / 8) + 1)];
+                pEntryMask = new byte[entries.Count == 0 ? 0 : (((entries[entries.Count - 1] - 1) / 8) + 1)];
                 foreach (var element in entries)
                 {
                     int index = (element - 1) / 8;
@@ -30,7 +30,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface
             if (entries != null)
             {
                 entries.Sort();
-                pEntryMask = new byte[(((entries[entries.Count - 1] - 1) / 8) + 1)];
+                pEntryMask = new byte[entries.Count == 0 ? 0 : (((entries[entries.Count - 1] - 1) / 8) + 1)];
                 foreach (var element in entries)
                 {
                     int index = (element - 1) / 8;
