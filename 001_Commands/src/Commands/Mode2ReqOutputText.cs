@@ -129,7 +129,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
                         {
                             m_outputs.Add(key, value);
 
-                            if ((index + 2 + value.Length + 1) >= rawAnswer.Length)
+                            if ((index + 2 + value.Length + 1 + 1) >= rawAnswer.Length)
                             {
                                 // end of list
                                 doOnce = true;

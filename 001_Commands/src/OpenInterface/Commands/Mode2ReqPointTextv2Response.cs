@@ -30,7 +30,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
                         m_points.Add(pointNbr, str);
 
                         // pos + index/number(2) + string length + endbyte(1)
-                        if ((pos + 2 + str.Length + 1) >= rawAnswer.Length)
+                        if ((pos + 2 + str.Length + 1 + 1) >= rawAnswer.Length)
                             finished = true;
                         else
                             pos = pos + 2 + str.Length + 1;
