@@ -31,6 +31,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
                 len += 2; // 1 area number (2 bytes!)
                 len += 1; // 1 language
                 len += (byte)(m_areaText.Length);
+                len += 1; // terminating zero
                 return len;
             }
         }

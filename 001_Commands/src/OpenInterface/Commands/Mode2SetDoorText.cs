@@ -40,6 +40,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
                 len += 1; // 1 door number
                 len += 1; // 1 language
                 len += (byte)(m_doorText.Length);
+                len += 1; // terminating zero
                 return len;
             }
         }

@@ -40,6 +40,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
                 len += 2; // 1 output number (2 bytes!)
                 len += 1; // 1 language
                 len += (byte)(m_outputText.Length);
+                len += 1; // terminating zero
                 return len;
             }
         }
