@@ -45,7 +45,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         {
             if (data != null)
             {
-                if (data.Length > 5)
+                if (data.Length >= 5)
                 {
                     base.Unmarshal(data);
 
