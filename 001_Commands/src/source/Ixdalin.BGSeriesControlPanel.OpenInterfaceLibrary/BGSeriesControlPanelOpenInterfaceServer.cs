@@ -116,6 +116,10 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 		public void Shutdown() {
 			m_bInitialized = false;
 
+			lock (m_sendLocker) {
+				m_bConnected = false;
+			}
+
 			if (m_listenThread != null) {
 				m_listenThread.Join(1000);
 				m_listenThread = null;
@@ -150,7 +154,13 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 
 			lock (m_sendLocker) {
 				if (m_bConnected) {
-					m_sslStream.Write(psm.Marshal);
+					try {
+						m_sslStream.Write(psm.Marshal);
+					}
+					catch (IOException) {
+						m_bConnected = false;
+						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
+					}
 				}
 			}
 		}
@@ -164,7 +174,13 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 
 			lock (m_sendLocker) {
 				if (m_bConnected) {
-					m_sslStream.Write(psm.Marshal);
+					try {
+						m_sslStream.Write(psm.Marshal);
+					}
+					catch (IOException) {
+						m_bConnected = false;
+						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
+					}
 				}
 			}
 		}
@@ -178,7 +194,13 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 
 			lock (m_sendLocker) {
 				if (m_bConnected) {
-					m_sslStream.Write(psm.Marshal);
+					try {
+						m_sslStream.Write(psm.Marshal);
+					}
+					catch (IOException) {
+						m_bConnected = false;
+						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
+					}
 				}
 			}
 		}
@@ -192,7 +214,13 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 
 			lock (m_sendLocker) {
 				if (m_bConnected) {
-					m_sslStream.Write(psm.Marshal);
+					try {
+						m_sslStream.Write(psm.Marshal);
+					}
+					catch (IOException) {
+						m_bConnected = false;
+						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
+					}
 				}
 			}
 		}
@@ -206,7 +234,13 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 
 			lock (m_sendLocker) {
 				if (m_bConnected) {
-					m_sslStream.Write(psm.Marshal);
+					try {
+						m_sslStream.Write(psm.Marshal);
+					}
+					catch (IOException) {
+						m_bConnected = false;
+						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
+					}
 				}
 			}
 		}
@@ -240,13 +274,17 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 						Array.Copy(buffer, 0, message, offset, bytesRead);
 						offset += bytesRead;
 
-						if (offset >= 3 && offset >= (message[BGSeriesControlPanelCommand.LENGTHPOSITION] + 2)) {
-							offset = 0;
+						while (offset >= 3 && offset >= (message[BGSeriesControlPanelCommand.LENGTHPOSITION] + 2)) {
+							int length = message[BGSeriesControlPanelCommand.LENGTHPOSITION] + 2;
 							BGSeriesControlPanelResponse response = m_panel.HandleCommand(BGSeriesControlPanelCommand.ParseCommand(message));
+							offset -= length;
+							Array.Copy(message, length, message, 0, offset);
 
 							if (response != null) {
 								lock (m_sendLocker) {
-									m_sslStream.Write(response.Marshal);
+									if (m_bConnected) {
+										m_sslStream.Write(response.Marshal);
+									}
 								}
 							}
 						}
