@@ -48,8 +48,8 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 					Byte[] tempdata = new Byte[m_length];
 					Int32 dataOffset = 3;
 
-					while (dataOffset < data.Length) {
-						Array.Copy(data, dataOffset, tempdata, 0, m_length - dataOffset);
+					while (dataOffset < m_length && dataOffset < data.Length) {
+						Array.Copy(data, dataOffset, tempdata, 0, Math.Min((Int32)m_length, data.Length) - dataOffset);
 						StatusItem item = StatusItem.CreateStatusItem(tempdata);
 
 						if (item != null && item.Length > 0) {
