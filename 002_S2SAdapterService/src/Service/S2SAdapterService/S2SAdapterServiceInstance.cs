@@ -1412,13 +1412,19 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterService
                 }
                 if (!locked)
                 {
-                    if (Program.AdapterServer != null)
+                    try
                     {
-                         result = Program.AdapterServer.SetConfigurationFile(configFile);
+                        if (Program.AdapterServer != null)
+                        {
+                             result = Program.AdapterServer.SetConfigurationFile(configFile);
+                        }
                     }
-                    lock(s_locker)
+                    finally
                     {
-                        s_lockedConfigFile = false;
+                        lock(s_locker)
+                        {
+                            s_lockedConfigFile = false;
+                        }
                     }
                 }
                 else
