@@ -65,7 +65,7 @@ namespace Ixdalin.MosquittoAdmin.Dynsec
             {
                 try
                 {
-                    string name = stringlines[0][SecondColumnPosition..];
+                    string name = stringlines[0][SecondColumnPosition..].Trim();
 
                     // Check if one of the optional parameters follows
                     var findingRoles = false;
