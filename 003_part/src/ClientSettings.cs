@@ -72,13 +72,13 @@ namespace Ixdalin.MosquittoAdmin.Dynsec
             {
                 try
                 {
-                    string name = stringlines[0][SecondColumnPosition..];
+                    string name = stringlines[0][SecondColumnPosition..].TrimEnd('\r');
 
                     // client id may be empty so make sure there is string that can be stored, don't trim less than available.
                     string clientId = string.Empty;
                     if (stringlines[1].Length > SecondColumnPosition)
                     {
-                        clientId = stringlines[1][SecondColumnPosition..];
+                        clientId = stringlines[1][SecondColumnPosition..].TrimEnd('\r');
                     }
 
                     // Disabled with default false

@@ -61,7 +61,7 @@ namespace Ixdalin.MosquittoAdmin.Dynsec
             {
                 try
                 {
-                    string name = stringlines[0][SecondColumnPosition..];
+                    string name = stringlines[0][SecondColumnPosition..].TrimEnd('\r');
 
                     cs = new RoleSettings(name);
 
