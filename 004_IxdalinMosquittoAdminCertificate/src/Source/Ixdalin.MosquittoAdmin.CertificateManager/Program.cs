@@ -365,7 +365,7 @@ namespace Ixdalin.MosquittoAdmin.CertificateManager
         {
             X509Certificate2? result = null;
             CertificateRequest? request = ReadCsrFile(logger, serverCsrPath);
-            if (request != null)
+            if (request != null && File.Exists(caKeyPath))
             {
                 logger.LogDebug(@"Creating server certificate");
 
