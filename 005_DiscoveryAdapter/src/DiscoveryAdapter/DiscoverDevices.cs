@@ -259,7 +259,7 @@ namespace Ixdalin.System2SystemAdapter.Discovery
 
             if (isNew)
             {
-                m_mqtt!.PublishDeviceDiscovered("PRAESENSA", e.DisplayName, new JsonDiscoveryProperties(
+                m_mqtt!.PublishDeviceDiscovered("PRAESENSA", e.UniqueId, new JsonDiscoveryProperties(
                        e.DisplayName,
                        new List<SystemProperty>
                        {
