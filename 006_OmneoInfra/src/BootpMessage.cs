@@ -238,7 +238,14 @@ namespace Ixdalin.Omneo.Helpers.Bootp
 
             // parse vendor options
             m_vendorOptions = new BootpVendorOptions();
-            m_vendorOptions.Unmarshal(r);
+            try
+            {
+                m_vendorOptions.Unmarshal(r);
+            }
+            catch (System.IO.EndOfStreamException)
+            {
+                // a vendor area without an end option: keep the options read so far
+            }
         }
 
         private void Marshal(BootpBinaryWriter w)
@@ -360,10 +367,17 @@ namespace Ixdalin.Omneo.Helpers.Bootp
                 catch (System.IO.InvalidDataException)
                 {
                     OmneoHelpersLogger.LogError("Invalid message received");
+                    msg = null;
                 }
                 catch (System.IO.EndOfStreamException)
                 {
                     OmneoHelpersLogger.LogError("Incomplete message received");
+                    msg = null;
+                }
+                catch (ArgumentException)
+                {
+                    OmneoHelpersLogger.LogError("Incomplete message received");
+                    msg = null;
                 }
                 finally
                 {

@@ -7,8 +7,10 @@ namespace Program.Tests.OmneoHelpers;
 
 public class BootpServerTests
 {
-    [Fact]
-    public void AnswersARequestWithAFreeAddressByBroadcast()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AnswersARequestWithAFreeAddressByBroadcast(bool truncatedRequestFirst)
     {
         using NetworkNamespaces namespaces = new NetworkNamespaces();
         PhysicalAddress mac = PhysicalAddress.Parse("00-1C-44-01-02-03");
@@ -30,6 +32,11 @@ public class BootpServerTests
             client.Client.Bind(new IPEndPoint(IPAddress.Any, 68));
             client.Client.ReceiveTimeout = 5000;
             byte[] request = new BootpRequestMessage(BootpMessage.HardwareType.Ethernet, 4711, 0, mac, 0, 3, null).GetMarshalledData();
+            if (truncatedRequestFirst)
+            {
+                // cut off after the seconds field: the server drops it and stays up for the whole request
+                client.Send(request, 10, new IPEndPoint(IPAddress.Broadcast, 67));
+            }
             client.Send(request, request.Length, new IPEndPoint(IPAddress.Broadcast, 67));
             IPEndPoint? from = null;
             return BootpMessage.Create(client.Receive(ref from));
