@@ -193,7 +193,14 @@ namespace Ixdalin.Omneo.Helpers.Bootp
             {
                 if (!m_notificationThread.Join(THREADJOINTIMEOUT))
                 {
-                    m_notificationThread.Abort();
+                    try
+                    {
+                        m_notificationThread.Abort();
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // Thread abort is not available on this runtime.
+                    }
                 }
                 m_notificationThread = null;
             }
@@ -201,7 +208,14 @@ namespace Ixdalin.Omneo.Helpers.Bootp
             {
                 if (!m_listenThread.Join(THREADJOINTIMEOUT))
                 {
-                    m_listenThread.Abort();
+                    try
+                    {
+                        m_listenThread.Abort();
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // Thread abort is not available on this runtime.
+                    }
                 }
                 m_listenThread = null;
             }
@@ -224,9 +238,10 @@ namespace Ixdalin.Omneo.Helpers.Bootp
                     // Read data.
                     IPEndPoint remoteEndPoint = null;
                     // Check again if not shut down - can be shut down through the queue.
-                    if (m_server != null)
+                    UdpClient server = m_server;
+                    if (server != null)
                     {
-                        BootpMessage msg = BootpMessage.Create(m_server.Receive(ref remoteEndPoint));
+                        BootpMessage msg = BootpMessage.Create(server.Receive(ref remoteEndPoint));
                         if (msg != null)
                         {
                             switch (msg.Type)
@@ -315,9 +330,9 @@ namespace Ixdalin.Omneo.Helpers.Bootp
                                         }
 
                                         byte[] replyData = replyMsg.GetMarshalledData();
-                                        if (m_server != null)
+                                        if (server != null)
                                         {
-                                            m_server.Send(replyData, replyData.Length, IPAddress.Broadcast.ToString(), m_clientPort);
+                                            server.Send(replyData, replyData.Length, IPAddress.Broadcast.ToString(), m_clientPort);
                                         }
                                     }
 
@@ -339,6 +354,10 @@ namespace Ixdalin.Omneo.Helpers.Bootp
                     }
                 }
                 catch (SocketException)
+                {
+                    OmneoHelpersLogger.LogInfo("Socket connection closed");
+                }
+                catch (ObjectDisposedException)
                 {
                     OmneoHelpersLogger.LogInfo("Socket connection closed");
                 }
@@ -481,7 +500,7 @@ namespace Ixdalin.Omneo.Helpers.Bootp
             int firstAddressTested = m_currentClientAddressOffset - 1;
             if (firstAddressTested < 0)
             {
-                firstAddressTested = m_maximumClientAddressOffset;
+                firstAddressTested = m_maximumClientAddressOffset - 1;
             }
             while ((freeAddress == null) && ((m_currentClientAddressOffset < m_maximumClientAddressOffset) && (m_currentClientAddressOffset != firstAddressTested)))
             {
@@ -501,7 +520,7 @@ namespace Ixdalin.Omneo.Helpers.Bootp
                     }
                 }
                 m_currentClientAddressOffset++;
-                if (m_currentClientAddressOffset > m_maximumClientAddressOffset)
+                if (m_currentClientAddressOffset >= m_maximumClientAddressOffset)
                 {
                     m_currentClientAddressOffset = 0;
                 }

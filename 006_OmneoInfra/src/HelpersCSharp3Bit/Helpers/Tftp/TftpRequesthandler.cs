@@ -135,7 +135,14 @@ namespace Ixdalin.Omneo.Helpers.Tftp
             {
                 if (!m_handleQueueThread.Join(THREADJOINTIMEOUT))
                 {
-                    m_handleQueueThread.Abort();
+                    try
+                    {
+                        m_handleQueueThread.Abort();
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // Thread abort is not available on this runtime.
+                    }
                     m_handleQueueThread = null;
                 }
             }

@@ -255,7 +255,14 @@ namespace Ixdalin.Omneo.Helpers.Tftp
             {
                 if (!m_notificationThread.Join(THREADJOINTIMEOUT))
                 {
-                    m_notificationThread.Abort();
+                    try
+                    {
+                        m_notificationThread.Abort();
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // Thread abort is not available on this runtime.
+                    }
                 }
                 m_notificationThread = null;
             }
@@ -265,7 +272,14 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                 // On Windows 7 can't rely on UdpClient.Close() to immediately break the UdpClient.Receive call
                 if (!m_listenThread.Join(THREADJOINTIMEOUT))
                 {
-                    m_listenThread.Abort();
+                    try
+                    {
+                        m_listenThread.Abort();
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // Thread abort is not available on this runtime.
+                    }
                 }
                 m_listenThread = null;
             }
