@@ -185,7 +185,7 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                             // The following if-statement checks if the amount of blocks can be maximally 65535, which means
                             // that the modification of the TFTP blocksize option is not needed. In case TSIZE is passed we
                             // will do the blocksize modification as well.
-                            if (request.Data.Length < (65535 * request.BlockSize) || request.Options.ContainsKey("tsize")) // Check whether the file is too big to send or the tsize option is present
+                            if (request.Data.Length < (65535 * request.BlockSize) || (request.Options.ContainsKey("tsize") && request.Options.ContainsKey("blksize"))) // Check whether the file is too big to send or the tsize and blksize options are present
                             {
                                 if (request.Options.Count > 0)
                                 {
