@@ -363,10 +363,11 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                 try
                 {
                     IPEndPoint? endpoint = null;
+                    UdpClient? server = m_server;
 
-                    if (null != m_server)
+                    if (null != server)
                     {
-                        TftpMessage? message = TftpMessage.Create(m_server.Receive(ref endpoint));
+                        TftpMessage? message = TftpMessage.Create(server.Receive(ref endpoint));
 
                         if (message != null)
                         {
@@ -397,7 +398,7 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                                             // sending here outside tftp request handler is the correct approach.
                                             TftpErrorMessage errorMessage = new TftpErrorMessage(TftpErrorMessage.ErrorCode.TFTP_ERROR_FILE_NOT_FOUND, string.Format(CultureInfo.InvariantCulture, "File {0} not available", rrqMessage.FileName));
                                             byte[] marshalledMessage = errorMessage.GetMarshalledData();
-                                            m_server.Send(marshalledMessage, marshalledMessage.Length, endpoint);
+                                            server.Send(marshalledMessage, marshalledMessage.Length, endpoint);
                                             OmneoHelpersLogger.LogWarning(string.Format(CultureInfo.InvariantCulture, "Requested file {0} not available on TFTP server.", rrqMessage.FileName));
 
                                             if (null != SessionProgress)
@@ -418,7 +419,7 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                                         // An ACK is not expected on the listening socket, so send an error back.
                                         TftpErrorMessage errorMessageIllegalOpRequest = new TftpErrorMessage(TftpErrorMessage.ErrorCode.TFTP_ERROR_ILLEGAL_OP, "Unexpected ACK");
                                         byte[] marshalledErrorMessage = errorMessageIllegalOpRequest.GetMarshalledData();
-                                        m_server.Send(marshalledErrorMessage, marshalledErrorMessage.Length, endpoint);
+                                        server.Send(marshalledErrorMessage, marshalledErrorMessage.Length, endpoint);
                                         OmneoHelpersLogger.LogWarning(string.Format(CultureInfo.InvariantCulture, "Unexpected acknowledge message from {0}", endpoint));
                                         break;
 
@@ -427,7 +428,7 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                                         // All other messages are unsupported. Send back an error.
                                         TftpErrorMessage tftpGeneralError = new TftpErrorMessage(TftpErrorMessage.ErrorCode.TFTP_ERROR_ILLEGAL_OP, "Unsupported request");
                                         byte[] marshalledDataIllegalOp = tftpGeneralError.GetMarshalledData();
-                                        m_server.Send(marshalledDataIllegalOp, marshalledDataIllegalOp.Length, endpoint);
+                                        server.Send(marshalledDataIllegalOp, marshalledDataIllegalOp.Length, endpoint);
                                         OmneoHelpersLogger.LogWarning(string.Format(CultureInfo.InvariantCulture, "Unsupported message request {0} from {1}", message.Type, endpoint));
                                         break;
                             }
@@ -436,13 +437,18 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                         {
                             TftpErrorMessage tftpGeneralError = new TftpErrorMessage(TftpErrorMessage.ErrorCode.TFTP_ERROR_UNDEFINED, "Bad message");
                             byte[] marshalledDataCorruptMessage = tftpGeneralError.GetMarshalledData();
-                            m_server.Send(marshalledDataCorruptMessage, marshalledDataCorruptMessage.Length, endpoint);
+                            server.Send(marshalledDataCorruptMessage, marshalledDataCorruptMessage.Length, endpoint);
                         }
                     }
                 }
                 catch (SocketException)
                 {
                     // Ignore the socket due to closing of the connection
+                    OmneoHelpersLogger.LogWarning("Socket connection closed");
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The socket was disposed while closing the connection
                     OmneoHelpersLogger.LogWarning("Socket connection closed");
                 }
             }
