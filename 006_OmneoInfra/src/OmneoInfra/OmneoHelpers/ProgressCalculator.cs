@@ -17,6 +17,9 @@ namespace Ixdalin.Omneo.Helpers
             if (currentValue > endValue)
                 throw new ArgumentOutOfRangeException("currentValue", "Parameter currentValue should be less than or equal to parameter endValue");
 
+            if (endValue == 0)
+                return 100;
+
             return (currentValue * 100) / endValue;
         }
 
