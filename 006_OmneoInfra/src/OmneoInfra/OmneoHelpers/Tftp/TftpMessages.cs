@@ -153,6 +153,7 @@ namespace Ixdalin.Omneo.Helpers.Tftp
                 catch (EndOfStreamException)
                 {
                     OmneoHelpersLogger.LogError("Incomplete message received");
+                    message = null;
                 }
                 finally
                 {
