@@ -131,8 +131,10 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
         #region OI Callback handlers
         private void OnConnectionTimerElapsed(object o)
         {
+            bool raiseConnected = false;
             try
             {
+                lock (m_locker)
                 if (null != m_connectionTimer)
                 {
                     m_connectionTimer.Change(Timeout.Infinite, Timeout.Infinite);
@@ -187,12 +189,12 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                                     m_bgmChannelNames = SystemProperty.TranslateToInternal(m_bgmChannelNames);
 
                                     m_bConnected = true;
-
-                                    if (null != ConnectionChanged)
-                                    {
-                                        ConnectionChanged(this, new ConnectionStateChanged(m_deviceName, m_connectionProperties.HostOrIp, m_bConnected));
-                                    }
+                                    raiseConnected = true;
                                 }
+                            }
+                            if (!m_bConnected)
+                            {
+                                m_client.Disconnect();
                             }
                         }
                         else
@@ -205,8 +207,14 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceBrivavia
                         if (!m_bConnected)
                         {
                             m_logger.LogWarning("Failed to connect to PRAESENSA {0}", m_connectionProperties.HostOrIp);
+                            m_connectionTimer.Change(RECONNECT_TIMEOUT, RECONNECT_TIMEOUT);
                         }
                     }
+                }
+
+                if (raiseConnected && null != ConnectionChanged)
+                {
+                    ConnectionChanged(this, new ConnectionStateChanged(m_deviceName, m_connectionProperties.HostOrIp, true));
                 }
             }
             catch (Exception e)
