@@ -157,22 +157,34 @@ namespace Ixdalin.System2SystemAdapter.DriverHandling
             {
                 foreach (var device in m_systemDevices.Values)
                 {
+                    device.OnSystemConnected -= SystemConnected;
                     device.OnSystemConnected  += SystemConnected;
+                    device.OnSystemDisconnected -= SystemDisconnected;
                     device.OnSystemDisconnected += SystemDisconnected;
+                    device.OnSystemDiscovered -= SystemDiscovered;
                     device.OnSystemDiscovered += SystemDiscovered;
+                    device.OnSystemLost -= SystemLost;
                     device.OnSystemLost += SystemLost;
+                    device.OnSystemEventChanged -= SystemEventChanged;
                     device.OnSystemEventChanged += SystemEventChanged;
+                    device.OnSystemSingleShotFired -= SystemSingleShotFired;
                     device.OnSystemSingleShotFired += SystemSingleShotFired;
                 }
 
                 MethodsDispatcher.Initialize(m_logger);
 
                 // prepare mqtt
+                m_mqtt.OnUdpReceiver -= OnUdpReceiverChanged;
                 m_mqtt.OnUdpReceiver += OnUdpReceiverChanged;
+                m_mqtt.BrokerConnectionChanged -= OnBrokerConnectionChanged;
                 m_mqtt.BrokerConnectionChanged += OnBrokerConnectionChanged;
+                m_mqtt.OnConnectionRequest -= OnMQTTConnectionRequest;
                 m_mqtt.OnConnectionRequest += OnMQTTConnectionRequest;
+                m_mqtt.OnTestConnectionRequest -= OnMQTTTestConnectionRequest;
                 m_mqtt.OnTestConnectionRequest += OnMQTTTestConnectionRequest;
+                m_mqtt.OnActionRequest -= OnMQTTActionRequest;
                 m_mqtt.OnActionRequest += OnMQTTActionRequest;
+                m_mqtt.OnRemoteClientAvailable -= OnRemoteClientPresent;
                 m_mqtt.OnRemoteClientAvailable += OnRemoteClientPresent;
 
                 // initialize mqtt
@@ -290,13 +302,14 @@ namespace Ixdalin.System2SystemAdapter.DriverHandling
 
                         if (something_initialized)
                         {
-                            foreach (ConnectionRequestEventArgs args in m_pendingConnectionRequests)
+                            var pendingRequests = m_pendingConnectionRequests.ToList();
+                            foreach (ConnectionRequestEventArgs args in pendingRequests)
                             {
                                 m_logger?.LogDebug("Handle pending connection request for type \"{0}\" name \"{1}\"", args.SystemType, args.SystemName);
 
                                 OnMQTTConnectionRequest(this, args);
                             }
-                            m_pendingConnectionRequests.Clear();
+                            m_pendingConnectionRequests.RemoveRange(0, pendingRequests.Count);
                         }
                     }
                     else
