@@ -21,10 +21,16 @@ public static class HttpContextExtensions
 		{
 			string? forwardedFor = context.Request.Headers[REVERSE_PROXY_FORWARDED_HEADER];
 
-			if (! string.IsNullOrWhiteSpace(forwardedFor) &&
-				IPAddress.TryParse(forwardedFor, out IPAddress? iPAddress))
+			if (! string.IsNullOrWhiteSpace(forwardedFor))
 			{
-				 isLocal = IPAddress.IsLoopback(iPAddress);
+				foreach (string address in forwardedFor.Split(','))
+				{
+					if (! IPAddress.TryParse(address.Trim(), out IPAddress? iPAddress) || ! IPAddress.IsLoopback(iPAddress))
+					{
+						isLocal = false;
+						break;
+					}
+				}
 			}
 		}
 
