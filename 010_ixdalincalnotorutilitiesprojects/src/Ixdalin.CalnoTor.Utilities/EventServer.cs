@@ -18,6 +18,7 @@ namespace Ixdalin.CalnoTor.Utilities
             private readonly EventServer m_parent;
             private HttpContext m_context;
             private bool m_isLocalHost;
+            private readonly SemaphoreSlim m_sendLock = new SemaphoreSlim(1, 1);
 
             #region Contructor
 
@@ -60,6 +61,7 @@ namespace Ixdalin.CalnoTor.Utilities
 
             public async Task SendMessage(string eventString)
             {
+                await m_sendLock.WaitAsync().ConfigureAwait(true);
                 try
                 {
                     await m_context.Response.WriteAsync(eventString, Encoding.UTF8).ConfigureAwait(true);
@@ -68,6 +70,10 @@ namespace Ixdalin.CalnoTor.Utilities
                 catch (System.Exception)
                 {
                     // silently ignored 
+                }
+                finally
+                {
+                    m_sendLock.Release();
                 }
             }
         }
