@@ -122,9 +122,8 @@ namespace Ixdalin.CalnoTor.Utilities
                             if (m_logger != null)
                                 m_logger.LogFatal("MethodsDispatcher [{0} - {1} - ARGS: {2}] unhandled exception: {3}",
                                     message.method.Method.Name,
-                                    message.method.Target.ToString(), string.Join(",", message.args),
+                                    message.method.Target, string.Join(",", message.args ?? Array.Empty<object>()),
                                     ex.ToString());
-                            throw;
                         }
                     }
                 }
