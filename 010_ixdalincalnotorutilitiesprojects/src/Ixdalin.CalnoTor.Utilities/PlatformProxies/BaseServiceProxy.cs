@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Text;
@@ -177,11 +178,11 @@ namespace Ixdalin.CalnoTor.Utilities.PlatformProxies
 
             using (HttpClientHandler clientHandler = new HttpClientHandler())
             {
-                // we are using self signed certificates accept all certificates so that we can connect to the system 
+                // the local system uses self signed certificates, so accept them only for the loopback host
                 clientHandler.ServerCertificateCustomValidationCallback =
                     (sender, cert, chain, sslPolicyErrors) =>
                     {
-                        return true;
+                        return sslPolicyErrors == SslPolicyErrors.None || m_remoteHost.IsLoopback;
                     };
 
                 clientHandler.SslProtocols = SslProtocols.Tls12;
@@ -256,10 +257,20 @@ namespace Ixdalin.CalnoTor.Utilities.PlatformProxies
                     httpSocket.Send(requestBytes);
 
                     byte[] responseBytes = new byte[40 * 1024]; // 40K bytes
-                    int length = httpSocket.Receive(responseBytes);
-                    if (length > 0)
+                    StringBuilder response = new StringBuilder();
+                    int length;
+                    while ((length = httpSocket.Receive(responseBytes)) > 0)
                     {
-                        HttpMessage message = HttpMessage.Create(Encoding.ASCII.GetString(responseBytes, 0, length));
+                        response.Append(Encoding.ASCII.GetString(responseBytes, 0, length));
+                        if (IsResponseComplete(response.ToString()))
+                        {
+                            break;
+                        }
+                    }
+
+                    if (response.Length > 0)
+                    {
+                        HttpMessage message = HttpMessage.Create(response.ToString());
 
                         if (message != null && message.Body != null)
                         {
@@ -278,6 +289,35 @@ namespace Ixdalin.CalnoTor.Utilities.PlatformProxies
             }
 
             return body;
+        }
+
+        private static bool IsResponseComplete(string response)
+        {
+            int separatorLength = 4;
+            int headerEnd = response.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            if (headerEnd < 0)
+            {
+                separatorLength = 2;
+                headerEnd = response.IndexOf("\n\n", StringComparison.Ordinal);
+            }
+
+            if (headerEnd < 0)
+            {
+                return false;
+            }
+
+            foreach (string line in response.Substring(0, headerEnd).Split('\n'))
+            {
+                string trimmed = line.Trim();
+                int contentLength;
+                if (trimmed.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase) &&
+                    int.TryParse(trimmed.Substring(15).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out contentLength))
+                {
+                    return response.Length - headerEnd - separatorLength >= contentLength;
+                }
+            }
+
+            return response.EndsWith("0\r\n\r\n", StringComparison.Ordinal);
         }
     }
 }
