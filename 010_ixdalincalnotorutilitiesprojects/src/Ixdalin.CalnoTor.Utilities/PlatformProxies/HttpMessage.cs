@@ -44,7 +44,7 @@ namespace Ixdalin.CalnoTor.Utilities.PlatformProxies
                 {
                     headerOffset += line.Length + 1;
 
-                    if (line == "\r" || string.IsNullOrEmpty(line))
+                    if ((line == "\r" || string.IsNullOrEmpty(line)) && headerOffset <= rawMessage.Length)
                     {
                         headerLength = headerOffset;
                         completedHeader = true;
