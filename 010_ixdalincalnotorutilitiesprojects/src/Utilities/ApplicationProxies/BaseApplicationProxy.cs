@@ -103,6 +103,12 @@ namespace Ixdalin.CalnoTor.Utilities.ApplicationProxies
 
         public void Start()
         {
+            if (m_cancellationTokenSource.IsCancellationRequested)
+            {
+                m_cancellationTokenSource.Dispose();
+                m_cancellationTokenSource = new CancellationTokenSource();
+            }
+
             if (null == m_webClient)
             {
                 m_webClient = new InternalWebClient(this);
@@ -219,6 +225,7 @@ namespace Ixdalin.CalnoTor.Utilities.ApplicationProxies
 
                     if (m_eventClient != null)
                     {
+                        m_cancellationTokenSource?.Cancel();
                         m_eventClient.Stop();
                         m_eventClient = null;
                     }
@@ -254,7 +261,7 @@ namespace Ixdalin.CalnoTor.Utilities.ApplicationProxies
 
                 m_parent = parent;
                 m_httpClientHandler = new HttpClientHandler();
-                m_httpClientHandler.ServerCertificateCustomValidationCallback = (HttpRequestMessage sender, X509Certificate2 cert, X509Chain chain, SslPolicyErrors sslPolicyErrors) => { return true; };
+                m_httpClientHandler.ServerCertificateCustomValidationCallback = (HttpRequestMessage sender, X509Certificate2 cert, X509Chain chain, SslPolicyErrors sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None || (sender.RequestUri?.IsLoopback ?? false); };
                 m_httpClientHandler.SslProtocols = SslProtocols.Tls12;
                 m_httpClient = new HttpClient(m_httpClientHandler);
             }
@@ -384,7 +391,7 @@ namespace Ixdalin.CalnoTor.Utilities.ApplicationProxies
 
             private Thread? m_workerThread;
 
-            private bool m_keepReading;
+            private volatile bool m_keepReading;
 
             public EventClient(BaseApplicationProxy<TConfigResult> parent, Uri eventUrl)
             {
@@ -434,7 +441,7 @@ namespace Ixdalin.CalnoTor.Utilities.ApplicationProxies
                     m_parent.m_logger?.LogDebug("EventClient.EventWorker create new http client");
                     using (HttpClientHandler httpClientHandler = new HttpClientHandler())
                     {
-                        httpClientHandler.ServerCertificateCustomValidationCallback = (HttpRequestMessage sender, X509Certificate2 cert, X509Chain chain, SslPolicyErrors sslPolicyErrors) => { return true; };
+                        httpClientHandler.ServerCertificateCustomValidationCallback = (HttpRequestMessage sender, X509Certificate2 cert, X509Chain chain, SslPolicyErrors sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None || m_eventUrl.IsLoopback; };
                         httpClientHandler.SslProtocols = SslProtocols.Tls12;
                         using (HttpClient httpClient = new HttpClient(httpClientHandler))
                         {
@@ -457,6 +464,7 @@ namespace Ixdalin.CalnoTor.Utilities.ApplicationProxies
 
                                 m_parent.m_logger?.LogDebug("Going to read event stream from {0}", m_eventUrl);
                                 using (StreamReader sr = new StreamReader(task.Result))
+                                using (m_parent.m_cancellationTokenSource.Token.Register(() => task.Result.Dispose()))
                                 {
                                     while (m_keepReading && !sr.EndOfStream)
                                     {
@@ -483,6 +491,9 @@ namespace Ixdalin.CalnoTor.Utilities.ApplicationProxies
                                 }
                             }
                             catch (OperationCanceledException)
+                            {
+                            }
+                            catch (Exception) when (!m_keepReading)
                             {
                             }
                             catch (Exception ex)
