@@ -245,11 +245,13 @@ public class WebServer : BaseClass
                     requestedFile = m_indexFile;    // Plain request to file system root or a path should always return the index file
                 }
 
-                string actualFile = Path.Combine(webLocation, requestedFile);
+                string actualFile = Path.GetFullPath(Path.Combine(webLocation, requestedFile));
+                string rootPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(webLocation)) + Path.DirectorySeparatorChar;
+                bool insideRoot = actualFile.StartsWith(rootPath, StringComparison.Ordinal);
 
                 m_logger?.LogDebug("Need to serve {0} file: {1}", File.Exists(actualFile) ? "existing" : "missing", actualFile);
 
-                if (File.Exists(actualFile))
+                if (insideRoot && File.Exists(actualFile))
                 {
                     context.Response.StatusCode = 200;
                     context.Response.ContentLength = new FileInfo(actualFile).Length;
