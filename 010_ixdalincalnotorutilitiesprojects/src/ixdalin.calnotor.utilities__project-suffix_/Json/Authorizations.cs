@@ -40,6 +40,7 @@ namespace Ixdalin.CalnoTor.Utilities.Json
         /// <param name="loggedIn">if set to <c>true</c> if the user is logged in.</param>
         /// <param name="canAccessApp">if set to <c>true</c> if the app can be accessed.</param>
         /// <param name="pageAuthorizations">The page authorizations.</param>
+        [JsonConstructor]
         public Authorizations(bool loggedIn, bool canAccessApp, IList<PageAuthorization> pageAuthorizations)
         {
             this.loggedIn = loggedIn;
