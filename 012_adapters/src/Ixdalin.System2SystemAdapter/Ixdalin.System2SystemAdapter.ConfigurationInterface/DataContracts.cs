@@ -92,14 +92,17 @@ public enum ConfigurationResult
     /// <summary>
     /// The request failed.
     /// </summary>
+    [EnumMember]
     RequestFailed = 15,
     /// <summary>
     /// The request timed out.
     /// </summary>
+    [EnumMember]
     TimeOut = 16,
     /// <summary>
     /// The response could not be parsed.
     /// </summary>
+    [EnumMember]
     UnableToParseResponse = 17
 }
 
