@@ -18,7 +18,7 @@ public class JsonTypeDescriptions
     public IReadOnlyCollection<TypeDescription> TypeDescriptions
     {
         get { return m_typeDescriptions; }
-        set { m_typeDescriptions = new List<TypeDescription>(value); }
+        set { m_typeDescriptions = value == null ? null : new List<TypeDescription>(value); }
     }
 
     /// <summary>
