@@ -215,7 +215,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.SystemProperties
                 SystemProperty property = GetProperty(properties, propertyName);
                 if (property != null)
                 {
-                    int.TryParse(property.Value, out valueResult);
+                    valueResult = int.TryParse(property.Value, out int parsedValue) ? parsedValue : defaultValue;
                 }
             }
 
@@ -237,7 +237,7 @@ namespace Ixdalin.System2SystemAdapter.ConfigurationInterface.SystemProperties
                 SystemProperty property = GetProperty(properties, propertyName);
                 if (property != null)
                 {
-                    bool.TryParse(property.Value, out valueResult);
+                    valueResult = bool.TryParse(property.Value, out bool parsedValue) ? parsedValue : defaultValue;
                 }
             }
 
