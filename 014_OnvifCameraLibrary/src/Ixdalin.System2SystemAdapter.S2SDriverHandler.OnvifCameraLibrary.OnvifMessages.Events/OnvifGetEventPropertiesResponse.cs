@@ -129,12 +129,14 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
             }
         }
 
+        private static XmlSerializer messageDescriptionSerializer;
+
         private static MessageDescription ReadMessageDescription(XmlElement element)
         {
             MessageDescription description = null;
             try
             {
-                var serializer = new XmlSerializer(typeof(MessageDescription), new XmlRootAttribute("MessageDescription") { Namespace = SchemaNamespace });
+                var serializer = messageDescriptionSerializer ?? (messageDescriptionSerializer = new XmlSerializer(typeof(MessageDescription), new XmlRootAttribute("MessageDescription") { Namespace = SchemaNamespace }));
                 using (var reader = new XmlNodeReader(element))
                 {
                     description = serializer.Deserialize(reader) as MessageDescription;
