@@ -15,6 +15,8 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
         [XmlType("OnvifGetAudioEncoderConfigurationBody", Namespace = MediaServiceNamespace)]
         public class RequestBody
         {
+            [XmlElement("ConfigurationToken", Namespace = MediaServiceNamespace)]
+            public string ConfigurationToken { get; set; }
         }
 
         private OnvifGetAudioEncoderConfiguration(OnvifUserCredentials credentials, RequestBody body)
