@@ -934,6 +934,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary
                 if (disposing)
                 {
                     // Managed..
+                    Shutdown();
                     if (null != m_cancellationTokenHelper)
                     {
                         m_cancellationTokenHelper.Dispose();
@@ -1075,9 +1076,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary
                     OnvifMessages.Events.OnvifGetServiceCapabilities.SendMessage(m_logger, m_cancellationTokenHelper, OnvifAuthentication.Authenticate(m_connectionProperties.Username, m_connectionProperties.Password, m_camTimeDiff),
                         m_eventServiceAddress);
 
-                    goodStatus = GetConfiguredEvents(out Dictionary<string, Tuple<List<string>, string>> triggers);
-
-                    if (goodStatus)
+                    if (GetConfiguredEvents(out Dictionary<string, Tuple<List<string>, string>> triggers))
                     {
                         m_onvifTriggers = triggers;
                     }
