@@ -258,7 +258,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
         { OnvifMessageType.CreatePullPointSubscriptionRequest, EventServiceNamespace + "/EventPortType/CreatePullPointSubscriptionRequest" },
         { OnvifMessageType.DeleteEventBrokerRequest, EventServiceNamespace + "/EventPortType/DeleteEventBrokerRequest" },
         { OnvifMessageType.GetEventBrokersRequest, EventServiceNamespace + "/EventPortType/GetEventBrokersRequest" },
-        { OnvifMessageType.GetEventProperties, DeviceServiceNamespace + "/GetEventProperties" },
+        { OnvifMessageType.GetEventProperties, EventServiceNamespace + "/EventPortType/GetEventPropertiesRequest" },
         { OnvifMessageType.GetServiceCapabilitiesRequest, EventServiceNamespace + "/EventPortType/GetServiceCapabilitiesRequest" },
         { OnvifMessageType.PullMessagesRequest, EventServiceNamespace + "/PullPointSubscription/PullMessagesRequest" },
         { OnvifMessageType.PullPointUnsubscribeRequest, "http://docs.oasis-open.org/wsn/bw-2/SubscriptionManager/UnsubscribeRequest" },
