@@ -479,6 +479,10 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
                     try
                     {
                         int count = ns.Read(bytes, 0, RECEIVE_BUFFER_SIZE);
+                        if (count == 0)
+                        {
+                            break;
+                        }
                         if (count > 0)
                         {
                             var result = Encoding.ASCII.GetString(bytes, 0, count);
@@ -489,7 +493,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
                             }
                             else
                             {
-                                if (count > 3)
+                                if (count > 15)
                                 {
                                     var size = (ushort)(bytes[2] << 8 | bytes[3]);
                                     if (size > 16 && size < 1500)
@@ -514,6 +518,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
                     }
                     catch (System.IO.IOException)
                     {
+                        break;
                     }
                 }
             }
