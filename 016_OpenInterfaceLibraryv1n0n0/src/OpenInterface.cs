@@ -110,10 +110,12 @@ namespace Ixdalin.PRAESENSA.OpenInterface
             catch (EndOfStreamException)
             {
                 OpenInterfaceNetClient.LogError(string.Format(CultureInfo.InvariantCulture, "Failed to get message for class 0x{0:X} Endofstream exception.", classId));
+                mess = null;
             }
             catch (Exception e)
             {                
                 OpenInterfaceNetClient.LogError(string.Format(CultureInfo.InvariantCulture, "Failed to get message for class 0x{0:X}: {1}", classId, e.Message));
+                mess = null;
             }
             return mess;
         }

@@ -488,7 +488,8 @@ namespace Ixdalin.PRAESENSA.OpenInterface
 						else
 						{
 							//no correct message was found! Just skip this message
-							length = dataLen;
+							if (length < PR_OIP_HEADER_SIZE)
+								length = dataLen;
 						}
 
 						dataLen -= length;
