@@ -665,7 +665,7 @@ namespace Ixdalin.PRAESENSA.OpenInterface
         /// <summary>
         /// Return size of event for marshalling.
         /// </summary>
-        public override int Size { get { return base.Size + 4 + 4 + OpenInterfaceMessage.StringLength(m_sUnreachedResources); } }
+        public override int Size { get { return base.Size + 4 + OpenInterfaceMessage.StringLength(m_sUnreachedResources); } }
 
         /// <summary>
         /// Restore object from binary format.
