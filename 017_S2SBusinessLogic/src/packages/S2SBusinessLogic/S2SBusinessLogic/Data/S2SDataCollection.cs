@@ -2672,6 +2672,11 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
                                         // SystemId=1/EventType=EventTime. EventValue = Eventtime of day "HH:mm:ss"
                                         case DateTimeEventTypes.EventTime:
                                             EventTime? time = EventTime.FromString(conditionEventValue[0]);
+                                            if (time == null)
+                                            {
+                                                m_logger.LogWarning("Invalid event time \"{0}\" for a DateTimeDevice", conditionEventValue[0]);
+                                                break;
+                                            }
                                             switch (eventOperator)
                                             {
                                                 // eventtime must be equal
@@ -2823,9 +2828,11 @@ namespace Ixdalin.System2SystemAdapter.S2SBusinessLogic.Data
         private void OnRuleEngineConnectionChanged(object? sender, RuleEngineConnectionChangedEventArgs e)
         {
             m_bRuleEngineConnected = e.Connected;
-            if (m_bRuleEngineConnected)
+            IRuleEngine ruleEngine = m_ruleEngine;
+            S2SConfigurationFile configFile = m_configFile;
+            if (m_bRuleEngineConnected && ruleEngine != null && configFile != null)
             {
-                if (m_ruleEngine.ResetRules(CreateRules(m_configFile.Systems, m_configFile.Actions, m_configFile.Events)))
+                if (ruleEngine.ResetRules(CreateRules(configFile.Systems, configFile.Actions, configFile.Events)))
                 {
                     m_logger.LogDebug("Ruleengine connected, reset all rules to current set");
                 }
