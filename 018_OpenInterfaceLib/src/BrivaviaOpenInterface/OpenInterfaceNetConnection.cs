@@ -282,6 +282,10 @@ namespace Ixdalin.Brivavia.OpenInterface {
                                 }
                             }
                         }
+                        else if (m_bConnected)
+                        {
+                            OnConnectionLost();
+                        }
                     }
                     if (m_bConnected)
                     {
@@ -349,7 +353,8 @@ namespace Ixdalin.Brivavia.OpenInterface {
             {
                 lock (m_locker)
                 {
-                    m_messageQ.Enqueue(msg);
+                    if (m_messageQ != null)
+                        m_messageQ.Enqueue(msg);
                 }
                 if (m_triggerMessageQueue != null)
                 {
@@ -392,7 +397,7 @@ namespace Ixdalin.Brivavia.OpenInterface {
                     }
                     lock (m_locker)
                     {
-                        if(m_triggerMessageQueue != null)
+                        if(m_triggerMessageQueue != null && (m_messageQ == null || m_messageQ.Count == 0))
                             m_triggerMessageQueue.Reset();
                     }
                 }

@@ -467,6 +467,10 @@ namespace Ixdalin.PRAESENSA.OpenInterface
 									}
 								}
 							}
+							else if (m_bConnected)
+							{
+								OnConnectionLost();
+							}
 						}
 					}
 					
@@ -599,7 +603,7 @@ namespace Ixdalin.PRAESENSA.OpenInterface
 					}
 					lock(m_locker)
 					{
-						if(m_triggerMessageQueue != null) 
+						if(m_triggerMessageQueue != null && (m_messageQ == null || m_messageQ.Count == 0)) 
 						{
 							m_triggerMessageQueue.Reset();							
 						}
