@@ -298,7 +298,7 @@ namespace Ixdalin.Brivavia.OpenInterface
             get
             {
                 int superSize = base.Size;
-                return superSize + 2 * 4 ;
+                return superSize + 2 * 4 + m_sSpareName.Length;
             }
         }
 
@@ -971,7 +971,7 @@ namespace Ixdalin.Brivavia.OpenInterface
             get
             {
                 int superSize = base.Size;
-                return superSize + 2 * 4 + m_sUnreachedResources.Length;
+                return superSize + 4 + m_sUnreachedResources.Length;
             }
         }
         /// <summary>
@@ -1423,7 +1423,7 @@ namespace Ixdalin.Brivavia.OpenInterface
             get
             {
                 int superSize = base.Size;
-                return superSize + 2 * 4;
+                return superSize + 2 * 4 + m_sExpected.Length + m_sLoaded.Length;
             }
         }
         /// <summary>
