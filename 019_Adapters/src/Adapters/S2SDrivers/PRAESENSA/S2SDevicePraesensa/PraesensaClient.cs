@@ -281,8 +281,10 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
 
         private void OnConnectionTimerElapsed(object o)
         {
+            bool raiseConnected = false;
             try
             {
+                lock (m_locker)
                 if (m_connectionTimer != null)
                 {
                     m_connectionTimer.Change(Timeout.Infinite, Timeout.Infinite);
@@ -346,7 +348,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
 
                                     // set connect status
                                     m_bConnected = true;
-                                    ConnectionChanged?.Invoke(this, new ConnectionStateChanged(m_deviceName, m_connectionProperties.HostOrIp, m_bConnected));
+                                    raiseConnected = true;
                                 }
                             }
                         }
@@ -358,10 +360,17 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDevicePraesensa
 
                         if(!m_bConnected)
                         {
+                            if (res == TOIErrorCode.OIERROR_OK)
+                                m_client.Disconnect();
+                            if(m_connectionTimer != null)
+                                m_connectionTimer.Change(RECONNECT_TIMEOUT, RECONNECT_TIMEOUT);
                             m_logger.LogWarning("Failed to connect to PRAESENSA {0}", m_connectionProperties.HostOrIp);
                         }
                     }
                 }
+
+                if (raiseConnected)
+                    ConnectionChanged?.Invoke(this, new ConnectionStateChanged(m_deviceName, m_connectionProperties.HostOrIp, true));
             }
             catch (Exception ex)
             {
