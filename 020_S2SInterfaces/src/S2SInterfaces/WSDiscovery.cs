@@ -30,12 +30,12 @@ namespace Ixdalin.System2SystemAdapter.S2SInterfaces
 
         public override int GetHashCode()
         {
-            return m_hostName.GetHashCode(StringComparison.Ordinal) ^
-                   m_uniqueId.GetHashCode(StringComparison.Ordinal) ^
-                   m_address.GetHashCode(StringComparison.Ordinal) ^
-                   m_manufacturer.GetHashCode(StringComparison.Ordinal) ^
-                   m_hardware.GetHashCode(StringComparison.Ordinal) ^
-                   m_mac.GetHashCode(StringComparison.Ordinal);
+            return (m_hostName?.GetHashCode(StringComparison.Ordinal) ?? 0) ^
+                   (m_uniqueId?.GetHashCode(StringComparison.Ordinal) ?? 0) ^
+                   (m_address?.GetHashCode(StringComparison.Ordinal) ?? 0) ^
+                   (m_manufacturer?.GetHashCode(StringComparison.Ordinal) ?? 0) ^
+                   (m_hardware?.GetHashCode(StringComparison.Ordinal) ?? 0) ^
+                   (m_mac?.GetHashCode(StringComparison.Ordinal) ?? 0);
         }
 
         public override bool Equals(object obj)
