@@ -304,7 +304,10 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
       {
 
         m_logger.LogFatal("MqttClient.OnReconnect unhandled exception thrown: {0}", ex.ToString());
-        throw;
+        lock (m_locker)
+        {
+          m_reconnectTimer?.Change(RECONNECT_TIME, RECONNECT_TIME);
+        }
       }
     }
 
