@@ -204,6 +204,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
             try
             {
 
+              bool lost = false;
               lock (m_locker)
               {
                 m_logger?.LogWarning("MqttCommunication.UseDisconnectedHandler called client {0} null, reason = {1}", null == m_client ? "==" : "!=", e.Reason);
@@ -211,9 +212,13 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
                 {
                   m_client.Dispose();
                   m_client = null;
+                  lost = true;
                 }
               }
-              OnMqttBrokerConnectionLost?.Invoke(this, EventArgs.Empty);
+              if (lost)
+              {
+                OnMqttBrokerConnectionLost?.Invoke(this, EventArgs.Empty);
+              }
             }
             catch (Exception ex)
             {
@@ -285,6 +290,7 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
     {
       try
       {
+        IMqttClient client = null;
         lock (m_locker)
         {
           if (null != m_client)
@@ -296,10 +302,14 @@ namespace Ixdalin.System2SystemAdapter.S2SAdapterLibrary
                 .WithTopic(m_willTopic).WithPayload(m_willPayload).WithRetainFlag(true)
                 .Build());
             }
-            m_client.DisconnectAsync().Wait(MQTTBROKER_TIMEOUT);
-            m_client.Dispose();
+            client = m_client;
             m_client = null;
           }
+        }
+        if (null != client)
+        {
+          client.DisconnectAsync().Wait(MQTTBROKER_TIMEOUT);
+          client.Dispose();
         }
       }
       catch (AggregateException ex)
