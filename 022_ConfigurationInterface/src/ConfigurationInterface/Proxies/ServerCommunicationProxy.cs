@@ -149,11 +149,19 @@ public abstract class ServerCommunicationProxy : AuthorizedApplicationProxy<Conf
 
     public ConfigurationResult DeleteUsers(string connectionId, IList<int> userIds)
     {
-        ConfigurationResult result;
+        ConfigurationResult result, identifiedResult;
         string request = string.Format(CultureInfo.InvariantCulture, "{0}?ci={1}", nameof(DeleteUsers), connectionId);
         string uploadData = SerializeRequest(userIds);
 
-        UploadString(request, HttpMethod.Post, uploadData, out result);
+        string response = UploadString(request, HttpMethod.Post, uploadData, out result);
+        if (result == ConfigurationResult.Ok)
+        {
+            DeserializeResponse(response, out identifiedResult, out result);
+            if (identifiedResult != ConfigurationResult.Ok)
+            {
+                result = identifiedResult;
+            }
+        }
 
         return result;
     }
