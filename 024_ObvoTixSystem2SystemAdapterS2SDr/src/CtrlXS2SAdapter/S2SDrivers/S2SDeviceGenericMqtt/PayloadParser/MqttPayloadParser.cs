@@ -37,7 +37,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt.Pay
                 {
                     #region JSON Parser
 
-                    Utf8JsonReader reader = new(Encoding.ASCII.GetBytes(rawPayloadString));
+                    Utf8JsonReader reader = new(Encoding.UTF8.GetBytes(rawPayloadString));
                     keyValuePairs = CreateJsonKeyValuePairList(ref reader);
 
                     #endregion // JSON Parser
@@ -50,7 +50,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.S2SDeviceGenericMqtt.Pay
 
                 if (keyValuePairs == null)
                 {
-                    using MemoryStream memoryStream = new(Encoding.ASCII.GetBytes(rawPayloadString));
+                    using MemoryStream memoryStream = new(Encoding.UTF8.GetBytes(rawPayloadString));
                     XmlReaderSettings xmlreadersettings = new()
                     {
                         IgnoreWhitespace = true
