@@ -50,7 +50,7 @@ internal class GenericMqttDevice
 
     public string RootTopic => m_rootTopic;
 
-    public Dictionary<string, Dictionary<MqttPayloadValueType, List<string>>> TopicEvents => m_topicOptions;
+    public Dictionary<string, Dictionary<MqttPayloadValueType, List<string>>> TopicEvents { get { lock (m_locker) { return new(m_topicOptions); } } }
 
     /// <summary>
     ///     Initiation of the device, mqtt client event connect...
@@ -132,7 +132,8 @@ internal class GenericMqttDevice
         // ignore message published by the client itself
         if (!isOwnPublication)
         {
-            if ((topic.Length > m_rootTopic.Length) && topic.StartsWith(m_rootTopic, StringComparison.InvariantCulture))
+            if ((topic.Length > m_rootTopic.Length) && topic.StartsWith(m_rootTopic, StringComparison.InvariantCulture) &&
+                ((m_rootTopic.Length == 0) || (topic[m_rootTopic.Length] == MQTT_TOPIC_SEPARATOR)))
             {
                 // remove rootTopic from topic
                 string subTopic = topic[m_rootTopic.Length..].Trim('/');
@@ -184,17 +185,20 @@ internal class GenericMqttDevice
 
                     // the following can be set only if not set yet to achieve displaying the correct data type at first
                     // changing the dataType later would cause problems
-                    if (!m_topicOptions.ContainsKey(subTopic))
+                    lock (m_locker)
                     {
-                        m_topicOptions.Add(subTopic, null!);
-                        layoutChanged = true;
+                        if (!m_topicOptions.ContainsKey(subTopic))
+                        {
+                            m_topicOptions.Add(subTopic, null!);
+                            layoutChanged = true;
+                        }
                     }
 
                     if (bool.TryParse(e.Payload, out bool booleanResult))
                     {
                         BooleanMessageReceived?.Invoke(this, new GenericMqttMessageEventArgs(m_name, m_rootTopic, subTopic, booleanResult.ToString()));
                     }
-                    else if (float.TryParse(e.Payload, out float floatResult))
+                    else if (float.TryParse(e.Payload, NumberStyles.Float, CultureInfo.InvariantCulture, out float floatResult))
                     {
                         FloatMessageReceived?.Invoke(this, new GenericMqttMessageEventArgs(m_name, m_rootTopic, subTopic, floatResult.ToString(CultureInfo.InvariantCulture)));
                     }
