@@ -425,9 +425,10 @@ namespace Ixdalin.System2SystemAdapter.S2SRuleCreator.NodeRed
                 {
                     if (m_accessToken != null && !string.IsNullOrEmpty(m_accessToken.access_token))
                     {
-                        m_accessToken = GetAuthorizationToken();
-                        if (m_accessToken != null)
+                        var newToken = GetAuthorizationToken();
+                        if (newToken != null)
                         {
+                            m_accessToken = newToken;
                             if ((Refresh_Token_Mult_Factor * m_accessToken.expires_in) != m_refreshTime)
                             {
                                 m_refreshTime = Refresh_Token_Mult_Factor * m_accessToken.expires_in;
