@@ -29,7 +29,7 @@ else
 }}
 return eventMessage;";
 
-        private static bool IsNumeric(string s) => int.TryParse(s, out _) || float.TryParse(s, out _);
+        private static bool IsNumeric(string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out _) || float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
 
         public EvalAndStoreDataFunctionNode(
             string nodeName,
