@@ -1255,7 +1255,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary
                             }
                             else
                             {
-                                onvifTriggers[STATIC_FLOAT_TRIGGER].Item1.Add(BooleanTopics[subscriptionItem.Key]);
+                                onvifTriggers[STATIC_FLOAT_TRIGGER].Item1.Add(FloatTopics[subscriptionItem.Key]);
                             }
                         }
                         else if (subscriptionItem.Key.Contains("IVA"))
