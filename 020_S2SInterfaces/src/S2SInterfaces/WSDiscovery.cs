@@ -93,16 +93,16 @@ namespace Ixdalin.System2SystemAdapter.S2SInterfaces
 
         public override bool Equals(object obj)
         {
-            var ppppede = obj as PraesensaDiscoverdEventArgs;
+            var pde = obj as PraesensaDiscoverdEventArgs;
 
-            if (null == ppppede)
+            if (null == pde)
             {
                 return false;
             }
 
-            return ppppede.DisplayName == DisplayName &&
-                   ppppede.UniqueId == UniqueId &&
-                   ppppede.IpAddress == IpAddress;
+            return pde.DisplayName == DisplayName &&
+                   pde.UniqueId == UniqueId &&
+                   pde.IpAddress == IpAddress;
         }
     }
 }
