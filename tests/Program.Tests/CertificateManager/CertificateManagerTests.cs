@@ -92,7 +92,7 @@ public sealed class CertificateManagerTests
     /// <summary>Runs the program until it exits, or until an output line matches (then it is stopped); its exit code and output.</summary>
     private static (int ExitCode, string Output) RunProgram(TimeSpan timeout, Func<string, bool> stopAt)
     {
-        var dll = BuiltDll(s_root, "004_IxdalinMosquittoAdminCertificate", "Ixdalin.MosquittoAdmin.CertificateManager.dll");
+        var dll = BuiltDll(s_root, "Ixdalin.MosquittoAdmin.CertificateManager", "Ixdalin.MosquittoAdmin.CertificateManager.dll");
         var output = new System.Text.StringBuilder();
         using var process = StartProcess(dll, s_environment, output);
         WaitUntil(() => process.HasExited || Lines(output).Any(stopAt), timeout, null);

@@ -88,7 +88,7 @@ public sealed class DiscoveryAdapterRun : IDisposable
             PraesensaProfile = new ServiceProfile(PraesensaName, "_praoip._tcp", 9403, new[] { m_namespaces.DevicesAddress });
             Praesensa.Advertise(PraesensaProfile);
 
-            string dll = TestPrograms.BuiltDll(admin.Root, "005_DiscoveryAdapter", "Ixdalin.System2SystemAdapter.Discovery.dll");
+            string dll = TestPrograms.BuiltDll(admin.Root, "Ixdalin.System2SystemAdapter.Discovery", "Ixdalin.System2SystemAdapter.Discovery.dll");
             var startInfo = new ProcessStartInfo("ip") { WorkingDirectory = Path.GetDirectoryName(dll)!, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (string argument in new[] { "netns", "exec", m_namespaces.Discoverer, "dotnet", dll })
             {

@@ -73,9 +73,9 @@ public sealed class DriverHandlerProgram : IDisposable
         CameraServer = new OnvifCameraServer();
         CameraServer.Start(0);
 
-        var mosquittoAdmin = BuiltDll(Root, "026_IxdalinMosquittoAdmin", "Ixdalin.MosquittoAdmin.dll");
+        var mosquittoAdmin = BuiltDll(Root, "Ixdalin.MosquittoAdmin", "Ixdalin.MosquittoAdmin.dll");
         StartHost(9482, mosquittoAdmin);
-        var dll = BuiltDll(Root, "009_Drivers", "Ixdalin.System2SystemAdapter.DriverHandling.dll");
+        var dll = BuiltDll(Root, "Ixdalin.System2SystemAdapter.DriverHandling", "Ixdalin.System2SystemAdapter.DriverHandling.dll");
         m_process = StartProcess(dll, Environment.Append(new("SNAP_COMMON", DataDirectory)), m_output);
         WaitUntil(() =>
         {

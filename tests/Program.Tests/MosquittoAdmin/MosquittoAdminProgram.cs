@@ -43,7 +43,7 @@ public sealed class MosquittoAdminProgram : IDisposable
             Cli.Run("mosquitto_ctrl", "-u", "admin", "-P", StoredAdminPassword(), "dynsec", "setClientPassword", "admin", "admin");
         }
 
-        var dll = BuiltDll(Root, "026_IxdalinMosquittoAdmin", "Ixdalin.MosquittoAdmin.dll");
+        var dll = BuiltDll(Root, "Ixdalin.MosquittoAdmin", "Ixdalin.MosquittoAdmin.dll");
         m_process = StartProcess(dll, Environment, m_output);
 
         // up when its web server says so (not just when port 9482 answers: that may be another instance)

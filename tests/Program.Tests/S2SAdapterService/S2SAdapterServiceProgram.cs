@@ -45,8 +45,8 @@ public sealed class S2SAdapterServiceProgram : IDisposable
         }
         try
         {
-            StartHost(9482, BuiltDll(Root, "026_IxdalinMosquittoAdmin", "Ixdalin.MosquittoAdmin.dll"));
-            StartHost(9483, BuiltDll(Root, "008_LicensesMS", "Ixdalin.LicenseServer.LicenseServer.dll"));
+            StartHost(9482, BuiltDll(Root, "Ixdalin.MosquittoAdmin", "Ixdalin.MosquittoAdmin.dll"));
+            StartHost(9483, BuiltDll(Root, "Ixdalin.LicenseServer.LicenseServer", "Ixdalin.LicenseServer.LicenseServer.dll"));
             Start();
         }
         catch
@@ -76,7 +76,7 @@ public sealed class S2SAdapterServiceProgram : IDisposable
         {
             m_output.Clear();
         }
-        var dll = BuiltDll(Root, "002_S2SAdapterService", "Ixdalin.System2SystemAdapter.S2SAdapterService.dll");
+        var dll = BuiltDll(Root, "Ixdalin.System2SystemAdapter.S2SAdapterService", "Ixdalin.System2SystemAdapter.S2SAdapterService.dll");
         m_process = StartProcess(dll, Environment.ToDictionary(e => e.Key, e => e.Value).Append(new("SNAP_COMMON", DataDirectory)), m_output);
         WaitUntil(() => Output.Contains("MQTT broker connected", StringComparison.Ordinal) && Output.Contains("Rule engine connected", StringComparison.Ordinal),
             TimeSpan.FromSeconds(90), () => "S2SAdapterService did not reach the broker and Node-RED:\n" + Tail(Output));
