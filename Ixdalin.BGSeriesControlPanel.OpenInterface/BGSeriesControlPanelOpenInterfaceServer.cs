@@ -152,17 +152,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 			PanelStatusMessage psm = new PanelStatusMessage();
 			psm.AddStatusItem(new ConfigurationChangeStatusItem(e.CRC));
 
-			lock (m_sendLocker) {
-				if (m_bConnected) {
-					try {
-						m_sslStream.Write(psm.Marshal);
-					}
-					catch (IOException) {
-						m_bConnected = false;
-						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
-					}
-				}
-			}
+			SendStatusMessage(psm);
 		}
 
 		private void OnPointStateChanged(Object sender, PointStateChangedEventArgs e) {
@@ -172,17 +162,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 			PanelStatusMessage psm = new PanelStatusMessage();
 			psm.AddStatusItem(new PointStateStatusItem(x));
 
-			lock (m_sendLocker) {
-				if (m_bConnected) {
-					try {
-						m_sslStream.Write(psm.Marshal);
-					}
-					catch (IOException) {
-						m_bConnected = false;
-						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
-					}
-				}
-			}
+			SendStatusMessage(psm);
 		}
 
 		private void OnOutputStateChanged(Object sender, OutputStateChangedEventArgs e) {
@@ -192,17 +172,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 			PanelStatusMessage psm = new PanelStatusMessage();
 			psm.AddStatusItem(new OutputStateStatusItem(y));
 
-			lock (m_sendLocker) {
-				if (m_bConnected) {
-					try {
-						m_sslStream.Write(psm.Marshal);
-					}
-					catch (IOException) {
-						m_bConnected = false;
-						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
-					}
-				}
-			}
+			SendStatusMessage(psm);
 		}
 
 		private void OnDoorStateChanged(Object sender, DoorStateChangedEventArgs e) {
@@ -212,17 +182,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 			PanelStatusMessage psm = new PanelStatusMessage();
 			psm.AddStatusItem(new DoorStateStatusItem(d));
 
-			lock (m_sendLocker) {
-				if (m_bConnected) {
-					try {
-						m_sslStream.Write(psm.Marshal);
-					}
-					catch (IOException) {
-						m_bConnected = false;
-						OnConnectionLost?.Invoke(this, new ConnectionLostEventArgs());
-					}
-				}
-			}
+			SendStatusMessage(psm);
 		}
 
 		private void OnAreaStateChanged(Object sender, AreaStateChangedEventArgs e) {
@@ -232,6 +192,10 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface {
 			PanelStatusMessage psm = new PanelStatusMessage();
 			psm.AddStatusItem(new AreaOnOffStatusItem(areaOnOffStates));
 
+			SendStatusMessage(psm);
+		}
+
+		private void SendStatusMessage(PanelStatusMessage psm) {
 			lock (m_sendLocker) {
 				if (m_bConnected) {
 					try {
