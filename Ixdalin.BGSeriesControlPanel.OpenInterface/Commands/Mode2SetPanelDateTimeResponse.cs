@@ -12,7 +12,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         public Mode2SetPanelDateTimeResponse()
             : base(
           BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2SetPanelDateTimeType,
-          ResponseType.Ack, NakErrorType.UnsupportedFormatVersion)
+          ResponseType.Ack, NakErrorType.NoError)
         {
         }
     }

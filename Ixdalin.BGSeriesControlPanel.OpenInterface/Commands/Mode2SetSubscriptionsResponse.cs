@@ -12,7 +12,7 @@ namespace Ixdalin.BGSeriesControlPanel.OpenInterface.Commands
         public Mode2SetSubscriptionsResponse()
             : base(
           BGSeriesControlPanelCommand.BGSeriesControlPanelCommandType.Mode2SetSubscriptionsType,
-          ResponseType.Ack, NakErrorType.UnsupportedFormatVersion)
+          ResponseType.Ack, NakErrorType.NoError)
         {
         }
     }
