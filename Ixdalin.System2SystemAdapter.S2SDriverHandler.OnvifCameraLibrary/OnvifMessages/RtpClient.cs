@@ -32,14 +32,20 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
                 m_cseq = m_sequenceNumber = m_sequenceNumber + 1;
             }
 
+            public string MessageType => m_messType;
+
+            // digest authorization line of the request, empty while the camera asks for none
+            public string Authorization { get; set; } = string.Empty;
+
             public override string ToString()
             {
                 return string.Format(
                     CultureInfo.InvariantCulture,
-                    "{0} {1} RTSP/1.0\r\nCSeq: {2}\r\n",
+                    "{0} {1} RTSP/1.0\r\nCSeq: {2}\r\n{3}",
                     m_messType,
                     m_baseUri,
-                    m_cseq);
+                    m_cseq,
+                    Authorization);
             }
         }
 
@@ -342,6 +348,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
         private readonly object m_sendLocker = new object();
 
         private RtpResponse m_lastResponse;
+        private RtpResponse.AuthenticateHeader m_authenticateHeader;
         private ManualResetEvent m_responseReceived = new ManualResetEvent(false);
         private string m_totalMsg = string.Empty;
 
@@ -372,8 +379,12 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
             if (null != response && response.ResponseCode == 401)
             {
                 // send options with auth
+                var authenticateHeader = response.Header;
                 var digest = CreateNonceResponse(m_userName, m_password, response.Header.Realm, "OPTIONS", m_baseUri.AbsoluteUri, response.Header.Nonce);
                 response = SendCommandAndWait(new RtcpOptionsMessage(m_baseUri, m_userName, response.Header.Realm, response.Header.Nonce, digest));
+
+                // the camera asks the same of every request that follows
+                m_authenticateHeader = authenticateHeader;
             }
 
             // send describe
@@ -437,6 +448,17 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
             }
 
             RtpResponse response = null;
+            if (m_authenticateHeader != null)
+            {
+                command.Authorization = string.Format(
+                    CultureInfo.InvariantCulture,
+                    "Authorization: Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"\r\n",
+                    m_userName,
+                    m_authenticateHeader.Realm,
+                    m_authenticateHeader.Nonce,
+                    m_baseUri,
+                    CreateNonceResponse(m_userName, m_password, m_authenticateHeader.Realm, command.MessageType, m_baseUri.AbsoluteUri, m_authenticateHeader.Nonce));
+            }
             var bytes = Encoding.ASCII.GetBytes(command.ToString());
             lock (m_sendLocker)
             {
