@@ -445,7 +445,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary
 
                     // 2 unsubscribe
                     OnvifPullPointUnsubscribeResponse unsubscribeResponse = OnvifPullPointUnsubscribeRequest.SendMessage(m_logger, m_cancellationTokenHelper, OnvifAuthentication.Authenticate(m_connectionProperties.Username, m_connectionProperties.Password, m_camTimeDiff),
-                                                            m_pullPointSubscriptionReferenceAddress, UnsubscribeTimeout);
+                                                            m_pullPointSubscriptionReferenceAddress, m_pullPointSubscriptionReferenceId, UnsubscribeTimeout);
 
                     m_logger.LogDebug("Unsubbed re = {0}", unsubscribeResponse != null ? "NOT NULL" : "NULL");
 
@@ -1860,7 +1860,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary
                     m_logger.LogDebug("Stop pp {0}", m_pullPointSubscriptionReferenceAddress);
 
                     // 2 unsubscribe - we can always try at least close..
-                    OnvifPullPointUnsubscribeResponse unsubscribeResponse = OnvifPullPointUnsubscribeRequest.SendMessage(m_logger, m_cancellationTokenHelper, OnvifAuthentication.Authenticate(m_connectionProperties.Username, m_connectionProperties.Password, m_camTimeDiff), m_pullPointSubscriptionReferenceAddress, OnvifCamera.UnsubscribeTimeout);
+                    OnvifPullPointUnsubscribeResponse unsubscribeResponse = OnvifPullPointUnsubscribeRequest.SendMessage(m_logger, m_cancellationTokenHelper, OnvifAuthentication.Authenticate(m_connectionProperties.Username, m_connectionProperties.Password, m_camTimeDiff), m_pullPointSubscriptionReferenceAddress, m_pullPointSubscriptionReferenceId, OnvifCamera.UnsubscribeTimeout);
 
                     m_logger.LogDebug("Unsubbed re = {0}", unsubscribeResponse != null ? "NOT NULL" : "NULL");
 

@@ -81,7 +81,7 @@ namespace OnvifCameraStandIn
             using var request = new MemoryStream();
             await context.Request.Body.CopyToAsync(request, context.RequestAborted);
             request.Position = 0;
-            (int status, string body) = await m_service.HandleAsync(context.Request.Path.Value ?? string.Empty, request, context.RequestAborted);
+            (int status, string body) = await m_service.HandleAsync(request, context.RequestAborted);
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/soap+xml; charset=utf-8";
             await context.Response.WriteAsync(body, context.RequestAborted);

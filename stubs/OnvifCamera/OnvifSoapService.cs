@@ -1,7 +1,8 @@
 // Stands in for an ONVIF camera: answers the SOAP 1.2 operations of the device, device IO, media, media2,
 // analytics, event (pull point) and PTZ services from the camera's state. Every operation but the pre-auth ones
 // needs a valid WS-UsernameToken (password digest, Created within five minutes of the camera clock);
-// otherwise the answer is the fault env:Sender / ter:NotAuthorized.
+// otherwise the answer is the fault env:Sender / ter:NotAuthorized. All pull points share one address; the reference
+// parameter of a subscription, which comes back as a header block, names it.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Security.Cryptography;
@@ -26,6 +27,7 @@ namespace OnvifCameraStandIn
         private static readonly XNamespace Wsnt = "http://docs.oasis-open.org/wsn/b-2";
         private static readonly XNamespace Wstop = "http://docs.oasis-open.org/wsn/t-1";
         private static readonly XNamespace Wsa = "http://www.w3.org/2005/08/addressing";
+        private static readonly XNamespace Sid = "urn:onvif-stand-in:subscription";
         private static readonly XNamespace Tns1 = "http://www.onvif.org/ver10/topics";
         private static readonly XNamespace Wsse = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
         private static readonly XNamespace Wsu = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
@@ -67,9 +69,9 @@ namespace OnvifCameraStandIn
 
         public int SubscriptionCount => m_subscriptions.Count;
 
-        /// <summary>Answer one SOAP request that came to <paramref name="path"/>.</summary>
+        /// <summary>Answer one SOAP request.</summary>
         /// <returns>HTTP status and the SOAP envelope of the answer.</returns>
-        public async Task<(int Status, string Body)> HandleAsync(string path, Stream requestBytes, CancellationToken cancellationToken)
+        public async Task<(int Status, string Body)> HandleAsync(Stream requestBytes, CancellationToken cancellationToken)
         {
             XDocument request;
             try
@@ -140,12 +142,12 @@ namespace OnvifCameraStandIn
                             new XAttribute("MaxNotificationProducers", "0"), new XAttribute("MaxPullPoints", "10"))));
                     case "GetEventProperties": return Ok(GetEventProperties());
                     case "CreatePullPointSubscription": return CreatePullPointSubscription(operation);
-                    case "PullMessages": return await PullMessagesAsync(path, operation, cancellationToken);
+                    case "PullMessages": return await PullMessagesAsync(request.Root.Element(Env + "Header"), operation, cancellationToken);
                 }
             }
             else if (name.Namespace == Wsnt && op == "Unsubscribe")
             {
-                return Unsubscribe(path);
+                return Unsubscribe(request.Root.Element(Env + "Header"));
             }
             else if (name.Namespace == Trt)
             {
@@ -394,14 +396,15 @@ namespace OnvifCameraStandIn
             Log?.Invoke($"pull point {id} created");
 
             return Ok(new XElement(Tev + "CreatePullPointSubscriptionResponse",
-                new XElement(Tev + "SubscriptionReference", new XElement(Wsa + "Address", m_baseUrl() + "/onvif/subscription/" + id)),
+                new XElement(Tev + "SubscriptionReference", new XElement(Wsa + "Address", m_baseUrl() + "/onvif/subscription"),
+                    new XElement(Wsa + "ReferenceParameters", new XElement(Sid + "SubscriptionId", id))),
                 new XElement(Wsnt + "CurrentTime", XmlConvert.ToString(UtcNow, XmlDateTimeSerializationMode.Utc)),
                 new XElement(Wsnt + "TerminationTime", XmlConvert.ToString(subscription.TerminationTime + m_clockOffset, XmlDateTimeSerializationMode.Utc))));
         }
 
-        private async Task<(int, string)> PullMessagesAsync(string path, XElement operation, CancellationToken cancellationToken)
+        private async Task<(int, string)> PullMessagesAsync(XElement? header, XElement operation, CancellationToken cancellationToken)
         {
-            PullPointSubscription? subscription = FindSubscription(path);
+            PullPointSubscription? subscription = FindSubscription(header);
             if (subscription == null)
             {
                 return Fault("env:Sender", "ter:InvalidArgVal", "No such subscription", "wsrf-rw:ResourceUnknownFault");
@@ -426,9 +429,9 @@ namespace OnvifCameraStandIn
                 notifications.Select(NotificationMessage)));
         }
 
-        private (int, string) Unsubscribe(string path)
+        private (int, string) Unsubscribe(XElement? header)
         {
-            PullPointSubscription? subscription = FindSubscription(path);
+            PullPointSubscription? subscription = FindSubscription(header);
             if (subscription == null || !m_subscriptions.TryRemove(subscription.Id, out _))
             {
                 return Fault("env:Sender", "ter:InvalidArgVal", "No such subscription", "wsrf-rw:ResourceUnknownFault");
@@ -478,9 +481,9 @@ namespace OnvifCameraStandIn
             }
         }
 
-        private PullPointSubscription? FindSubscription(string path)
+        private PullPointSubscription? FindSubscription(XElement? header)
         {
-            string id = path.TrimEnd('/').Split('/')[^1];
+            string id = header?.Element(Sid + "SubscriptionId")?.Value.Trim() ?? string.Empty;
             return m_subscriptions.TryGetValue(id, out PullPointSubscription? subscription) && !subscription.Expired ? subscription : null;
         }
 

@@ -36,10 +36,11 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
         /// Send wsnt:Unsubscribe to the device and read its answer.
         /// </summary>
         /// <returns>NULL if error occurs or timeout is reached.</returns>
-        public static OnvifPullPointUnsubscribeResponse SendMessage(OnvifLogger logger, ICancellationTokenHelper cancellationTokenHelper, OnvifUserCredentials credentials, Uri url, int timeout = OnvifCamera.MessageTimeOut)
+        public static OnvifPullPointUnsubscribeResponse SendMessage(OnvifLogger logger, ICancellationTokenHelper cancellationTokenHelper, OnvifUserCredentials credentials, Uri url, string subscriptionReferenceId, int timeout = OnvifCamera.MessageTimeOut)
         {
             var request = new OnvifPullPointUnsubscribeRequest(credentials, new RequestBody());
             request.AddressingTo = url;
+            request.ReferenceParameters = subscriptionReferenceId;
             string response = GetWebResponse(logger, cancellationTokenHelper, url, request, out _, timeout);
             return OnvifPullPointUnsubscribeResponse.CreateObject(logger, response);
         }

@@ -57,7 +57,18 @@ namespace Program.Tests.OnvifCamera
             Assert.Equal(OnvifCommunicationError.NoError, error);
             Assert.Empty(idle.Notifications);
 
-            Assert.NotNull(OnvifPullPointUnsubscribeRequest.SendMessage(logger, tokens, Credentials(), pullPoint));
+            Assert.NotNull(OnvifPullPointUnsubscribeRequest.SendMessage(logger, tokens, Credentials(), pullPoint, subscription.SubscriptionReferenceId));
+            Assert.Equal(0, connection.Server.SubscriptionCount);
+        }
+
+        [Fact]
+        public void Shutdown_UnsubscribesThePullPointOnTheCamera()
+        {
+            using var connection = new CameraConnection();
+            Assert.True(connection.Connect().Connected);
+            Assert.Equal(1, connection.Server.SubscriptionCount);
+
+            connection.Camera.Shutdown();
             Assert.Equal(0, connection.Server.SubscriptionCount);
         }
 
