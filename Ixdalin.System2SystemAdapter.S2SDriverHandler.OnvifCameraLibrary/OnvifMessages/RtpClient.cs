@@ -37,6 +37,18 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
             // digest authorization line of the request, empty while the camera asks for none
             public string Authorization { get; set; } = string.Empty;
 
+            public static string DigestAuthorization(string userName, string realm, string nonce, Uri uri, string response)
+            {
+                return string.Format(
+                    CultureInfo.InvariantCulture,
+                    "Authorization: Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"\r\n",
+                    userName,
+                    realm,
+                    nonce,
+                    uri,
+                    response);
+            }
+
             public override string ToString()
             {
                 return string.Format(
@@ -80,14 +92,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
                     string.IsNullOrWhiteSpace(m_nonce) == false &&
                     string.IsNullOrWhiteSpace(m_response) == false)
                 {
-                    command.Append(string.Format(
-                        CultureInfo.InvariantCulture,
-                        "Authorization: Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"\r\n",
-                        m_userName,
-                        m_realm,
-                        m_nonce,
-                        BaseUri,
-                        m_response));
+                    command.Append(DigestAuthorization(m_userName, m_realm, m_nonce, BaseUri, m_response));
                 }
 
                 command.Append("\r\n");
@@ -450,13 +455,7 @@ namespace Ixdalin.System2SystemAdapter.S2SDriverHandler.OnvifCameraLibrary.Onvif
             RtpResponse response = null;
             if (m_authenticateHeader != null)
             {
-                command.Authorization = string.Format(
-                    CultureInfo.InvariantCulture,
-                    "Authorization: Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"\r\n",
-                    m_userName,
-                    m_authenticateHeader.Realm,
-                    m_authenticateHeader.Nonce,
-                    m_baseUri,
+                command.Authorization = RtcpMessage.DigestAuthorization(m_userName, m_authenticateHeader.Realm, m_authenticateHeader.Nonce, m_baseUri,
                     CreateNonceResponse(m_userName, m_password, m_authenticateHeader.Realm, command.MessageType, m_baseUri.AbsoluteUri, m_authenticateHeader.Nonce));
             }
             var bytes = Encoding.ASCII.GetBytes(command.ToString());

@@ -89,7 +89,8 @@ namespace OnvifCameraStandIn
                 return Fault("env:Sender", "ter:MissingAttr", "No SOAP 1.2 envelope with an operation");
             }
 
-            if (!IsPreAuth(operation.Name) && !IsAuthorized(request.Root.Element(Env + "Header")))
+            XElement? header = request.Root.Element(Env + "Header");
+            if (!IsPreAuth(operation.Name) && !IsAuthorized(header))
             {
                 return Fault("env:Sender", "ter:NotAuthorized", "Sender not Authorized");
             }
@@ -142,12 +143,12 @@ namespace OnvifCameraStandIn
                             new XAttribute("MaxNotificationProducers", "0"), new XAttribute("MaxPullPoints", "10"))));
                     case "GetEventProperties": return Ok(GetEventProperties());
                     case "CreatePullPointSubscription": return CreatePullPointSubscription(operation);
-                    case "PullMessages": return await PullMessagesAsync(request.Root.Element(Env + "Header"), operation, cancellationToken);
+                    case "PullMessages": return await PullMessagesAsync(header, operation, cancellationToken);
                 }
             }
             else if (name.Namespace == Wsnt && op == "Unsubscribe")
             {
-                return Unsubscribe(request.Root.Element(Env + "Header"));
+                return Unsubscribe(header);
             }
             else if (name.Namespace == Trt)
             {
